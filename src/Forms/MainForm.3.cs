@@ -1,0 +1,527 @@
+using Microsoft.Data.SqlClient;
+using TordeRa.Database;
+using TordeRa.Helpers;
+using MySqlConnector;
+using Npgsql;
+
+namespace TordeRa.Forms;
+
+public partial class MainForm : Form
+{
+    #region Windows Form Designer generated code
+
+    /// <summary>
+    /// Fill-docked splitMain is added first so the bars claim edges first; toolbar buttons reuse
+    /// menu handlers.
+    /// </summary>
+    private void InitializeComponent()
+    {
+            this.components = new System.ComponentModel.Container();
+            this.menuMain = new System.Windows.Forms.MenuStrip();
+            this.menuFile = new System.Windows.Forms.ToolStripMenuItem("File");
+            this.menuOpenSqlite = new System.Windows.Forms.ToolStripMenuItem("Open SQLite (.db/.sqlite)...");
+            this.menuOpenAccess = new System.Windows.Forms.ToolStripMenuItem("Open Access (.mdb/.accdb)...");
+            this.menuConnectSqlServer = new System.Windows.Forms.ToolStripMenuItem("Connect SQL Server...");
+            this.menuConnectMySql = new System.Windows.Forms.ToolStripMenuItem("Connect MySQL / MariaDB...");
+            this.menuConnectPostgreSql = new System.Windows.Forms.ToolStripMenuItem("Connect PostgreSQL...");
+            this.menuRecent = new System.Windows.Forms.ToolStripMenuItem("Recent Connections");
+            this.menuExit = new System.Windows.Forms.ToolStripMenuItem("Exit");
+            this.menuDatabase = new System.Windows.Forms.ToolStripMenuItem("Database");
+            this.menuNewQuery = new System.Windows.Forms.ToolStripMenuItem("New SQL Query");
+            this.menuRefresh = new System.Windows.Forms.ToolStripMenuItem("Refresh Connection");
+            this.menuExportCurrent = new System.Windows.Forms.ToolStripMenuItem("Export Current Grid to CSV...");
+            this.menuImportCsv = new System.Windows.Forms.ToolStripMenuItem("Import CSV into Current Table...");
+            this.menuScriptObject = new System.Windows.Forms.ToolStripMenuItem("Script Selected Object");
+            this.menuBackupFileDatabase = new System.Windows.Forms.ToolStripMenuItem("Backup File Database...");
+            this.menuCopyConnectionInfo = new System.Windows.Forms.ToolStripMenuItem("Copy Connection Info");
+            this.menuClearHistory = new System.Windows.Forms.ToolStripMenuItem("Clear Query History");
+            this.menuGlobalSearch = new System.Windows.Forms.ToolStripMenuItem("Search Across Database...");
+            this.menuSchemaDesigner = new System.Windows.Forms.ToolStripMenuItem("Schema Designer / SQL Generator...");
+            this.menuSmartBackup = new System.Windows.Forms.ToolStripMenuItem("Smart Backup (ZIP)...");
+            this.menuInsertSnippet = new System.Windows.Forms.ToolStripMenuItem("SQL Snippets...");
+            this.menuView = new System.Windows.Forms.ToolStripMenuItem("Workspace");
+            this.menuCloseTab = new System.Windows.Forms.ToolStripMenuItem("Close Current Tab");
+            this.menuCloseAllTabs = new System.Windows.Forms.ToolStripMenuItem("Close All Tabs");
+            this.menuTools = new System.Windows.Forms.ToolStripMenuItem("Tools");
+            this.menuDataCompare = new System.Windows.Forms.ToolStripMenuItem("Data Compare...");
+            this.menuSchemaCompareV05 = new System.Windows.Forms.ToolStripMenuItem("Schema Compare...");
+            this.menuConnectionHealth = new System.Windows.Forms.ToolStripMenuItem("Connection Health");
+            this.menuDataQuality = new System.Windows.Forms.ToolStripMenuItem("Data Quality Report");
+            this.menuBulkTemplates = new System.Windows.Forms.ToolStripMenuItem("Bulk SQL Templates");
+            this.menuAuditLog = new System.Windows.Forms.ToolStripMenuItem("Open Audit Log");
+            this.menuClearAuditLog = new System.Windows.Forms.ToolStripMenuItem("Clear Audit Log");
+            this.menuSqlBookmarks = new System.Windows.Forms.ToolStripMenuItem("SQL Bookmarks...");
+            this.menuToggleReadOnly = new System.Windows.Forms.ToolStripMenuItem("Toggle Connection Read-only Lock");
+            this.menuCopySafeConnectionString = new System.Windows.Forms.ToolStripMenuItem("Copy Masked Connection String");
+            this.menuSaveWorkspace = new System.Windows.Forms.ToolStripMenuItem("Save Workspace");
+            this.menuRestoreWorkspace = new System.Windows.Forms.ToolStripMenuItem("Restore Last Workspace");
+            this.menuExportJson = new System.Windows.Forms.ToolStripMenuItem("Export Current Grid to JSON...");
+            this.menuMaskedCopy = new System.Windows.Forms.ToolStripMenuItem("Create Masked Data Copy");
+            this.menuDuplicateFinder = new System.Windows.Forms.ToolStripMenuItem("Duplicate Finder...");
+            this.menuResultStats = new System.Windows.Forms.ToolStripMenuItem("Result Statistics");
+            this.menuIndexAdvisor = new System.Windows.Forms.ToolStripMenuItem("Index Advisor...");
+            this.menuSchemaExport = new System.Windows.Forms.ToolStripMenuItem("Export Full Schema Script...");
+            this.menuDependencies = new System.Windows.Forms.ToolStripMenuItem("Object Dependencies");
+            this.menuProfileQuery = new System.Windows.Forms.ToolStripMenuItem("Profile Current Query");
+            this.menuParameterRunner = new System.Windows.Forms.ToolStripMenuItem("SQL Parameter Runner...");
+            this.menuCopyGridTsv = new System.Windows.Forms.ToolStripMenuItem("Copy Current Grid as TSV");
+            this.menuCsvDialect = new System.Windows.Forms.ToolStripMenuItem("Detect CSV Dialect...");
+            this.menuRelationships = new System.Windows.Forms.ToolStripMenuItem("Relationship Explorer...");
+            this.menuIntegrityCheck = new System.Windows.Forms.ToolStripMenuItem("Database Integrity Check...");
+            this.menuMigrationSnapshot = new System.Windows.Forms.ToolStripMenuItem("Generate Migration Snapshot...");
+            this.menuGenerateData = new System.Windows.Forms.ToolStripMenuItem("Sample Data Generator...");
+            this.menuSqlTemplatesV07 = new System.Windows.Forms.ToolStripMenuItem("Query Templates...");
+            this.menuFavoriteObject = new System.Windows.Forms.ToolStripMenuItem("Toggle Favorite Object");
+            this.menuScratchpadSave = new System.Windows.Forms.ToolStripMenuItem("Save Query to Scratchpad");
+            this.menuQuickCount = new System.Windows.Forms.ToolStripMenuItem("Quick Table Row Count");
+            this.menuCopyObjectName = new System.Windows.Forms.ToolStripMenuItem("Copy Selected Object Name");
+            this.menuOpenParentFolder = new System.Windows.Forms.ToolStripMenuItem("Open Database Folder");
+            this.menuObjectFinderV08 = new System.Windows.Forms.ToolStripMenuItem("Database Object Finder...");
+            this.menuTableMaintenanceV08 = new System.Windows.Forms.ToolStripMenuItem("Table Maintenance Center...");
+            this.menuErMapV08 = new System.Windows.Forms.ToolStripMenuItem("ER / Relationship Map...");
+            this.menuCopyCreateTableV08 = new System.Windows.Forms.ToolStripMenuItem("Copy CREATE TABLE Script");
+            this.menuCopySelectTopV08 = new System.Windows.Forms.ToolStripMenuItem("Copy SELECT Sample");
+            this.menuShowPlanHistoryV08 = new System.Windows.Forms.ToolStripMenuItem("Show Query Plan History");
+            this.menuClearPlanHistoryV08 = new System.Windows.Forms.ToolStripMenuItem("Clear Query Plan History");
+            this.menuDuplicateTabV08 = new System.Windows.Forms.ToolStripMenuItem("Duplicate SQL Query Tab");
+            this.menuUppercaseSqlV08 = new System.Windows.Forms.ToolStripMenuItem("Uppercase SQL Keywords");
+            this.menuCopyConnectionSummaryV08 = new System.Windows.Forms.ToolStripMenuItem("Copy Connection Summary");
+            this.menuSchemaSyncV09 = new System.Windows.Forms.ToolStripMenuItem("Schema Sync Planner...");
+            this.menuDataTransferV09 = new System.Windows.Forms.ToolStripMenuItem("Data Transfer Script Builder...");
+            this.menuDataCleanupV09 = new System.Windows.Forms.ToolStripMenuItem("Data Cleanup Analyzer");
+            this.menuCommentSqlV09 = new System.Windows.Forms.ToolStripMenuItem("Comment SQL Selection");
+            this.menuUncommentSqlV09 = new System.Windows.Forms.ToolStripMenuItem("Uncomment SQL Selection");
+            this.menuNormalizeSqlV09 = new System.Windows.Forms.ToolStripMenuItem("Normalize SQL Whitespace");
+            this.menuCountStatementsV09 = new System.Windows.Forms.ToolStripMenuItem("Count SQL Statements");
+            this.menuCloseOtherTabsV09 = new System.Windows.Forms.ToolStripMenuItem("Close Other Tabs");
+            this.menuCopyTabSqlV09 = new System.Windows.Forms.ToolStripMenuItem("Copy Current Query SQL");
+            this.menuDashboardV10 = new System.Windows.Forms.ToolStripMenuItem("Database Dashboard...");
+            this.menuColumnProfilerV10 = new System.Windows.Forms.ToolStripMenuItem("Column Profiler...");
+            this.menuFkImpactV10 = new System.Windows.Forms.ToolStripMenuItem("Foreign Key Impact...");
+            this.menuBatchExportV10 = new System.Windows.Forms.ToolStripMenuItem("Batch Export Center...");
+            this.menuCommandPaletteV10 = new System.Windows.Forms.ToolStripMenuItem("Command Palette...");
+            this.menuCloneTableScriptV10 = new System.Windows.Forms.ToolStripMenuItem("Copy Clone Table Script");
+            this.menuAutosaveNowV10 = new System.Windows.Forms.ToolStripMenuItem("Autosave Workspace Now");
+            this.menuMultiResultV11 = new System.Windows.Forms.ToolStripMenuItem("Multi-Result Query Runner...");
+            this.menuTransactionConsoleV11 = new System.Windows.Forms.ToolStripMenuItem("Transaction Console...");
+            this.menuSchemaHistoryV11 = new System.Windows.Forms.ToolStripMenuItem("Schema History...");
+            this.menuQueryDiagnosticsV11 = new System.Windows.Forms.ToolStripMenuItem("Query Diagnostics...");
+            this.menuPendingChangesV11 = new System.Windows.Forms.ToolStripMenuItem("Pending Table Changes");
+            this.menuCopyWhereV11 = new System.Windows.Forms.ToolStripMenuItem("Copy WHERE from Selected Row");
+            this.menuExportSelectedRowsV11 = new System.Windows.Forms.ToolStripMenuItem("Export Selected Rows to CSV...");
+            this.menuConnectionSnapshotV11 = new System.Windows.Forms.ToolStripMenuItem("Connection Snapshot");
+            this.menuSafeDeleteTemplateV11 = new System.Windows.Forms.ToolStripMenuItem("Safe DELETE Template");
+            this.menuSafeUpdateTemplateV11 = new System.Windows.Forms.ToolStripMenuItem("Safe UPDATE Template");
+            this.menuSessionRecoveryV11 = new System.Windows.Forms.ToolStripMenuItem("Session Recovery Status");
+            this.menuImportMappingV11 = new System.Windows.Forms.ToolStripMenuItem("Import Mapping Preview...");
+            this.menuMetadataExplorerV12 = new System.Windows.Forms.ToolStripMenuItem("Table Metadata Explorer...");
+            this.menuDataSamplingV12 = new System.Windows.Forms.ToolStripMenuItem("Data Sampling...");
+            this.menuBatchRunnerV12 = new System.Windows.Forms.ToolStripMenuItem("SQL Batch Runner...");
+            this.menuBackupVerifyV12 = new System.Windows.Forms.ToolStripMenuItem("Backup Verification...");
+            this.menuSchemaDocsV12 = new System.Windows.Forms.ToolStripMenuItem("Generate Schema Documentation...");
+            this.menuResultCompareV12 = new System.Windows.Forms.ToolStripMenuItem("Result-Set Compare...");
+            this.menuConnectionDiagnosticsV12 = new System.Windows.Forms.ToolStripMenuItem("Connection Diagnostics v1.2");
+            this.menuCopyPkWhereV12 = new System.Windows.Forms.ToolStripMenuItem("Copy PK WHERE from Selected Row");
+            this.menuCopySafeDeletePkV12 = new System.Windows.Forms.ToolStripMenuItem("Safe DELETE by PK");
+            this.menuCopySafeUpdatePkV12 = new System.Windows.Forms.ToolStripMenuItem("Safe UPDATE by PK");
+            this.menuSqlPreflightV13 = new System.Windows.Forms.ToolStripMenuItem("SQL Preflight Guard v1.3...");
+            this.menuDataLineageV13 = new System.Windows.Forms.ToolStripMenuItem("Data Lineage v1.3...");
+            this.menuPackageExportV13 = new System.Windows.Forms.ToolStripMenuItem("Database Package Export v1.3...");
+            this.menuSavedFiltersV13 = new System.Windows.Forms.ToolStripMenuItem("Save Filter for Current Table...");
+            this.menuConnectionPresetsV13 = new System.Windows.Forms.ToolStripMenuItem("Connection Presets v1.3...");
+            this.menuQueryRecoveryV13 = new System.Windows.Forms.ToolStripMenuItem("Query Recovery Center v1.3...");
+            this.menuBulkDeleteScriptV13 = new System.Windows.Forms.ToolStripMenuItem("Bulk DELETE Script from Selected Rows");
+            this.menuBulkUpdateScriptV13 = new System.Windows.Forms.ToolStripMenuItem("Bulk UPDATE Template from Selected Rows");
+            this.menuRecoverySnapshotV13 = new System.Windows.Forms.ToolStripMenuItem("Save Query Recovery Snapshot");
+            this.menuAccessSchemaV14 = new System.Windows.Forms.ToolStripMenuItem("MDB / Access Schema Editor...");
+            this.menuDatabaseConvertV14 = new System.Windows.Forms.ToolStripMenuItem("Convert Database (MDB / SQLite / MySQL / MSSQL / PostgreSQL)...");
+            this.menuDatabaseExportV14 = new System.Windows.Forms.ToolStripMenuItem("Export Database Tables...");
+            this.menuMdbMigrationV18 = new System.Windows.Forms.ToolStripMenuItem("MDB Migration Center v1.8...");
+            this.menuMdbMigrationV19 = new System.Windows.Forms.ToolStripMenuItem("MDB Migration Center v1.9 - Schema Transform / Reconcile...");
+            this.menuMdbMigrationV20 = new System.Windows.Forms.ToolStripMenuItem("MDB Migration Center v2.0 - Edit / Export / Two-way Sync...");
+            this.menuMdbMigrationV21 = new System.Windows.Forms.ToolStripMenuItem("MDB Migration Center v2.1 - Rules / Tombstone / Rollback...");
+            this.menuMySqlDumpV22 = new System.Windows.Forms.ToolStripMenuItem("Export MySQL-compatible SQL Dump (.sql)...");
+            this.toolMain = new System.Windows.Forms.ToolStrip();
+            this.btnOpenSqlite = new System.Windows.Forms.ToolStripButton("SQLite");
+            this.btnOpenAccess = new System.Windows.Forms.ToolStripButton("Access");
+            this.btnSqlServer = new System.Windows.Forms.ToolStripButton("SQL Server");
+            this.btnMySql = new System.Windows.Forms.ToolStripButton("MySQL");
+            this.btnPostgreSql = new System.Windows.Forms.ToolStripButton("PostgreSQL");
+            this.btnNewQuery = new System.Windows.Forms.ToolStripButton("New Query");
+            this.btnRefresh = new System.Windows.Forms.ToolStripButton("Refresh");
+            this.txtTreeSearch = new System.Windows.Forms.ToolStripTextBox { Width = 180, ToolTipText = "Search database objects" };
+            this.cboRowLimit = new System.Windows.Forms.ToolStripComboBox { Width = 80, DropDownStyle = ComboBoxStyle.DropDownList };
+            this.splitMain = new System.Windows.Forms.SplitContainer();
+            this.treeConnections = new System.Windows.Forms.TreeView();
+            this.tabWorkspace = new System.Windows.Forms.TabControl();
+            this.statusMain = new System.Windows.Forms.StatusStrip();
+            this.lblStatus = new System.Windows.Forms.ToolStripStatusLabel();
+            this.lblConnection = new System.Windows.Forms.ToolStripStatusLabel();
+            this.ctxTree = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.ctxNewQuery = new System.Windows.Forms.ToolStripMenuItem("New Query");
+            this.ctxRefresh = new System.Windows.Forms.ToolStripMenuItem("Refresh");
+            this.ctxCloseConnection = new System.Windows.Forms.ToolStripMenuItem("Close Connection");
+            this.menuFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.menuOpenSqlite,
+            this.menuOpenAccess,
+            new System.Windows.Forms.ToolStripSeparator(),
+            this.menuConnectSqlServer,
+            this.menuConnectMySql,
+            this.menuConnectPostgreSql,
+            new System.Windows.Forms.ToolStripSeparator(),
+            this.menuRecent,
+            new System.Windows.Forms.ToolStripSeparator(),
+            this.menuExit});
+            this.menuDatabase.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+                this.menuNewQuery,
+                this.menuRefresh,
+                this.menuScriptObject,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuImportCsv,
+                this.menuExportCurrent,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuBackupFileDatabase,
+                this.menuSmartBackup,
+                this.menuCopyConnectionInfo,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuGlobalSearch,
+                        this.menuSchemaDesigner,
+                this.menuInsertSnippet,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuClearHistory,
+                                                        new System.Windows.Forms.ToolStripSeparator(),
+                        this.menuAccessSchemaV14,
+                this.menuDatabaseConvertV14,
+                this.menuDatabaseExportV14,
+                this.menuMdbMigrationV18,
+                this.menuMdbMigrationV19,
+                this.menuMdbMigrationV20,
+                this.menuMdbMigrationV21,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuMySqlDumpV22});
+            this.menuView.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+                this.menuSaveWorkspace,
+                this.menuRestoreWorkspace,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuCloseTab,
+                this.menuCloseAllTabs,
+                this.menuCloseOtherTabsV09,
+                this.menuAutosaveNowV10,
+                this.menuSessionRecoveryV11});
+            this.menuTools.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+                this.menuDataCompare,
+                this.menuSchemaCompareV05,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuConnectionHealth,
+                this.menuDataQuality,
+                this.menuBulkTemplates,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuSqlBookmarks,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuToggleReadOnly,
+                this.menuCopySafeConnectionString,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuAuditLog,
+                this.menuClearAuditLog,
+                                                        new System.Windows.Forms.ToolStripSeparator(),
+                this.menuExportJson,
+                this.menuCopyGridTsv,
+                this.menuMaskedCopy,
+                this.menuResultStats,
+                this.menuDuplicateFinder,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuIndexAdvisor,
+                this.menuSchemaExport,
+                this.menuDependencies,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuProfileQuery,
+                this.menuParameterRunner,
+                this.menuCsvDialect,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuRelationships,
+                this.menuIntegrityCheck,
+                this.menuMigrationSnapshot,
+                this.menuGenerateData,
+                this.menuSqlTemplatesV07,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuFavoriteObject,
+                this.menuScratchpadSave,
+                this.menuQuickCount,
+                this.menuCopyObjectName,
+                this.menuOpenParentFolder,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuObjectFinderV08,
+                this.menuTableMaintenanceV08,
+                this.menuErMapV08,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuCopyCreateTableV08,
+                this.menuCopySelectTopV08,
+                this.menuCopyConnectionSummaryV08,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuShowPlanHistoryV08,
+                this.menuClearPlanHistoryV08,
+                this.menuDuplicateTabV08,
+                this.menuUppercaseSqlV08,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuSchemaSyncV09,
+                this.menuDataTransferV09,
+                this.menuDataCleanupV09,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuCommentSqlV09,
+                this.menuUncommentSqlV09,
+                this.menuNormalizeSqlV09,
+                this.menuCountStatementsV09,
+                this.menuCopyTabSqlV09,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuDashboardV10,
+                this.menuColumnProfilerV10,
+                this.menuFkImpactV10,
+                this.menuBatchExportV10,
+                this.menuCloneTableScriptV10,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuCommandPaletteV10,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuMultiResultV11,
+                this.menuTransactionConsoleV11,
+                this.menuSchemaHistoryV11,
+                this.menuQueryDiagnosticsV11,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuPendingChangesV11,
+                this.menuCopyWhereV11,
+                this.menuExportSelectedRowsV11,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuConnectionSnapshotV11,
+                this.menuSafeDeleteTemplateV11,
+                this.menuSafeUpdateTemplateV11,
+                this.menuImportMappingV11,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuMetadataExplorerV12,
+                this.menuDataSamplingV12,
+                this.menuBatchRunnerV12,
+                this.menuBackupVerifyV12,
+                this.menuSchemaDocsV12,
+                this.menuResultCompareV12,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuConnectionDiagnosticsV12,
+                this.menuCopyPkWhereV12,
+                this.menuCopySafeDeletePkV12,
+                this.menuCopySafeUpdatePkV12,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuSqlPreflightV13,
+                this.menuDataLineageV13,
+                this.menuPackageExportV13,
+                this.menuSavedFiltersV13,
+                this.menuConnectionPresetsV13,
+                this.menuQueryRecoveryV13,
+                this.menuRecoverySnapshotV13,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.menuBulkDeleteScriptV13,
+                this.menuBulkUpdateScriptV13});
+            this.menuMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuDatabase, this.menuTools, this.menuView });
+            this.menuOpenSqlite.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O)));
+            this.menuNewQuery.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.N)));
+            this.menuRefresh.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.R)));
+            this.menuCloseTab.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.W)));
+            this.menuOpenSqlite.Click += new System.EventHandler(this.menuOpenSqlite_Click);
+            this.menuOpenAccess.Click += new System.EventHandler(this.menuOpenAccess_Click);
+            this.menuConnectSqlServer.Click += new System.EventHandler(this.menuConnectSqlServer_Click);
+            this.menuConnectMySql.Click += new System.EventHandler(this.menuConnectMySql_Click);
+            this.menuConnectPostgreSql.Click += new System.EventHandler(this.menuConnectPostgreSql_Click);
+            this.menuExit.Click += new System.EventHandler(this.menuExit_Click);
+            this.menuNewQuery.Click += new System.EventHandler(this.menuNewQuery_Click);
+            this.menuRefresh.Click += new System.EventHandler(this.menuRefresh_Click);
+            this.menuExportCurrent.Click += new System.EventHandler(this.menuExportCurrent_Click);
+            this.menuImportCsv.Click += new System.EventHandler(this.menuImportCsv_Click);
+            this.menuScriptObject.Click += new System.EventHandler(this.menuScriptObject_Click);
+            this.menuBackupFileDatabase.Click += new System.EventHandler(this.menuBackupFileDatabase_Click);
+            this.menuCopyConnectionInfo.Click += new System.EventHandler(this.menuCopyConnectionInfo_Click);
+            this.menuClearHistory.Click += new System.EventHandler(this.menuClearHistory_Click);
+            this.menuGlobalSearch.Click += new System.EventHandler(this.menuGlobalSearch_Click);
+            this.menuSchemaDesigner.Click += new System.EventHandler(this.menuSchemaDesigner_Click);
+            this.menuSmartBackup.Click += new System.EventHandler(this.menuSmartBackup_Click);
+            this.menuInsertSnippet.Click += new System.EventHandler(this.menuInsertSnippet_Click);
+            this.menuCloseTab.Click += new System.EventHandler(this.menuCloseTab_Click);
+            this.menuCloseAllTabs.Click += new System.EventHandler(this.menuCloseAllTabs_Click);
+            this.menuDataCompare.Click += new System.EventHandler(this.menuDataCompare_Click);
+            this.menuSchemaCompareV05.Click += new System.EventHandler(this.menuSchemaCompareV05_Click);
+            this.menuConnectionHealth.Click += new System.EventHandler(this.menuConnectionHealth_Click);
+            this.menuDataQuality.Click += new System.EventHandler(this.menuDataQuality_Click);
+            this.menuBulkTemplates.Click += new System.EventHandler(this.menuBulkTemplates_Click);
+            this.menuAuditLog.Click += new System.EventHandler(this.menuAuditLog_Click);
+            this.menuClearAuditLog.Click += new System.EventHandler(this.menuClearAuditLog_Click);
+            this.menuSqlBookmarks.Click += new System.EventHandler(this.menuSqlBookmarks_Click);
+            this.menuToggleReadOnly.Click += new System.EventHandler(this.menuToggleReadOnly_Click);
+            this.menuCopySafeConnectionString.Click += new System.EventHandler(this.menuCopySafeConnectionString_Click);
+            this.menuSaveWorkspace.Click += new System.EventHandler(this.menuSaveWorkspace_Click);
+            this.menuRestoreWorkspace.Click += new System.EventHandler(this.menuRestoreWorkspace_Click);
+            this.menuExportJson.Click += new System.EventHandler(this.menuExportJson_Click);
+            this.menuMaskedCopy.Click += new System.EventHandler(this.menuMaskedCopy_Click);
+            this.menuDuplicateFinder.Click += new System.EventHandler(this.menuDuplicateFinder_Click);
+            this.menuResultStats.Click += new System.EventHandler(this.menuResultStats_Click);
+            this.menuIndexAdvisor.Click += new System.EventHandler(this.menuIndexAdvisor_Click);
+            this.menuSchemaExport.Click += new System.EventHandler(this.menuSchemaExport_Click);
+            this.menuDependencies.Click += new System.EventHandler(this.menuDependencies_Click);
+            this.menuProfileQuery.Click += new System.EventHandler(this.menuProfileQuery_Click);
+            this.menuParameterRunner.Click += new System.EventHandler(this.menuParameterRunner_Click);
+            this.menuCopyGridTsv.Click += new System.EventHandler(this.menuCopyGridTsv_Click);
+            this.menuCsvDialect.Click += new System.EventHandler(this.menuCsvDialect_Click);
+            this.menuRelationships.Click += new System.EventHandler(this.menuRelationships_Click);
+            this.menuIntegrityCheck.Click += new System.EventHandler(this.menuIntegrityCheck_Click);
+            this.menuMigrationSnapshot.Click += new System.EventHandler(this.menuMigrationSnapshot_Click);
+            this.menuGenerateData.Click += new System.EventHandler(this.menuGenerateData_Click);
+            this.menuSqlTemplatesV07.Click += new System.EventHandler(this.menuSqlTemplatesV07_Click);
+            this.menuFavoriteObject.Click += new System.EventHandler(this.menuFavoriteObject_Click);
+            this.menuScratchpadSave.Click += new System.EventHandler(this.menuScratchpadSave_Click);
+            this.menuQuickCount.Click += new System.EventHandler(this.menuQuickCount_Click);
+            this.menuCopyObjectName.Click += new System.EventHandler(this.menuCopyObjectName_Click);
+            this.menuOpenParentFolder.Click += new System.EventHandler(this.menuOpenParentFolder_Click);
+            this.menuObjectFinderV08.Click += new System.EventHandler(this.menuObjectFinderV08_Click);
+            this.menuTableMaintenanceV08.Click += new System.EventHandler(this.menuTableMaintenanceV08_Click);
+            this.menuErMapV08.Click += new System.EventHandler(this.menuErMapV08_Click);
+            this.menuCopyCreateTableV08.Click += new System.EventHandler(this.menuCopyCreateTableV08_Click);
+            this.menuCopySelectTopV08.Click += new System.EventHandler(this.menuCopySelectTopV08_Click);
+            this.menuShowPlanHistoryV08.Click += new System.EventHandler(this.menuShowPlanHistoryV08_Click);
+            this.menuClearPlanHistoryV08.Click += new System.EventHandler(this.menuClearPlanHistoryV08_Click);
+            this.menuDuplicateTabV08.Click += new System.EventHandler(this.menuDuplicateTabV08_Click);
+            this.menuUppercaseSqlV08.Click += new System.EventHandler(this.menuUppercaseSqlV08_Click);
+            this.menuCopyConnectionSummaryV08.Click += new System.EventHandler(this.menuCopyConnectionSummaryV08_Click);
+            this.menuSchemaSyncV09.Click += new System.EventHandler(this.menuSchemaSyncV09_Click);
+            this.menuDataTransferV09.Click += new System.EventHandler(this.menuDataTransferV09_Click);
+            this.menuDataCleanupV09.Click += new System.EventHandler(this.menuDataCleanupV09_Click);
+            this.menuCommentSqlV09.Click += new System.EventHandler(this.menuCommentSqlV09_Click);
+            this.menuUncommentSqlV09.Click += new System.EventHandler(this.menuUncommentSqlV09_Click);
+            this.menuNormalizeSqlV09.Click += new System.EventHandler(this.menuNormalizeSqlV09_Click);
+            this.menuCountStatementsV09.Click += new System.EventHandler(this.menuCountStatementsV09_Click);
+            this.menuCloseOtherTabsV09.Click += new System.EventHandler(this.menuCloseOtherTabsV09_Click);
+            this.menuCopyTabSqlV09.Click += new System.EventHandler(this.menuCopyTabSqlV09_Click);
+            this.menuDashboardV10.Click += new System.EventHandler(this.menuDashboardV10_Click);
+            this.menuColumnProfilerV10.Click += new System.EventHandler(this.menuColumnProfilerV10_Click);
+            this.menuFkImpactV10.Click += new System.EventHandler(this.menuFkImpactV10_Click);
+            this.menuBatchExportV10.Click += new System.EventHandler(this.menuBatchExportV10_Click);
+            this.menuCommandPaletteV10.Click += new System.EventHandler(this.menuCommandPaletteV10_Click);
+            this.menuCloneTableScriptV10.Click += new System.EventHandler(this.menuCloneTableScriptV10_Click);
+            this.menuAutosaveNowV10.Click += new System.EventHandler(this.menuAutosaveNowV10_Click);
+            this.menuMultiResultV11.Click += new System.EventHandler(this.menuMultiResultV11_Click);
+            this.menuTransactionConsoleV11.Click += new System.EventHandler(this.menuTransactionConsoleV11_Click);
+            this.menuSchemaHistoryV11.Click += new System.EventHandler(this.menuSchemaHistoryV11_Click);
+            this.menuQueryDiagnosticsV11.Click += new System.EventHandler(this.menuQueryDiagnosticsV11_Click);
+            this.menuPendingChangesV11.Click += new System.EventHandler(this.menuPendingChangesV11_Click);
+            this.menuCopyWhereV11.Click += new System.EventHandler(this.menuCopyWhereV11_Click);
+            this.menuExportSelectedRowsV11.Click += new System.EventHandler(this.menuExportSelectedRowsV11_Click);
+            this.menuConnectionSnapshotV11.Click += new System.EventHandler(this.menuConnectionSnapshotV11_Click);
+            this.menuSafeDeleteTemplateV11.Click += new System.EventHandler(this.menuSafeDeleteTemplateV11_Click);
+            this.menuSafeUpdateTemplateV11.Click += new System.EventHandler(this.menuSafeUpdateTemplateV11_Click);
+            this.menuSessionRecoveryV11.Click += new System.EventHandler(this.menuSessionRecoveryV11_Click);
+            this.menuImportMappingV11.Click += new System.EventHandler(this.menuImportMappingV11_Click);
+            this.menuMetadataExplorerV12.Click += new System.EventHandler(this.menuMetadataExplorerV12_Click);
+            this.menuDataSamplingV12.Click += new System.EventHandler(this.menuDataSamplingV12_Click);
+            this.menuBatchRunnerV12.Click += new System.EventHandler(this.menuBatchRunnerV12_Click);
+            this.menuBackupVerifyV12.Click += new System.EventHandler(this.menuBackupVerifyV12_Click);
+            this.menuSchemaDocsV12.Click += new System.EventHandler(this.menuSchemaDocsV12_Click);
+            this.menuResultCompareV12.Click += new System.EventHandler(this.menuResultCompareV12_Click);
+            this.menuConnectionDiagnosticsV12.Click += new System.EventHandler(this.menuConnectionDiagnosticsV12_Click);
+            this.menuCopyPkWhereV12.Click += new System.EventHandler(this.menuCopyPkWhereV12_Click);
+            this.menuCopySafeDeletePkV12.Click += new System.EventHandler(this.menuCopySafeDeletePkV12_Click);
+            this.menuCopySafeUpdatePkV12.Click += new System.EventHandler(this.menuCopySafeUpdatePkV12_Click);
+            this.menuSqlPreflightV13.Click += new System.EventHandler(this.menuSqlPreflightV13_Click);
+            this.menuDataLineageV13.Click += new System.EventHandler(this.menuDataLineageV13_Click);
+            this.menuPackageExportV13.Click += new System.EventHandler(this.menuPackageExportV13_Click);
+            this.menuSavedFiltersV13.Click += new System.EventHandler(this.menuSavedFiltersV13_Click);
+            this.menuConnectionPresetsV13.Click += new System.EventHandler(this.menuConnectionPresetsV13_Click);
+            this.menuQueryRecoveryV13.Click += new System.EventHandler(this.menuQueryRecoveryV13_Click);
+            this.menuBulkDeleteScriptV13.Click += new System.EventHandler(this.menuBulkDeleteScriptV13_Click);
+            this.menuBulkUpdateScriptV13.Click += new System.EventHandler(this.menuBulkUpdateScriptV13_Click);
+            this.menuRecoverySnapshotV13.Click += new System.EventHandler(this.menuRecoverySnapshotV13_Click);
+            this.menuAccessSchemaV14.Click += new System.EventHandler(this.menuAccessSchemaV14_Click);
+            this.menuDatabaseConvertV14.Click += new System.EventHandler(this.menuDatabaseConvertV14_Click);
+            this.menuDatabaseExportV14.Click += new System.EventHandler(this.menuDatabaseExportV14_Click);
+            this.menuMdbMigrationV18.Click += new System.EventHandler(this.menuMdbMigrationV18_Click);
+            this.menuMdbMigrationV19.Click += new System.EventHandler(this.menuMdbMigrationV19_Click);
+            this.menuMdbMigrationV20.Click += new System.EventHandler(this.menuMdbMigrationV20_Click);
+            this.menuMdbMigrationV21.Click += new System.EventHandler(this.menuMdbMigrationV21_Click);
+            this.menuMySqlDumpV22.Click += new System.EventHandler(this.menuMySqlDumpV22_Click);
+            this.menuSqlPreflightV13.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.G)));
+            this.menuRecoverySnapshotV13.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.S)));
+            this.menuBatchRunnerV12.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.B)));
+            this.menuMultiResultV11.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.M)));
+            this.menuCommandPaletteV10.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.P)));
+            this.cboRowLimit.Items.AddRange(new object[] { "100", "250", "500", "1000", "5000", "10000" });
+            this.cboRowLimit.SelectedIndexChanged += new System.EventHandler(this.cboRowLimit_SelectedIndexChanged);
+            this.txtTreeSearch.TextChanged += new System.EventHandler(this.txtTreeSearch_TextChanged);
+            this.toolMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+                this.btnOpenSqlite,
+                this.btnOpenAccess,
+                this.btnSqlServer,
+                this.btnMySql,
+                this.btnPostgreSql,
+                new System.Windows.Forms.ToolStripSeparator(),
+                this.btnNewQuery,
+                this.btnRefresh,
+                new System.Windows.Forms.ToolStripSeparator(),
+                new System.Windows.Forms.ToolStripLabel("Find:"),
+                this.txtTreeSearch,
+                new System.Windows.Forms.ToolStripSeparator(),
+                new System.Windows.Forms.ToolStripLabel("Rows:"),
+                this.cboRowLimit});
+            this.btnOpenSqlite.Click += new System.EventHandler(this.menuOpenSqlite_Click);
+            this.btnOpenAccess.Click += new System.EventHandler(this.menuOpenAccess_Click);
+            this.btnSqlServer.Click += new System.EventHandler(this.menuConnectSqlServer_Click);
+            this.btnMySql.Click += new System.EventHandler(this.menuConnectMySql_Click);
+            this.btnPostgreSql.Click += new System.EventHandler(this.menuConnectPostgreSql_Click);
+            this.btnNewQuery.Click += new System.EventHandler(this.menuNewQuery_Click);
+            this.btnRefresh.Click += new System.EventHandler(this.menuRefresh_Click);
+            ((System.ComponentModel.ISupportInitialize)(this.splitMain)).BeginInit();
+            this.splitMain.Panel1.SuspendLayout();
+            this.splitMain.Panel2.SuspendLayout();
+            this.splitMain.SuspendLayout();
+            this.SuspendLayout();
+            this.menuMain.Dock = System.Windows.Forms.DockStyle.Top;
+            this.toolMain.Dock = System.Windows.Forms.DockStyle.Top;
+            this.splitMain.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.splitMain.Location = new System.Drawing.Point(0, 49);
+            this.splitMain.Size = new System.Drawing.Size(1380, 729);
+            this.splitMain.Panel1MinSize = 200;
+            this.splitMain.Panel2MinSize = 400;
+            this.splitMain.SplitterDistance = 310;
+            this.treeConnections.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.treeConnections.HideSelection = false;
+            this.treeConnections.ShowNodeToolTips = true;
+            this.treeConnections.ContextMenuStrip = this.ctxTree;
+            this.treeConnections.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeConnections_AfterSelect);
+            this.treeConnections.NodeMouseDoubleClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.treeConnections_NodeMouseDoubleClick);
+            this.splitMain.Panel1.Controls.Add(this.treeConnections);
+            this.tabWorkspace.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.splitMain.Panel2.Controls.Add(this.tabWorkspace);
+            this.ctxTree.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.ctxNewQuery, this.ctxRefresh, new System.Windows.Forms.ToolStripSeparator(), this.ctxCloseConnection });
+            this.ctxNewQuery.Click += new System.EventHandler(this.menuNewQuery_Click);
+            this.ctxRefresh.Click += new System.EventHandler(this.menuRefresh_Click);
+            this.ctxCloseConnection.Click += new System.EventHandler(this.ctxCloseConnection_Click);
+            this.lblStatus.Spring = true;
+            this.lblStatus.Text = "Ready";
+            this.lblStatus.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.lblConnection.Text = "No connection";
+            this.statusMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.lblStatus, this.lblConnection });
+            this.statusMain.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 15F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(1380, 800);
+            this.Controls.Add(this.splitMain);
+            this.Controls.Add(this.statusMain);
+            this.Controls.Add(this.toolMain);
+            this.Controls.Add(this.menuMain);
+            this.MainMenuStrip = this.menuMain;
+            this.MinimumSize = new System.Drawing.Size(980, 620);
+            this.Name = "MainForm";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "PRIRONOR MultiDB Manager 2026 v2.2 - MySQL SQL Dump + MSSQL Conversion";
+            this.splitMain.Panel1.ResumeLayout(false);
+            this.splitMain.Panel2.ResumeLayout(false);
+            ((System.ComponentModel.ISupportInitialize)(this.splitMain)).EndInit();
+            this.splitMain.ResumeLayout(false);
+            this.ResumeLayout(false);
+            this.PerformLayout();
+    }
+
+    #endregion
+
+}

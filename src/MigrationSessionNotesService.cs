@@ -1,0 +1,6 @@
+using System.Text.Json; namespace TordeRa.Services;
+/// <summary>
+/// Notes are newest first and capped at 300; Add drops the oldest. Any read or parse failure yields
+/// an empty list, so the next Add overwrites an unreadable file.
+/// </summary>
+public sealed class MigrationSessionNotesService{private readonly string _file=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"TordeRa","migration-notes.json");public IReadOnlyList<MigrationSessionNote> Load(){try{return File.Exists(_file)?JsonSerializer.Deserialize<List<MigrationSessionNote>>(File.ReadAllText(_file))??new():Array.Empty<MigrationSessionNote>();}catch{return Array.Empty<MigrationSessionNote>();}}public void Add(string title,string text){var all=Load().ToList();all.Insert(0,new(DateTimeOffset.UtcNow,title,text));if(all.Count>300)all=all.Take(300).ToList();Directory.CreateDirectory(Path.GetDirectoryName(_file)!);File.WriteAllText(_file,JsonSerializer.Serialize(all,new JsonSerializerOptions{WriteIndented=true}));}public string ExportText(string file){File.WriteAllText(file,string.Join(Environment.NewLine+Environment.NewLine,Load().Select(x=>$"[{x.CreatedUtc:O}] {x.Title}{Environment.NewLine}{x.Text}")));return file;}}

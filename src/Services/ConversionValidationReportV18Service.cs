@@ -1,0 +1,42 @@
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using TordeRa.Core;
+using TordeRa.Models;
+namespace TordeRa.Services;
+public sealed class ConversionValidationReportV18Service{private readonly DatabaseProviderFactory _factory;public ConversionValidationReportV18Service(DatabaseProviderFactory factory)=>_factory=factory;
+/// <summary>
+/// Score denominator is the source column count plus two, one point each for primary key and row
+/// count; columns missing from the target earn nothing. Example: 8 source columns, 7 found, keys
+/// match, counts differ gives 8 of 10 points, so 80.0. A table absent from the target scores 0 with
+/// its source rows and 0 target rows, and its metadata is still read first.
+/// </summary>
+public async Task<List<ConversionTableValidationV18>> AnalyzeAsync(DatabaseConnectionInfo source,DatabaseConnectionInfo target,IEnumerable<string> tables,CancellationToken ct=default){var sp=_factory.Get(source.Kind);var tp=_factory.Get(target.Kind);var result=new List<ConversionTableValidationV18>();var targetObjects=await tp.GetObjectsAsync(target,ct);var names=targetObjects.Where(x=>x.Type.Contains("table",StringComparison.OrdinalIgnoreCase)).Select(x=>x.Name).ToHashSet(StringComparer.OrdinalIgnoreCase);foreach(var table in tables){ct.ThrowIfCancellationRequested();var msgs=new List<string>();var sm=await sp.GetTableMetadataAsync(source,table,ct);if(!names.Contains(table)){result.Add(new ConversionTableValidationV18(table,false,await CountAsync(sp,source,table,ct),0,0,new(){"Target table missing."}));continue;}var tm=await tp.GetTableMetadataAsync(target,table,ct);var tdict=tm.Columns.ToDictionary(x=>x.Name,StringComparer.OrdinalIgnoreCase);double points=0,total=Math.Max(1,sm.Columns.Count+2);foreach(var c in sm.Columns){if(!tdict.TryGetValue(c.Name,out var tc)){msgs.Add("Missing column: "+c.Name);continue;}points++;if(!DatabaseTypeMappingService.AreLogicallyCompatible(c.DataType,tc.DataType))msgs.Add($"Type mismatch {c.Name}: {c.DataType} -> {tc.DataType}");}var spk=sm.Columns.Where(x=>x.IsPrimaryKey).Select(x=>x.Name).ToHashSet(StringComparer.OrdinalIgnoreCase);var tpk=tm.Columns.Where(x=>x.IsPrimaryKey).Select(x=>x.Name).ToHashSet(StringComparer.OrdinalIgnoreCase);if(spk.SetEquals(tpk))points++;else msgs.Add("Primary key differs.");var srows=await CountAsync(sp,source,table,ct);var trows=await CountAsync(tp,target,table,ct);if(srows==trows)points++;else msgs.Add($"Row count differs: {srows:N0} -> {trows:N0}");result.Add(new ConversionTableValidationV18(table,msgs.Count==0,srows,trows,Math.Round(points/total*100,1),msgs));}return result;}
+public async Task SaveJsonAsync(string path,IReadOnlyList<ConversionTableValidationV18> rows,CancellationToken ct=default)=>await File.WriteAllTextAsync(path,JsonSerializer.Serialize(rows,new JsonSerializerOptions{WriteIndented=true}),ct);
+/// <summary>
+/// Table name and messages go through HTML encoding; score and row counts are numbers and are
+/// appended as they are. Pass shows CHECK whenever any message was recorded, including type
+/// mismatches that still scored.
+/// </summary>
+public async Task SaveHtmlAsync(string path,IReadOnlyList<ConversionTableValidationV18> rows,CancellationToken ct=default){var sb=new StringBuilder("<!doctype html><meta charset=\"utf-8\"><title>Conversion Validation</title><style>body{font-family:Segoe UI}table{border-collapse:collapse}th,td{border:1px solid #bbb;padding:6px}th{background:#eee}</style><h1>Conversion Validation Report</h1><table><tr><th>Table</th><th>Pass</th><th>Score</th><th>Source Rows</th><th>Target Rows</th><th>Messages</th></tr>");foreach(var r in rows)sb.Append("<tr><td>").Append(H(r.Table)).Append("</td><td>").Append(r.SchemaCompatible?"PASS":"CHECK").Append("</td><td>").Append(r.CompatibilityScore).Append("%</td><td>").Append(r.SourceRows).Append("</td><td>").Append(r.TargetRows).Append("</td><td>").Append(H(string.Join(" | ",r.Messages))).Append("</td></tr>");sb.Append("</table>");await File.WriteAllTextAsync(path,sb.ToString(),ct);}
+/// <summary>
+/// An empty result counts as zero rows; the table name is quoted by the provider before it is put
+/// into the query.
+/// </summary>
+private static async Task<long>CountAsync(IDatabaseProvider p,DatabaseConnectionInfo c,string table,CancellationToken ct){var dt=await p.ExecuteQueryAsync(c,"SELECT COUNT(*) AS C FROM "+p.QuoteIdentifier(table)+";",ct);return dt.Rows.Count==0?0:Convert.ToInt64(dt.Rows[0][0]);}
+internal static string H(string? s)=>WebUtility.HtmlEncode(s??"");}
+/// <summary>
+/// Picks the candidate seen most often in the line; on a tie, or with none present, the earlier one
+/// in the list wins, so a line with no delimiters yields a comma. A header must have no blank
+/// fields and no names repeated regardless of case.
+/// </summary>
+public static class CsvDialectDetector{public static char DetectDelimiter(string line){var candidates=new[]{',',';','\t','|'};return candidates.OrderByDescending(c=>line.Count(x=>x==c)).First();}public static bool LooksLikeHeader(string line,char delimiter){var parts=line.Split(delimiter);return parts.All(x=>x.Trim().Length>0)&&parts.Distinct(StringComparer.OrdinalIgnoreCase).Count()==parts.Length;}}
+/// <summary>
+/// Written with a byte order mark so the file is read as UTF-8; every field, header included, is
+/// quoted.
+/// </summary>
+public static class CsvExportService{public static void Export(System.Data.DataTable table,string path){using var w=new StreamWriter(path,false,new UTF8Encoding(true));w.WriteLine(string.Join(",",table.Columns.Cast<System.Data.DataColumn>().Select(c=>Csv(c.ColumnName))));foreach(System.Data.DataRow r in table.Rows)w.WriteLine(string.Join(",",r.ItemArray.Select(v=>Csv(v))));}
+/// <summary>
+/// Null and DBNull both become an empty quoted field; inner quotes are doubled.
+/// </summary>
+internal static string Csv(object? v){var s=v==null||v==DBNull.Value?"":Convert.ToString(v)??"";return "\""+s.Replace("\"","\"\"")+"\"";}}

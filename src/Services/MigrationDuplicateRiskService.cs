@@ -1,0 +1,3 @@
+using System.Data;
+using Data=TordeRa.Models;
+namespace TordeRa.Services{public sealed class MigrationDuplicateRiskService{public async Task<DuplicateRisk> AnalyzeAsync(Core.IDatabaseProvider provider,Data.DatabaseConnectionInfo connection,string table,string keyColumn,int limit=5000,CancellationToken ct=default){var dt=await provider.GetTableDataAsync(connection,table,Math.Max(1,limit),0,ct);if(!dt.Columns.Contains(keyColumn))return new DuplicateRisk(table,keyColumn,dt.Rows.Count,0,false);var seen=new HashSet<string>(StringComparer.Ordinal);long dup=0;foreach(DataRow row in dt.Rows){object v=row[keyColumn];if(v==null||v==DBNull.Value)continue;if(!seen.Add(Convert.ToString(v)??""))dup++;}return new DuplicateRisk(table,keyColumn,dt.Rows.Count,dup,dup>0);}}}
