@@ -1,6 +1,5 @@
 using System.Data;
 using TordeRa.Core;
-using TordeRa.Helpers;
 using TordeRa.Models;
 using TordeRa.Services;
 

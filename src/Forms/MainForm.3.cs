@@ -1,6 +1,4 @@
 using Microsoft.Data.SqlClient;
-using TordeRa.Database;
-using TordeRa.Helpers;
 using MySqlConnector;
 using Npgsql;
 

@@ -2,10 +2,7 @@ using System.ComponentModel;
 using System.Data;
 
 using TordeRa.Core;
-using TordeRa.Database;
-using TordeRa.Localization;
 using TordeRa.Models;
-using TordeRa.Setup;
 
 using System.Windows.Forms;
 

@@ -12,18 +12,18 @@ public sealed class SqlServerDatabaseProvider : IDatabaseProvider
     public string DisplayName => "SQL Server";
     public async Task TestConnectionAsync(DatabaseConnectionInfo c, CancellationToken ct = default)
     {
-        await using SqlConnection db = new(c.ConnectionString);
+        using SqlConnection db = new(c.ConnectionString);
         await db.OpenAsync(ct);
     }
     public async Task<IReadOnlyList<DatabaseObjectInfo>> GetObjectsAsync(DatabaseConnectionInfo c, CancellationToken ct = default)
     {
         List<DatabaseObjectInfo> r = [];
-        await using SqlConnection db = new(c.ConnectionString);
+        using SqlConnection db = new(c.ConnectionString);
         await db.OpenAsync(ct);
         // Column 2 holds the kind label, so the list is grouped by kind, then sorted by name
         // within each kind.
-        await using SqlCommand cmd = new("SELECT name,'table' FROM sys.tables UNION ALL SELECT name,'view' FROM sys.views UNION ALL SELECT name,'trigger' FROM sys.triggers UNION ALL SELECT name,'procedure' FROM sys.procedures ORDER BY 2,1", db);
-        await using SqlDataReader rd = await cmd.ExecuteReaderAsync(ct);
+        using SqlCommand cmd = new("SELECT name,'table' FROM sys.tables UNION ALL SELECT name,'view' FROM sys.views UNION ALL SELECT name,'trigger' FROM sys.triggers UNION ALL SELECT name,'procedure' FROM sys.procedures ORDER BY 2,1", db);
+        using SqlDataReader rd = await cmd.ExecuteReaderAsync(ct);
         while (await rd.ReadAsync(ct)) r.Add(new(rd.GetString(0), rd.GetString(1)));
         return r;
     }
@@ -33,10 +33,10 @@ public sealed class SqlServerDatabaseProvider : IDatabaseProvider
     {
         System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
         DataTable dt = new();
-        await using SqlConnection db = new(c.ConnectionString);
+        using SqlConnection db = new(c.ConnectionString);
         await db.OpenAsync(ct);
-        await using SqlCommand cmd = new(sql, db);
-        await using SqlDataReader rd = await cmd.ExecuteReaderAsync(ct);
+        using SqlCommand cmd = new(sql, db);
+        using SqlDataReader rd = await cmd.ExecuteReaderAsync(ct);
         // A statement with no result columns gives no schema to load, so the table stays empty.
         if (rd.FieldCount > 0) dt.Load(rd);
         // RecordsAffected is -1 for a plain SELECT, which makes the message report returned rows
@@ -49,33 +49,33 @@ public sealed class SqlServerDatabaseProvider : IDatabaseProvider
     public async Task<TableMetadata> GetTableMetadataAsync(DatabaseConnectionInfo c, string t, CancellationToken ct = default)
     {
         TableMetadata m = new();
-        await using SqlConnection db = new(c.ConnectionString);
+        using SqlConnection db = new(c.ConnectionString);
         await db.OpenAsync(ct);
-        await using (SqlCommand cmd = new("SELECT c.name,ty.name,c.is_nullable,CASE WHEN pk.column_id IS NULL THEN 0 ELSE 1 END,c.column_id,OBJECT_DEFINITION(c.default_object_id) FROM sys.columns c JOIN sys.types ty ON c.user_type_id=ty.user_type_id LEFT JOIN (SELECT ic.object_id,ic.column_id FROM sys.indexes i JOIN sys.index_columns ic ON i.object_id=ic.object_id AND i.index_id=ic.index_id WHERE i.is_primary_key=1) pk ON pk.object_id=c.object_id AND pk.column_id=c.column_id WHERE c.object_id=OBJECT_ID(@t) ORDER BY c.column_id", db))
+        using (SqlCommand cmd = new("SELECT c.name,ty.name,c.is_nullable,CASE WHEN pk.column_id IS NULL THEN 0 ELSE 1 END,c.column_id,OBJECT_DEFINITION(c.default_object_id) FROM sys.columns c JOIN sys.types ty ON c.user_type_id=ty.user_type_id LEFT JOIN (SELECT ic.object_id,ic.column_id FROM sys.indexes i JOIN sys.index_columns ic ON i.object_id=ic.object_id AND i.index_id=ic.index_id WHERE i.is_primary_key=1) pk ON pk.object_id=c.object_id AND pk.column_id=c.column_id WHERE c.object_id=OBJECT_ID(@t) ORDER BY c.column_id", db))
         {
             cmd.Parameters.AddWithValue("@t", t);
-            await using SqlDataReader rd = await cmd.ExecuteReaderAsync(ct);
+            using SqlDataReader rd = await cmd.ExecuteReaderAsync(ct);
             while (await rd.ReadAsync(ct)) m.Columns.Add(new(rd.GetString(0), rd.GetString(1), rd.GetBoolean(2), rd.GetInt32(3) == 1, rd.GetInt32(4), rd.IsDBNull(5) ? null : rd.GetString(5)));
         }
         // Indexes with a null name are excluded, which drops heap entries. Key columns are joined
         // in key order, for example "A, B".
-        await using (SqlCommand cmd = new("SELECT i.name,i.is_unique,STRING_AGG(c.name, ', ') WITHIN GROUP (ORDER BY ic.key_ordinal) FROM sys.indexes i JOIN sys.index_columns ic ON i.object_id=ic.object_id AND i.index_id=ic.index_id JOIN sys.columns c ON c.object_id=ic.object_id AND c.column_id=ic.column_id WHERE i.object_id=OBJECT_ID(@t) AND i.name IS NOT NULL GROUP BY i.name,i.is_unique", db))
+        using (SqlCommand cmd = new("SELECT i.name,i.is_unique,STRING_AGG(c.name, ', ') WITHIN GROUP (ORDER BY ic.key_ordinal) FROM sys.indexes i JOIN sys.index_columns ic ON i.object_id=ic.object_id AND i.index_id=ic.index_id JOIN sys.columns c ON c.object_id=ic.object_id AND c.column_id=ic.column_id WHERE i.object_id=OBJECT_ID(@t) AND i.name IS NOT NULL GROUP BY i.name,i.is_unique", db))
         {
             cmd.Parameters.AddWithValue("@t", t);
-            await using SqlDataReader rd = await cmd.ExecuteReaderAsync(ct);
+            using SqlDataReader rd = await cmd.ExecuteReaderAsync(ct);
             while (await rd.ReadAsync(ct)) m.Indexes.Add(new(rd.GetString(0), rd.GetBoolean(1), rd.GetString(2)));
         }
         return m;
     }
     public async Task<SaveChangesResult> ApplyChangesAsync(DatabaseConnectionInfo c, string t, DataTable d, TableMetadata m, CancellationToken ct = default)
     {
-        await using SqlConnection db = new(c.ConnectionString);
+        using SqlConnection db = new(c.ConnectionString);
         // The connection is passed unopened. The "@" prefix is used for parameter names.
         return await ProviderChangeHelper.ApplyAsync(db, t, d, m, QuoteIdentifier, "@", ct);
     }
     public async Task<string> GetCreateScriptAsync(DatabaseConnectionInfo c, string n, string type, CancellationToken ct = default)
     {
-        await using SqlConnection db = new(c.ConnectionString);
+        using SqlConnection db = new(c.ConnectionString);
         await db.OpenAsync(ct);
         // Only procedures, views and triggers have stored definitions. Every other type gets a
         // placeholder query.
@@ -83,7 +83,7 @@ public sealed class SqlServerDatabaseProvider : IDatabaseProvider
         {
             // A null result from OBJECT_DEFINITION, for a missing object or no access, falls back
             // to the comment text.
-            await using SqlCommand cmd = new("SELECT OBJECT_DEFINITION(OBJECT_ID(@n))", db); cmd.Parameters.AddWithValue("@n", n); return Convert.ToString(await cmd.ExecuteScalarAsync(ct)) ?? "-- Definition not available";
+            using SqlCommand cmd = new("SELECT OBJECT_DEFINITION(OBJECT_ID(@n))", db); cmd.Parameters.AddWithValue("@n", n); return Convert.ToString(await cmd.ExecuteScalarAsync(ct)) ?? "-- Definition not available";
         }
         return "-- Table scripting helper\nSELECT * FROM " + QuoteIdentifier(n) + " WHERE 1=0;";
     }

@@ -13,13 +13,13 @@ public sealed class SqliteDatabaseProvider : IDatabaseProvider
 {
     public DatabaseKind Kind => DatabaseKind.SQLite;
     public string DisplayName => "SQLite";
-    public async Task TestConnectionAsync(DatabaseConnectionInfo c, CancellationToken ct = default) { await using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); }
+    public async Task TestConnectionAsync(DatabaseConnectionInfo c, CancellationToken ct = default) { using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); }
     public async Task<IReadOnlyList<DatabaseObjectInfo>> GetObjectsAsync(DatabaseConnectionInfo c, CancellationToken ct = default)
     {
-        var r = new List<DatabaseObjectInfo>(); await using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); await using var cmd = db.CreateCommand();
+        var r = new List<DatabaseObjectInfo>(); using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); using var cmd = db.CreateCommand();
         // Names starting with sqlite_ are SQLite's internal objects and are left out of the object
         // list.
-        cmd.CommandText = "SELECT name,type FROM sqlite_master WHERE type IN ('table','view','trigger','index') AND name NOT LIKE 'sqlite_%' ORDER BY type,name"; await using var rd = await cmd.ExecuteReaderAsync(ct);
+        cmd.CommandText = "SELECT name,type FROM sqlite_master WHERE type IN ('table','view','trigger','index') AND name NOT LIKE 'sqlite_%' ORDER BY type,name"; using var rd = await cmd.ExecuteReaderAsync(ct);
         while (await rd.ReadAsync(ct)) r.Add(new(rd.GetString(0), rd.GetString(1))); return r;
     }
     /// <summary>
@@ -29,31 +29,31 @@ public sealed class SqliteDatabaseProvider : IDatabaseProvider
     public Task<DataTable> GetTableDataAsync(DatabaseConnectionInfo c, string t, int limit = 500, int offset = 0, CancellationToken ct = default) => ExecuteQueryAsync(c, $"SELECT * FROM {QuoteIdentifier(t)} LIMIT {Math.Max(1, limit)} OFFSET {Math.Max(0, offset)};", ct);
     public async Task<QueryExecutionResult> ExecuteAsync(DatabaseConnectionInfo c, string sql, CancellationToken ct = default)
     {
-        var sw = System.Diagnostics.Stopwatch.StartNew(); var table = new DataTable(); await using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); await using var cmd = db.CreateCommand(); cmd.CommandText = sql;
+        var sw = System.Diagnostics.Stopwatch.StartNew(); var table = new DataTable(); using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); using var cmd = db.CreateCommand(); cmd.CommandText = sql;
         // RecordsAffected is -1 for a plain SELECT, so the message counts returned rows then; a
         // statement that changes rows reports its affected count.
-        await using var rd = await cmd.ExecuteReaderAsync(ct); if (rd.FieldCount > 0) table.Load(rd); var affected = rd.RecordsAffected; sw.Stop(); return new() { Table = table, AffectedRows = affected, Elapsed = sw.Elapsed, Message = affected >= 0 ? $"{affected} row(s) affected" : $"{table.Rows.Count} row(s) returned" };
+        using var rd = await cmd.ExecuteReaderAsync(ct); if (rd.FieldCount > 0) table.Load(rd); var affected = rd.RecordsAffected; sw.Stop(); return new() { Table = table, AffectedRows = affected, Elapsed = sw.Elapsed, Message = affected >= 0 ? $"{affected} row(s) affected" : $"{table.Rows.Count} row(s) returned" };
     }
     public async Task<DataTable> ExecuteQueryAsync(DatabaseConnectionInfo c, string sql, CancellationToken ct = default) => (await ExecuteAsync(c, sql, ct)).Table;
     public async Task<TableMetadata> GetTableMetadataAsync(DatabaseConnectionInfo c, string t, CancellationToken ct = default)
     {
-        var m = new TableMetadata(); await using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct);
+        var m = new TableMetadata(); using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct);
         // The notnull flag is inverted to give nullability, and a pk value above zero marks a
         // column in the primary key.
-        await using (var cmd = db.CreateCommand()) { cmd.CommandText = "PRAGMA table_info(" + QuoteIdentifier(t) + ");"; await using var rd = await cmd.ExecuteReaderAsync(ct); while (await rd.ReadAsync(ct)) m.Columns.Add(new(rd.GetString(1), rd.GetString(2), rd.GetInt64(3) == 0, rd.GetInt64(5) > 0, rd.GetInt32(0), rd.IsDBNull(4) ? null : Convert.ToString(rd.GetValue(4)))); }
+        using (var cmd = db.CreateCommand()) { cmd.CommandText = "PRAGMA table_info(" + QuoteIdentifier(t) + ");"; using var rd = await cmd.ExecuteReaderAsync(ct); while (await rd.ReadAsync(ct)) m.Columns.Add(new(rd.GetString(1), rd.GetString(2), rd.GetInt64(3) == 0, rd.GetInt64(5) > 0, rd.GetInt32(0), rd.IsDBNull(4) ? null : Convert.ToString(rd.GetValue(4)))); }
         // A second command runs while the index_list reader is still open, reading each index's
         // columns on the same connection.
-        await using (var cmd = db.CreateCommand()) { cmd.CommandText = "PRAGMA index_list(" + QuoteIdentifier(t) + ");"; await using var rd = await cmd.ExecuteReaderAsync(ct); while (await rd.ReadAsync(ct)) { var n = rd.GetString(1); var u = rd.GetInt64(2) == 1; var cols = new List<string>(); await using var c2 = db.CreateCommand(); c2.CommandText = "PRAGMA index_info(" + QuoteIdentifier(n) + ");"; await using var r2 = await c2.ExecuteReaderAsync(ct); while (await r2.ReadAsync(ct)) cols.Add(r2.GetString(2)); m.Indexes.Add(new(n, u, string.Join(", ", cols))); } }
+        using (var cmd = db.CreateCommand()) { cmd.CommandText = "PRAGMA index_list(" + QuoteIdentifier(t) + ");"; using var rd = await cmd.ExecuteReaderAsync(ct); while (await rd.ReadAsync(ct)) { var n = rd.GetString(1); var u = rd.GetInt64(2) == 1; var cols = new List<string>(); using var c2 = db.CreateCommand(); c2.CommandText = "PRAGMA index_info(" + QuoteIdentifier(n) + ");"; using var r2 = await c2.ExecuteReaderAsync(ct); while (await r2.ReadAsync(ct)) cols.Add(r2.GetString(2)); m.Indexes.Add(new(n, u, string.Join(", ", cols))); } }
         // The foreign-key name is built from the table name and the key id, as in FK_orders_0.
-        await using (var cmd = db.CreateCommand()) { cmd.CommandText = "PRAGMA foreign_key_list(" + QuoteIdentifier(t) + ");"; await using var rd = await cmd.ExecuteReaderAsync(ct); while (await rd.ReadAsync(ct)) m.ForeignKeys.Add(new($"FK_{t}_{rd.GetInt64(0)}", rd.GetString(3), rd.GetString(2), rd.GetString(4))); }
+        using (var cmd = db.CreateCommand()) { cmd.CommandText = "PRAGMA foreign_key_list(" + QuoteIdentifier(t) + ");"; using var rd = await cmd.ExecuteReaderAsync(ct); while (await rd.ReadAsync(ct)) m.ForeignKeys.Add(new($"FK_{t}_{rd.GetInt64(0)}", rd.GetString(3), rd.GetString(2), rd.GetString(4))); }
         return m;
     }
-    public async Task<SaveChangesResult> ApplyChangesAsync(DatabaseConnectionInfo c, string t, DataTable changes, TableMetadata m, CancellationToken ct = default) { await using var db = new SqliteConnection(c.ConnectionString); return await ProviderChangeHelper.ApplyAsync(db, t, changes, m, QuoteIdentifier, "@", ct); }
+    public async Task<SaveChangesResult> ApplyChangesAsync(DatabaseConnectionInfo c, string t, DataTable changes, TableMetadata m, CancellationToken ct = default) { using var db = new SqliteConnection(c.ConnectionString); return await ProviderChangeHelper.ApplyAsync(db, t, changes, m, QuoteIdentifier, "@", ct); }
     /// <summary>
     /// The lookup is by name alone, so the type argument does not narrow it; a null sql value gives
     /// the fallback text.
     /// </summary>
-    public async Task<string> GetCreateScriptAsync(DatabaseConnectionInfo c, string n, string type, CancellationToken ct = default) { await using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); await using var cmd = db.CreateCommand(); cmd.CommandText = "SELECT sql FROM sqlite_master WHERE name=@n LIMIT 1"; cmd.Parameters.AddWithValue("@n", n); return Convert.ToString(await cmd.ExecuteScalarAsync(ct)) ?? "-- Definition not available"; }
+    public async Task<string> GetCreateScriptAsync(DatabaseConnectionInfo c, string n, string type, CancellationToken ct = default) { using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); using var cmd = db.CreateCommand(); cmd.CommandText = "SELECT sql FROM sqlite_master WHERE name=@n LIMIT 1"; cmd.Parameters.AddWithValue("@n", n); return Convert.ToString(await cmd.ExecuteScalarAsync(ct)) ?? "-- Definition not available"; }
     /// <summary>
     /// Embedded double quotes are doubled, so a"b becomes "a""b".
     /// </summary>

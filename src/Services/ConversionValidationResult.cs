@@ -1,5 +1,3 @@
-using TordeRa.Observability;
-using TordeRa.Reporting;
 using Microsoft.Data.SqlClient;
 using Microsoft.Data.Sqlite;
 using MySqlConnector;

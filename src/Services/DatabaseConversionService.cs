@@ -111,10 +111,10 @@ public sealed class DatabaseConversionService
                     progress?.Report(new DatabaseConversionProgress(table, "Verify", tableNo, tables.Count, "Verifying destination row count"));
                     long targetCount = await GetRowCountAsync(targetProvider, target, table, ct);
                     summary.TablesVerified++;
-                    // Operator precedence: this reads as (AppendRows or ClearAndAppend) && counts
+                    // Operator precedence: this reads as (Append or ClearAndAppend) && counts
                     // differ. In the skip and update modes the counts can legitimately differ, so
                     // no mismatch is recorded there.
-                    if (options.ConflictMode is DatabaseConversionConflictMode.AppendRows or DatabaseConversionConflictMode.ClearAndAppend && targetCount != sourceCount)
+                    if (options.ConflictMode is DatabaseConversionConflictMode.Append or DatabaseConversionConflictMode.ClearAndAppend && targetCount != sourceCount)
                     {
                         summary.VerificationMismatches++;
                         summary.Warnings.Add($"{table}: source rows={sourceCount:N0}, target rows={targetCount:N0}.");

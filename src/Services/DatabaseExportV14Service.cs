@@ -126,7 +126,7 @@ public sealed class DatabaseExportV14Service
         var q = provider.QuoteIdentifier(table);
         // rowLimit is placed straight into the SQL. SQL Server and Access use TOP, and every other
         // kind uses LIMIT. A limit of 0 returns no rows.
-        var sql = connection.Kind is DatabaseKind.SqlServer or DatabaseKind.MsAccess ? $"SELECT TOP {rowLimit} * FROM {q};" : $"SELECT * FROM {q} LIMIT {rowLimit};";
+        var sql = connection.Kind is DatabaseKind.SqlServer or DatabaseKind.Access ? $"SELECT TOP {rowLimit} * FROM {q};" : $"SELECT * FROM {q} LIMIT {rowLimit};";
         return await provider.ExecuteQueryAsync(connection, sql, ct);
     }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data.Common;
-using TordeRa.Data;
 using MySqlConnector;
 
 namespace TordeRa.Services
