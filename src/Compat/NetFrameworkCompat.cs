@@ -110,5 +110,19 @@ namespace TordeRa
             ct.ThrowIfCancellationRequested();
             return Task.FromResult(connection.BeginTransaction());
         }
+
+        public static Task CommitAsync(this DbTransaction transaction, CancellationToken ct = default)
+        {
+            ct.ThrowIfCancellationRequested();
+            transaction.Commit();
+            return Task.CompletedTask;
+        }
+
+        public static Task RollbackAsync(this DbTransaction transaction, CancellationToken ct = default)
+        {
+            ct.ThrowIfCancellationRequested();
+            transaction.Rollback();
+            return Task.CompletedTask;
+        }
     }
 }

@@ -231,11 +231,11 @@ public sealed class DatabaseConversionService
         if (options.ConflictMode is DatabaseConversionConflictMode.UpdateExistingByPrimaryKey or DatabaseConversionConflictMode.SkipExistingByPrimaryKey && pk.Length == 0)
             throw new InvalidOperationException($"Table '{table}' has no readable primary key; PK conflict mode cannot be used safely.");
 
-        await using var db = CreateConnection(target);
+        using var db = CreateConnection(target);
         await db.OpenAsync(ct);
         // Every row of a table goes through one transaction on a dedicated connection. Any
         // failure, including cancellation, rolls back all rows of that table.
-        await using var tx = await db.BeginTransactionAsync(ct);
+        using var tx = await db.BeginTransactionAsync(ct);
         try
         {
             long inserted = 0, updated = 0, skipped = 0, processed = 0;
@@ -282,7 +282,7 @@ public sealed class DatabaseConversionService
 
     private static async Task InsertRowAsync(DbConnection db, DbTransaction? tx, DatabaseKind kind, IDatabaseProvider provider, string table, DataRow row, DataColumn[] columns, DatabaseConversionOptions options, CancellationToken ct)
     {
-        await using var cmd = db.CreateCommand();
+        using var cmd = db.CreateCommand();
         cmd.Transaction = tx;
         var placeholders = new List<string>();
         for (int i = 0; i < columns.Length; i++)
@@ -303,7 +303,7 @@ public sealed class DatabaseConversionService
 
     private static async Task<bool> RowExistsAsync(DbConnection db, DbTransaction? tx, DatabaseKind kind, IDatabaseProvider provider, string table, DataRow row, string[] primaryKeys, CancellationToken ct)
     {
-        await using var cmd = db.CreateCommand();
+        using var cmd = db.CreateCommand();
         cmd.Transaction = tx;
         var where = new List<string>();
         for (int i = 0; i < primaryKeys.Length; i++)
@@ -325,7 +325,7 @@ public sealed class DatabaseConversionService
 
     private static async Task UpdateRowAsync(DbConnection db, DbTransaction? tx, DatabaseKind kind, IDatabaseProvider provider, string table, DataRow row, DataColumn[] columns, string[] primaryKeys, DatabaseConversionOptions options, CancellationToken ct)
     {
-        await using var cmd = db.CreateCommand();
+        using var cmd = db.CreateCommand();
         cmd.Transaction = tx;
         var keySet = new HashSet<string>(primaryKeys, StringComparer.OrdinalIgnoreCase);
         var set = new List<string>();

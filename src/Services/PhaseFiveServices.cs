@@ -8,13 +8,6 @@ using TordeRa.Models;
 
 namespace TordeRa.Services;
 
-/// <summary>
-/// Serialized as-is to the checkpoint file, so renaming a property breaks loading of older files.
-/// </summary>
-public sealed record MigrationCheckpoint(DateTimeOffset SavedAt, IReadOnlyList<string> CompletedTables, IReadOnlyList<string> PendingTables, string? Notes);
-public sealed record MigrationResumeAnalysis(int CompletedCount, int PendingCount, int MissingCount, int NewCount, IReadOnlyList<string> ResumeTables, IReadOnlyList<string> Warnings);
-public sealed record ColumnMappingAudit(string Table, int SourceColumns, int TargetColumns, int ExactMatches, int MissingInTarget, int ExtraInTarget, IReadOnlyList<string> Warnings);
-
 public sealed class MigrationCheckpointService
 {
     public async Task<string> SaveAsync(IEnumerable<string> completed, IEnumerable<string> pending, string? notes, string file, CancellationToken ct = default)
