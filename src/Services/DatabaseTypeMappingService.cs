@@ -48,7 +48,7 @@ public static class DatabaseTypeMappingService
         if (normalized.Contains("date") || normalized.Contains("time")) return "date";
         if (normalized.Contains("decimal") || normalized.Contains("numeric") || normalized.Contains("money") || normalized.Contains("currency")) return "decimal";
         if (normalized.Contains("double") || normalized.Contains("float") || normalized.Contains("real") || normalized.Contains("single")) return "real";
-        if (normalized.Contains("int") || normalized.Contains("long") || normalized.Contains("short") || normalized.Contains("byte")) return "int";
+        if ((normalized.Contains("int") || normalized.Contains("long") || normalized.Contains("short") || normalized.Contains("byte")) && !normalized.Contains("text")) return "int";
         // Only the bare name "text" is long text; "varchar" and similar fall to plain "text".
         if (normalized.Contains("memo") || normalized.Contains("longtext") || normalized.Contains("ntext") || normalized == "text") return "longtext";
         return "text";
