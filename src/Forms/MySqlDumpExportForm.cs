@@ -4,7 +4,7 @@ using TordeRa.Services;
 
 namespace TordeRa.Forms;
 
-public class MySqlDumpExportForm : Form
+public partial class MySqlDumpExportForm : Form
 {
     private readonly IDatabaseProvider _provider;
     private readonly DatabaseConnectionInfo _connection;
@@ -162,7 +162,7 @@ public class MySqlDumpExportForm : Form
         if (dlg.ShowDialog(this) != DialogResult.OK) return;
         try
         {
-            var result = await new MySqlDumpPostProcessorService().SplitAsync(txtOutput.Text, dlg.SelectedPath);
+            var result = await new MySqlDumpPostProcessorService().SplitAsync(txtOutput.Text, dlg.SelectedPath, 100L * 1024 * 1024, false);
             txtLog.AppendText($"Split complete: {result.Files.Count} part(s). Manifest: {result.ManifestFile}{Environment.NewLine}");
         }
         catch (Exception ex) { MessageBox.Show(this, ex.Message, "Split MySQL Dump"); }

@@ -85,7 +85,7 @@ public sealed class MySqlDumpPartVerifierService
         // A missing part is recorded with Exists and Match both false, zero length and an empty
         // actual hash, and the loop goes on to the next part. Hashes compare case-insensitively
         // because ToHexString gives uppercase while a manifest may hold lowercase hex.
-        foreach(var p in doc.RootElement.GetProperty("parts").EnumerateArray()){ct.ThrowIfCancellationRequested();var name=p.GetProperty("file").GetString()??"";var expected=p.GetProperty("sha256").GetString()??"";var path=Path.Combine(baseDir,name);if(!File.Exists(path)){list.Add(new(name,false,false,0,expected,""));continue;}await using var fs=File.OpenRead(path);using var sha=SHA256.Create();string actual=Convert.ToHexString(await sha.ComputeHashAsync(fs,ct));list.Add(new(name,true,string.Equals(expected,actual,StringComparison.OrdinalIgnoreCase),new FileInfo(path).Length,expected,actual));}
+        foreach(var p in doc.RootElement.GetProperty("parts").EnumerateArray()){ct.ThrowIfCancellationRequested();var name=p.GetProperty("file").GetString()??"";var expected=p.GetProperty("sha256").GetString()??"";var path=Path.Combine(baseDir,name);if(!File.Exists(path)){list.Add(new(name,false,false,0,expected,""));continue;}using var fs=File.OpenRead(path);using var sha=SHA256.Create();string actual=Convert.ToHexString(await sha.ComputeHashAsync(fs,ct));list.Add(new(name,true,string.Equals(expected,actual,StringComparison.OrdinalIgnoreCase),new FileInfo(path).Length,expected,actual));}
         return list;
     }
 }

@@ -33,10 +33,10 @@ public sealed class MySqlDumpExportService
         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         // FileMode.Create truncates an existing dump. FileShare.Read lets other readers open the
         // file while it is written.
-        await using var stream = new FileStream(outputFile, FileMode.Create, FileAccess.Write, FileShare.Read, 1 << 16, true);
+        using var stream = new FileStream(outputFile, FileMode.Create, FileAccess.Write, FileShare.Read, 1 << 16, true);
         // UTF-8 is written without a BOM, so the first bytes of the file are the header comment
         // and not a marker.
-        await using var writer = new StreamWriter(stream, new UTF8Encoding(false));
+        using var writer = new StreamWriter(stream, new UTF8Encoding(false));
 
         await writer.WriteLineAsync("-- PRIRONOR MultiDB Manager 2026 v2.3 - MySQL compatible dump");
         if (options.IncludeHeaderMetadata)
@@ -294,7 +294,7 @@ public sealed class MySqlDumpExportService
         // Binary values over the limit are cut to their first MaxBlobBytes bytes, for example 10
         // bytes with a limit of 4 keeps bytes 0 through 3.
         if (value is byte[] b && options.MaxBlobBytes > 0 && b.Length > options.MaxBlobBytes)
-            return b[..options.MaxBlobBytes];
+            return b.Take(options.MaxBlobBytes).ToArray();
         return value;
     }
 

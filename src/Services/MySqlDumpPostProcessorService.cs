@@ -15,7 +15,7 @@ public sealed class MySqlDumpPostProcessorService
         bool fkOff = false, fkOn = false;
         int start = 0, commit = 0;
         using var sha = SHA256.Create();
-        await using var shaStream = File.OpenRead(file);
+        using var shaStream = File.OpenRead(file);
         var hash = Convert.ToHexString(await sha.ComputeHashAsync(shaStream, ct));
         // Rewinds the stream that was just hashed so the line scan reuses the same handle; the
         // reader is created with leaveOpen so it does not close it.
@@ -98,11 +98,11 @@ public sealed class MySqlDumpPostProcessorService
     public async Task<string> GZipAsync(string inputFile, CancellationToken ct = default)
     {
         var outputFile = inputFile + ".gz";
-        await using var input = new FileStream(inputFile, FileMode.Open, FileAccess.Read, FileShare.Read, 65536, true);
-        await using var output = new FileStream(outputFile, FileMode.Create, FileAccess.Write, FileShare.None, 65536, true);
+        using var input = new FileStream(inputFile, FileMode.Open, FileAccess.Read, FileShare.Read, 65536, true);
+        using var output = new FileStream(outputFile, FileMode.Create, FileAccess.Write, FileShare.None, 65536, true);
         // Declared last so it is disposed first, writing the gzip trailer before the file stream
         // closes.
-        await using var gzip = new GZipStream(output, CompressionLevel.Optimal);
+        using var gzip = new GZipStream(output, CompressionLevel.Optimal);
         await input.CopyToAsync(gzip, 65536, ct);
         return outputFile;
     }

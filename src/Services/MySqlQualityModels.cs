@@ -32,3 +32,27 @@ public sealed record DumpPartVerification(
     long Bytes,
     string ExpectedSha256,
     string ActualSha256);
+
+public sealed record DumpCleanupPlan(int Files, long Bytes, IReadOnlyList<DumpRetentionCandidate> Candidates);
+
+/// <summary>
+/// Lines is the number of lines read; each finding names its 1-based line, its rule and the
+/// trimmed line text.
+/// </summary>
+public sealed record SqlDumpDangerScanResult(long Lines, IReadOnlyList<SqlDumpDangerFinding> Findings);
+
+public sealed record SqlDumpDangerFinding(long Line, string Rule, string Text);
+
+/// <summary>
+/// Each bag maps a charset or collation name to the number of lines naming it.
+/// </summary>
+public sealed record MySqlDumpCharsetScanResult(IReadOnlyDictionary<string, long> Charsets, IReadOnlyDictionary<string, long> Collations, long SetNamesLines);
+
+public sealed record MySqlDumpCatalogItem(string File, long Bytes, DateTime Modified, string Sha256);
+
+public sealed record MySqlCompatibilityIssue(string Severity, string ObjectName, string Message);
+
+/// <summary>
+/// Score runs from 0 to 100; each issue takes points off by its severity.
+/// </summary>
+public sealed record MySqlCompatibilityReport(string Table, int Score, IReadOnlyList<MySqlCompatibilityIssue> Issues);
