@@ -182,7 +182,8 @@ public sealed class MySqlDumpExportService
         foreach (var column in metadata.Columns.OrderBy(x => x.Ordinal))
         {
             var type = DatabaseTypeMappingService.MapPreservingShape(column.DataType, DatabaseKind.MySql, column.IsPrimaryKey);
-            var nullSql = column.IsNullable ? " NULL" : " NOT NULL";
+            // MySQL refuses a primary key column declared NULL; SQLite reports INTEGER PRIMARY KEY as nullable.
+            var nullSql = column.IsNullable && !column.IsPrimaryKey ? " NULL" : " NOT NULL";
             var def = NormalizeDefault(column.DefaultValue, type);
             columns.Add($"  {Q(column.Name)} {type}{nullSql}{def}");
         }

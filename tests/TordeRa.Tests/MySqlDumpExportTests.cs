@@ -1,0 +1,173 @@
+using System.Data;
+using System.IO.Compression;
+using MySqlConnector;
+using TordeRa.Core;
+using TordeRa.Models;
+using TordeRa.Services;
+
+namespace TordeRa.Tests;
+
+public class MySqlDumpExportTests
+{
+    static readonly DatabaseProviderFactory Factory = new();
+
+    static async Task<DatabaseConnectionInfo> Sqlite(params string[] sql)
+    {
+        var c = TestDatabases.Sqlite();
+        foreach (var s in sql) await Factory.Get(c.Kind).ExecuteAsync(c, s);
+        return c;
+    }
+
+    // As the dump window calls it: the checked tables, a file, the options and a progress reporter.
+    static async Task<string> Export(DatabaseConnectionInfo c, MySqlDumpOptions options, params string[] tables)
+    {
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sql");
+        await new MySqlDumpExportService().ExportAsync(Factory.Get(c.Kind), c, tables, file, options, new Progress<string>(_ => { }));
+        return file;
+    }
+
+    static void Load(DatabaseConnectionInfo target, string file)
+    {
+        using var db = new MySqlConnection(new MySqlConnectionStringBuilder(target.ConnectionString) { AllowUserVariables = true }.ConnectionString);
+        db.Open();
+        using var cmd = new MySqlCommand(File.ReadAllText(file), db);
+        cmd.ExecuteNonQuery();
+    }
+
+    static async Task<string[]> Rows(DatabaseConnectionInfo c, string sql)
+        => (await Factory.Get(c.Kind).ExecuteQueryAsync(c, sql)).Rows.Cast<DataRow>()
+            .Select(r => string.Join("|", r.ItemArray.Select(v => v is byte[] b ? BitConverter.ToString(b) : v is DBNull ? "NULL" : Convert.ToString(v)))).ToArray();
+
+    [Fact]
+    public async Task SqliteDumpLoadsIntoMariaDb()
+    {
+        var source = await Sqlite(
+            "CREATE TABLE parent(id INTEGER PRIMARY KEY, name TEXT, code VARCHAR(20))",
+            "CREATE INDEX ix_parent_code ON parent(code)",
+            "CREATE TABLE child(id INTEGER PRIMARY KEY, parent_id INTEGER REFERENCES parent(id), data BLOB, note TEXT)",
+            "INSERT INTO parent VALUES (1, 'O''Brien \\ back', 'a'), (2, NULL, 'b'), (3, 'Grüße ☃ 😀 é', NULL)",
+            "INSERT INTO child VALUES (10, 1, X'00FF275C0A', 'line1' || char(10) || 'line2'), (11, 3, NULL, '')");
+        var file = await Export(source, new MySqlDumpOptions(), "parent", "child");
+        Assert.Contains("  `id` BIGINT NOT NULL,", File.ReadAllLines(file));
+        var target = TestDatabases.MySql();
+        Load(target, file);
+        foreach (var table in new[] { "parent", "child" })
+            Assert.Equal(await Rows(source, $"SELECT * FROM {table} ORDER BY id"), await Rows(target, $"SELECT * FROM {table} ORDER BY id"));
+        Assert.Contains(await Rows(target, "SELECT CONSTRAINT_NAME FROM information_schema.REFERENTIAL_CONSTRAINTS WHERE CONSTRAINT_SCHEMA = DATABASE()"), x => x == "FK_child_0");
+    }
+
+    [Fact]
+    public async Task CompatibilityFlagsWhatMariaDbRefuses()
+    {
+        var source = await Sqlite("CREATE TABLE k(code TEXT PRIMARY KEY, n VARCHAR(8000))", "CREATE TABLE ok(id INTEGER PRIMARY KEY, name VARCHAR(20))");
+        var analyzer = new MySqlCompatibilityAnalyzerService();
+        var k = analyzer.Analyze("k", await Factory.Get(source.Kind).GetTableMetadataAsync(source, "k"));
+        Assert.Equal(new[] { "Error k.code", "Warning k.n" }, k.Issues.Select(x => x.Severity + " " + x.ObjectName));
+        Assert.Equal(65, k.Score);
+        Assert.Equal(100, analyzer.Analyze("ok", await Factory.Get(source.Kind).GetTableMetadataAsync(source, "ok")).Score);
+        var file = await Export(source, new MySqlDumpOptions(), "k");
+        Assert.Throws<MySqlException>(() => Load(TestDatabases.MySql(), file));
+    }
+
+    [Theory]
+    [InlineData(MySqlDumpInsertMode.Insert, null)]
+    [InlineData(MySqlDumpInsertMode.InsertIgnore, "1|old,2|two")]
+    [InlineData(MySqlDumpInsertMode.Replace, "1|new,2|two")]
+    [InlineData(MySqlDumpInsertMode.Upsert, "1|new,2|two")]
+    public async Task InsertModesMeetAnExistingRow(MySqlDumpInsertMode mode, string? expected)
+    {
+        var source = await Sqlite("CREATE TABLE t(id INTEGER PRIMARY KEY, name VARCHAR(20))", "INSERT INTO t VALUES (1, 'new'), (2, 'two')");
+        var file = await Export(source, new MySqlDumpOptions { IncludeDropTable = false, AddIfNotExistsToCreateTable = true, InsertMode = mode }, "t");
+        var target = TestDatabases.MySql();
+        await Factory.Get(target.Kind).ExecuteAsync(target, "CREATE TABLE t(id BIGINT PRIMARY KEY, name VARCHAR(20)); INSERT INTO t VALUES (1, 'old')");
+        if (expected is null) { Assert.Contains("Duplicate", Assert.Throws<MySqlException>(() => Load(target, file)).Message); return; }
+        Load(target, file);
+        Assert.Equal(expected, string.Join(",", await Rows(target, "SELECT id, name FROM t ORDER BY id")));
+    }
+
+    [Theory]
+    [InlineData(2, 0, 3, 5)]
+    [InlineData(0, 0, 5, 5)]
+    [InlineData(9999, 0, 1, 5)]
+    [InlineData(2, 3, 2, 3)]
+    public async Task BatchSizeAndRowLimitShapeTheInserts(int batch, int maxRows, int statements, int rows)
+    {
+        var source = await Sqlite("CREATE TABLE t(id INTEGER PRIMARY KEY)", "INSERT INTO t VALUES (1), (2), (3), (4), (5)");
+        var lines = File.ReadAllLines(await Export(source, new MySqlDumpOptions { InsertBatchRows = batch, MaxRowsPerTable = maxRows }, "t"));
+        Assert.Equal(statements, lines.Count(x => x.StartsWith("INSERT INTO `t`")));
+        Assert.Equal(rows, lines.Count(x => x.StartsWith("  (")));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task SplitPartsRejoinAndVerify(bool gzip)
+    {
+        var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        var file = Path.Combine(dir, "dump.sql");
+        var original = Enumerable.Range(0, 2600).Select(i => $"INSERT INTO t VALUES ({i}, '{new string('x', 1000)}');").ToArray();
+        File.WriteAllLines(file, original);
+        var service = new MySqlDumpPostProcessorService();
+        await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => service.SplitAsync(file, dir, 1_048_575, gzip));
+
+        var result = await service.SplitAsync(file, Path.Combine(dir, "parts"), 1_048_576, gzip);
+        Assert.Equal(3, result.Files.Count);
+        var parts = result.Files.Select(f =>
+        {
+            using var input = gzip ? (Stream)new GZipStream(File.OpenRead(f), CompressionMode.Decompress) : File.OpenRead(f);
+            using var reader = new StreamReader(input);
+            return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        }).ToArray();
+        Assert.All(parts, p => Assert.StartsWith("-- MT MultiDB Manager split part", p[0]));
+        Assert.All(parts, p => Assert.True(p.Skip(1).Sum(l => l.Length + 1) <= 1_048_576));
+        Assert.Equal(original, parts.SelectMany(p => p.Skip(1)));
+
+        var verifier = new MySqlDumpPartVerifierService();
+        Assert.All(await verifier.VerifyManifestAsync(result.ManifestFile), x => Assert.True(x.Exists && x.HashMatches));
+        File.AppendAllText(result.Files[1], "x");
+        Assert.Equal(new[] { true, false, true }, (await verifier.VerifyManifestAsync(result.ManifestFile)).Select(x => x.HashMatches));
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task DangerAndCharsetScansFindOnlyWhatTheDumpHolds(bool present)
+    {
+        var source = await Sqlite("CREATE TABLE a(id INTEGER PRIMARY KEY)", "CREATE TABLE b(id INTEGER PRIMARY KEY)");
+        var file = await Export(source, new MySqlDumpOptions { IncludeDropTable = present, UseUtf8Mb4 = present }, "a", "b");
+        var danger = await new MySqlDumpDangerScanService().ScanAsync(file);
+        Assert.Equal(present ? new[] { "DROP_TABLE", "DROP_TABLE" } : new string[0], danger.Findings.Select(x => x.Rule));
+        Assert.Equal(File.ReadAllLines(file).Length, danger.Lines);
+        var charset = await new MySqlDumpCharsetScanService().ScanAsync(file);
+        Assert.Equal(present ? 1 : 0, charset.SetNamesLines);
+        Assert.Equal(present ? "utf8mb4=3" : "", string.Join(",", charset.Charsets.Select(x => $"{x.Key}={x.Value}")));
+        Assert.Equal(present ? "utf8mb4_unicode_ci=2" : "", string.Join(",", charset.Collations.Select(x => $"{x.Key}={x.Value}")));
+    }
+
+    [Fact]
+    public async Task AuditHtmlSummarisesTheDump()
+    {
+        var source = await Sqlite("CREATE TABLE [a<b>](id INTEGER PRIMARY KEY)", "INSERT INTO [a<b>] VALUES (1)");
+        var file = await Export(source, new MySqlDumpOptions(), "a<b>");
+        var html = File.ReadAllText(await new MySqlDumpAuditReportService().CreateHtmlAsync(file, file + ".audit.html"));
+        Assert.Contains("<th>Valid</th><td>True</td>", html);
+        Assert.Contains("<th>INSERT / REPLACE</th><td>1</td>", html);
+        Assert.Contains("<td>DROP_TABLE</td><td><code>DROP TABLE IF EXISTS `a&lt;b&gt;`;</code>", html);
+        Assert.Contains("utf8mb4 (2)", html);
+    }
+
+    [Theory]
+    [InlineData("  DROP DATABASE shop;", "DROP_DATABASE")]
+    [InlineData("truncate table t;", "TRUNCATE")]
+    [InlineData("DELETE FROM t;", "DELETE_WITHOUT_WHERE")]
+    [InlineData("DELETE FROM t WHERE id = 1;", null)]
+    [InlineData("-- DROP TABLE t;", null)]
+    public async Task DangerScanRules(string line, string? rule)
+    {
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sql");
+        File.WriteAllLines(file, new[] { "SELECT 1;", line });
+        var result = await new MySqlDumpDangerScanService().ScanAsync(file);
+        Assert.Equal(rule is null ? new string[0] : new[] { "2:" + rule }, result.Findings.Select(x => $"{x.Line}:{x.Rule}"));
+    }
+}
