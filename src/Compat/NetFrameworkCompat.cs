@@ -83,6 +83,11 @@ namespace TordeRa
             return ((options & StringSplitOptions.RemoveEmptyEntries) != 0 ? trimmed.Where(x => x.Length > 0) : trimmed).ToArray();
         }
 
+        /// <summary>
+        /// net48's MatchCollection is not IEnumerable&lt;Match&gt;, so LINQ's Select does not reach it.
+        /// </summary>
+        public static IEnumerable<TResult> Select<TResult>(this System.Text.RegularExpressions.MatchCollection matches, Func<System.Text.RegularExpressions.Match, TResult> selector) => matches.Cast<System.Text.RegularExpressions.Match>().Select(selector);
+
         public static string Replace(this string text, string oldValue, string? newValue, StringComparison comparison)
         {
             if (string.IsNullOrEmpty(oldValue)) throw new ArgumentException("String cannot be empty.", nameof(oldValue));
