@@ -23,7 +23,7 @@ public sealed class MdbPortableExportV20Service
                 var dt=await p.GetTableDataAsync(c,table,Math.Max(1,rowLimit),0,ct);
                 var dataFile=Safe(table)+".ndjson";
                 // UTF-8 without a byte-order mark, so each line parses as JSON on its own.
-                await using var w=new StreamWriter(Path.Combine(temp,dataFile),false,new UTF8Encoding(false));
+                using var w=new StreamWriter(Path.Combine(temp,dataFile),false,new UTF8Encoding(false));
                 foreach(System.Data.DataRow row in dt.Rows)
                 {
                     ct.ThrowIfCancellationRequested();

@@ -54,7 +54,7 @@ public static class ConnectionPresetV13Service{private static string PathFile=>P
 /// <summary>
 /// A missing or corrupt profiles file yields an empty list; Save overwrites the whole file.
 /// </summary>
-public sealed class ConnectionProfileService{private readonly string _path=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"TordeRa","profiles.json");public List<ConnectionProfile> Load(){try{if(!File.Exists(_path))return new();return System.Text.Json.JsonSerializer.Deserialize<List<ConnectionProfile>>(File.ReadAllText(_path))??new();}catch{return new();}}public void Save(IEnumerable<ConnectionProfile> profiles){Directory.CreateDirectory(Path.GetDirectoryName(_path)!);File.WriteAllText(_path,System.Text.Json.JsonSerializer.Serialize(profiles,new System.Text.Json.JsonSerializerOptions{WriteIndented=true}));}}
+public sealed class ConnectionProfileService{private readonly string _path=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"TordeRa","profiles.json");public List<ConnectionPresetV13> Load(){try{if(!File.Exists(_path))return new();return System.Text.Json.JsonSerializer.Deserialize<List<ConnectionPresetV13>>(File.ReadAllText(_path))??new();}catch{return new();}}public void Save(IEnumerable<ConnectionPresetV13> profiles){Directory.CreateDirectory(Path.GetDirectoryName(_path)!);File.WriteAllText(_path,System.Text.Json.JsonSerializer.Serialize(profiles,new System.Text.Json.JsonSerializerOptions{WriteIndented=true}));}}
 /// <summary>
 /// Matches Password or Pwd in any case and replaces the value up to the next semicolon, which also
 /// drops any spaces around the equals sign.
