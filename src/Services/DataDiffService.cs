@@ -31,7 +31,7 @@ public static class DataDiffService
                 {
                     if (!right.Columns.Contains(col.ColumnName)) continue;
                     var lv = Convert.ToString(l[key][col]);
-                    var rv = Convert.ToString(r[key][col]);
+                    var rv = Convert.ToString(r[key][col.ColumnName]);
                     if (!string.Equals(lv, rv, StringComparison.Ordinal)) changes.Add($"{col.ColumnName}: {lv} -> {rv}");
                 }
                 if (changes.Count > 0) result.Rows.Add("Changed", key, string.Join(" | ", changes));

@@ -64,6 +64,20 @@ public class ToolWindowTests
         Assert.Equal(("The file is empty.", "File not found."), (r[6].Message, r[7].Message));
     }
 
+    [Fact]
+    public async Task BatchExportWritesOneFilePerTable()
+    {
+        var (p, c) = await Shop();
+        var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Assert.Equal(2, await BatchExportService.ExportTablesAsync(p, c, new List<string> { "customers", "orders" }, dir, false, 2, default));
+        Assert.Equal(3, File.ReadAllLines(Path.Combine(dir, "customers.csv")).Length);
+        Assert.Equal(1, await BatchExportService.ExportTablesAsync(p, c, new List<string> { "orders" }, dir, true, 10, default));
+        Assert.Contains("\"CustomerId\"", File.ReadAllText(Path.Combine(dir, "orders.json")));
+        using var cts = new CancellationTokenSource(); cts.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => BatchExportService.ExportTablesAsync(p, c, new List<string> { "log" }, dir, false, 10, cts.Token));
+        Assert.False(File.Exists(Path.Combine(dir, "log.csv")));
+    }
+
     [Theory]
     [InlineData("SELECT id FROM t WHERE id = 1", "OK: No common issue found.")]
     [InlineData("", "INFO: No SQL statement to analyze.")]
@@ -239,5 +253,55 @@ public class ToolWindowTests
         Assert.Equal(new[] { "@id", ":name", ":idx" }, SqlParameterService.Detect(sql));
         var filled = SqlParameterService.ApplyLiteralPreview(sql, new Dictionary<string, string> { ["@id"] = "7", [":name"] = "O'Neil", [":idx"] = "null" });
         Assert.Equal("SELECT @@ROWCOUNT, * FROM t WHERE id = 7 AND ID2 = 7 AND n = 'O''Neil' AND k = NULL", filled);
+    }
+
+    [Fact]
+    public async Task ColumnProfilerProfilesSampledRows()
+    {
+        var (p, c) = await Shop();
+        var city = (await ColumnProfilerService.ProfileAsync(p, c, "customers", 5000)).Single(x => x.Column == "city");
+        Assert.Equal((5, 3, 2, "Oslo", "oslo", 4.0), (city.Rows, city.Nulls, city.Distinct, city.Min, city.Max, city.AverageTextLength));
+        Assert.Equal(2, (await ColumnProfilerService.ProfileAsync(p, c, "customers", 2))[0].Rows);
+    }
+
+    [Fact]
+    public async Task DataCompareListsDifferencesByKeyAndExportsThem()
+    {
+        var (p, c) = await Shop();
+        var left = await p.GetTableDataAsync(c, "customers");
+        var right = left.Copy(); right.Rows[0]["name"] = "Anna"; right.Rows.RemoveAt(4); right.Rows.Add(6, "Eve", "Rome");
+        var diff = DataDiffService.Compare(left, right, "id");
+        Assert.Equal(new[] { "Changed:1:name: Ann -> Anna", "Only Left:5:", "Only Right:6:" }, diff.Rows.Cast<DataRow>().Select(r => $"{r[0]}:{r[1]}:{r[2]}"));
+        var csv = Path.GetTempFileName(); CsvExportService.Export(diff, csv);
+        Assert.Equal(new[] { "\"Status\",\"Key\",\"Details\"", "\"Changed\",\"1\",\"name: Ann -> Anna\"" }, File.ReadLines(csv).Take(2));
+        Assert.Throws<ArgumentException>(() => DataDiffService.Compare(left, right, "nope"));
+    }
+
+    [Fact]
+    public async Task SchemaCompareListsObjectsOfBothSides()
+    {
+        var (_, left) = await Shop();
+        var right = TestDatabases.Sqlite();
+        await Factory.Get(right.Kind).ExecuteAsync(right, "CREATE TABLE ORDERS(id INT)");
+        await Factory.Get(right.Kind).ExecuteAsync(right, "CREATE TABLE extra(id INT)");
+        var t = await SchemaCompareService.CompareAsync(Factory, left, right);
+        Assert.Equal(new[] { "Only Left:ix_orders_date", "Only Left:customers", "Only Right:extra", "Only Left:log", "Both:orders" }, t.Rows.Cast<DataRow>().Select(r => $"{r["Status"]}:{r["Object"]}"));
+    }
+
+    [Fact]
+    public void ConnectionPresetSavesLoadsAndReopens()
+    {
+        var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TordeRa", "connection-presets-v13.json");
+        var before = File.Exists(path) ? File.ReadAllText(path) : null;
+        try
+        {
+            var preset = ConnectionPresetV13Service.FromConnection(new DatabaseConnectionInfo { Name = "db", Kind = DatabaseKind.MySql, ConnectionString = "Server=x", ReadOnly = true }, "") with { Name = "Prod" };
+            ConnectionPresetV13Service.Save(new[] { preset });
+            var back = Assert.Single(ConnectionPresetV13Service.Load());
+            Assert.Equal(preset, back);
+            var c = ConnectionPresetV13Service.ToConnection(back);
+            Assert.Equal(("Prod", DatabaseKind.MySql, "Server=x", true), (c.Name, c.Kind, c.ConnectionString, c.ReadOnly));
+        }
+        finally { if (before != null) File.WriteAllText(path, before); else File.Delete(path); }
     }
 }
