@@ -69,11 +69,11 @@ namespace TordeRa.Forms
             var runButton = new ToolStripButton("Run F5");
             var runSelectionButton = new ToolStripButton("Run Selection Ctrl+Enter");
             var cancelButton = new ToolStripButton("Cancel");
-            var formatButton = new ToolStripButton("Clear");
+            var formatButton = new ToolStripButton("Format");
             var historyButton = new ToolStripDropDownButton("History");
             var saveButton = new ToolStripButton("Save SQL");
             var openButton = new ToolStripButton("Open SQL");
-            var clearButton = new ToolStripButton("Format");
+            var clearButton = new ToolStripButton("Clear");
             var explainButton = new ToolStripButton("Explain");
             toolbar.Items.AddRange(new ToolStripItem[] { runButton, runSelectionButton, cancelButton, new ToolStripSeparator(), saveButton, openButton, formatButton, historyButton, clearButton, explainButton, new ToolStripSeparator(), new ToolStripLabel(connection.Name) });
 
@@ -91,8 +91,8 @@ namespace TordeRa.Forms
             runSelectionButton.Click += async (_, _) => await RunQueryAsync(connection, editor, resultGrid, infoLabel, true);
             cancelButton.Click += (_, _) => { _queryCts?.Cancel(); SetStatus("Cancelling query..."); };
             clearButton.Click += (_, _) => editor.Clear();
-            explainButton.Click += async (_, _) => { var prefix = connection.Kind == DatabaseKind.Access ? "SELECT * FROM (" + editor.Text.TrimEnd(';') + ") AS q" : "EXPLAIN " + editor.Text; editor.Text = connection.Kind == DatabaseKind.Access ? prefix : editor.Text.TrimEnd(';') + ";"; await RunQueryAsync(connection, editor, resultGrid, infoLabel, false); };
-            formatButton.Click += (_, _) => editor.Text = SqlFormatter.Format(editor.Text);
+            explainButton.Click += async (_, _) => { var prefix = connection.Kind == DatabaseKind.Access ? "SELECT * FROM (" + editor.Text.TrimEnd(';') + ") AS q" : SqlTextService.BuildExplain(connection.Kind, editor.Text); editor.Text = prefix; await RunQueryAsync(connection, editor, resultGrid, infoLabel, false); };
+            formatButton.Click += (_, _) => editor.Text = SqlTextService.FormatBasic(editor.Text);
             saveButton.Click += (_, _) => SaveSql(editor.Text);
             openButton.Click += (_, _) => OpenSql(editor);
             historyButton.DropDownOpening += (_, _) => PopulateHistory(historyButton, editor);
@@ -231,7 +231,7 @@ namespace TordeRa.Forms
 
         private static void SaveSql(string text)
         {
-            using var dlg = new SaveFileDialog { Filter = "SQL files (*.sql)|*.sql|Text files (*.txt)|*.txt" };
+            using var dlg = new SaveFileDialog { Filter = "SQL files (*.sql)|*.sql|Text files (*.txt)|*.txt|All files (*.*)|*.*", FileName = "query.sql" };
             if (dlg.ShowDialog() == DialogResult.OK) File.WriteAllText(dlg.FileName, text);
         }
 

@@ -392,7 +392,7 @@ public partial class MainForm : Form
             // message.
             var c = _connections.FirstOrDefault(x => x.Kind == t.Kind && string.Equals(x.Name, t.ConnectionName, StringComparison.OrdinalIgnoreCase));
             if (c is null) continue;
-            if (t.Type == "Table" && !string.IsNullOrWhiteSpace(t.TableName)) await OpenTableAsync(c, t.TableName);
+            if (t.Type == "Table" && !string.IsNullOrWhiteSpace(t.TableName)) await OpenTableTab(c, t.TableName);
             else if (t.Type == "Query") CreateQueryTab(c, t.Sql);
         }
         SetStatus($"Workspace restored ({session.Connections.Count} connections, {session.Tabs.Count} tabs)");

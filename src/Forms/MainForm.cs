@@ -353,7 +353,7 @@ public partial class MainForm : Form
         // Tables and views open their data. Procedures open a query tab with an EXEC call using
         // the provider's quoting. Any other object type does nothing on double-click.
         if (item.Object.Type.Contains("table", StringComparison.OrdinalIgnoreCase) || item.Object.Type.Contains("view", StringComparison.OrdinalIgnoreCase))
-            await OpenTableAsync(item.Connection, item.Object.Name);
+            await OpenTableTab(item.Connection, item.Object.Name);
         else if (item.Object.Type.Contains("procedure", StringComparison.OrdinalIgnoreCase))
             CreateQueryTab(item.Connection, $"EXEC {_providerFactory.Get(item.Connection.Kind).QuoteIdentifier(item.Object.Name)};");
     }
