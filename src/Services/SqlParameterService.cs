@@ -5,9 +5,10 @@ namespace TordeRa.Services;
 public static class SqlParameterService
 {
     /// <summary>
-    /// The lookbehind skips "@@" system names; names that differ only in case are reported once.
+    /// The lookbehinds skip "@@" system names and PostgreSQL "::" casts; names that differ only in
+    /// case are reported once.
     /// </summary>
-    public static IReadOnlyList<string> Detect(string sql)=>Regex.Matches(sql,@"(?<!@)@[A-Za-z_][A-Za-z0-9_]*|:[A-Za-z_][A-Za-z0-9_]*").Select(m=>m.Value).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+    public static IReadOnlyList<string> Detect(string sql)=>Regex.Matches(sql,@"(?<!@)@[A-Za-z_][A-Za-z0-9_]*|(?<!:):[A-Za-z_][A-Za-z0-9_]*").Select(m=>m.Value).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
     public static string ApplyLiteralPreview(string sql,IReadOnlyDictionary<string,string> values)
     {
         // Longer keys go first, so ":id" does not replace part of ":idx".
