@@ -128,6 +128,10 @@ public partial class MainForm : Form
             var common = imported.Columns.Cast<DataColumn>().Where(c => state.Data.Columns.Contains(c.ColumnName)).ToList();
             if (common.Count == 0)
                 throw new InvalidOperationException("CSV header does not match any columns in the selected table.");
+            // A nullable unique column the CSV lacks (a SQLite INTEGER PRIMARY KEY) stays empty on
+            // every row for the database to fill, so the grid stops treating those empty values as
+            // duplicates.
+            foreach (DataColumn col in state.Data.Columns) if (col.Unique && col.AllowDBNull && !common.Any(c => c.ColumnName == col.ColumnName)) col.Unique = false;
             // Every CSV row becomes an Added row, so duplicates of existing rows are inserted as
             // they are. Nothing is written until Save runs.
             foreach (DataRow src in imported.Rows)
