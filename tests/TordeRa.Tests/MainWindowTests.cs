@@ -8,35 +8,63 @@ using TordeRa.Models;
 namespace TordeRa.Tests;
 
 /// <summary>
+/// Window tests run one at a time, after the others: each runs its own message loop.
+/// </summary>
+[CollectionDefinition("Main window", DisableParallelization = true)]
+public class MainWindowCollection { }
+
+/// <summary>
 /// The main window under Xvfb: it starts with its menus, and a SQLite file opened the way the File
 /// menu opens it lists its tables and opens one as a table tab.
 /// </summary>
+[Collection("Main window")]
 public class MainWindowTests
 {
-    const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+    internal const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 
-    static void RunWindow(Func<MainForm, Task> body)
+    static readonly Lazy<SynchronizationContext> UiThread = new(() =>
     {
-        Exception? error = null;
+        SynchronizationContext? context = null;
+        using var ready = new ManualResetEventSlim();
         var thread = new Thread(() =>
         {
             typeof(MainForm).Assembly.GetType("ApplicationConfiguration")!.GetMethod("Initialize")!.Invoke(null, null);
-            var form = new MainForm();
-            form.Shown += async (_, _) =>
-            {
-                try { await body(form); }
-                catch (Exception ex) { error = ex; }
-                finally { form.Close(); }
-            };
-            Application.Run(form);
-        });
+            SynchronizationContext.SetSynchronizationContext(context = new WindowsFormsSynchronizationContext());
+            ready.Set();
+            Application.Run();
+        }) { IsBackground = true };
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
-        Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the main window did not close");
+        ready.Wait();
+        return context!;
+    });
+
+    /// <summary>
+    /// Shows the program's main window on the one UI thread that all window tests share and runs
+    /// body in it; each other window that shows meanwhile is handed to onDialog, or closed.
+    /// </summary>
+    internal static void RunWindow(Func<MainForm, Task> body, Action<Form>? onDialog = null)
+    {
+        Exception? error = null;
+        using var done = new ManualResetEventSlim();
+        UiThread.Value.Post(async _ =>
+        {
+            var form = new MainForm();
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (_, _) =>
+            {
+                foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f != form && f.Visible).ToList())
+                    if (onDialog != null) onDialog(f); else f.Close();
+            };
+            try { form.Show(); timer.Start(); await body(form); }
+            catch (Exception ex) { error = ex; }
+            finally { timer.Dispose(); form.Close(); form.Dispose(); done.Set(); }
+        }, null);
+        Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the main window did not close");
         if (error != null) throw new Exception("in the main window", error);
     }
 
-    static T Field<T>(MainForm form, string name) => (T)typeof(MainForm).GetField(name, Private)!.GetValue(form)!;
+    internal static T Field<T>(MainForm form, string name) => (T)typeof(MainForm).GetField(name, Private)!.GetValue(form)!;
 
     [Fact]
     public void MainWindowStartsWithItsMenus() => RunWindow(form =>
