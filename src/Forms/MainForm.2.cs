@@ -284,7 +284,7 @@ namespace TordeRa.Forms
             AllowUserToDeleteRows = false,
             ReadOnly = true,
             ClipboardCopyMode = DataGridViewClipboardCopyMode.EnableAlwaysIncludeHeaderText,
-            SelectionMode = DataGridViewSelectionMode.CellSelect,
+            SelectionMode = DataGridViewSelectionMode.RowHeaderSelect,
             MultiSelect = true,
             RowHeadersVisible = true,
             AlternatingRowsDefaultCellStyle = new DataGridViewCellStyle { BackColor = Color.FromArgb(248, 250, 252) }

@@ -66,6 +66,8 @@ public partial class MainForm
         var grid = FindGrid(tabWorkspace.SelectedTab);
         if (grid?.CurrentRow == null) { MessageBox.Show(this, "Select a row first.", "Copy WHERE"); return; }
         var clauses = new List<string>();
+        var conn = GetTabConnection(tabWorkspace.SelectedTab!) ?? ActiveConnectionV11();
+        Func<string, string> quote = conn == null ? x => $"[{x}]" : _providerFactory.Get(conn.Kind).QuoteIdentifier;
         foreach (DataGridViewCell cell in grid.CurrentRow.Cells)
         {
             // A cell can have no owning column, and such a cell is left out of the clause.
@@ -75,12 +77,12 @@ public partial class MainForm
             var col = cell.OwningColumn.DataPropertyName.Length > 0 ? cell.OwningColumn.DataPropertyName : cell.OwningColumn.Name;
             var value = cell.Value;
             // NULL needs IS NULL, since "= NULL" never matches in SQL.
-            if (value == null || value == DBNull.Value) clauses.Add($"[{col}] IS NULL");
-            else if (value is string || value is DateTime) clauses.Add($"[{col}] = '{value.ToString()!.Replace("'", "''")}'");
-            else clauses.Add($"[{col}] = {value}");
+            if (value == null || value == DBNull.Value) clauses.Add($"{quote(col)} IS NULL");
+            else if (value is string || value is DateTime) clauses.Add($"{quote(col)} = '{(value is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF") : value.ToString())!.Replace("'", "''")}'");
+            else clauses.Add($"{quote(col)} = {value}");
         }
-        // The bracket quoting uses SQL Server syntax whatever the connection kind. If every cell
-        // was skipped, the result is "WHERE " followed by nothing.
+        // Names are quoted for the tab's connection kind. If every cell was skipped, the result is
+        // "WHERE " followed by nothing.
         var where = "WHERE " + string.Join(" AND ", clauses);
         Clipboard.SetText(where);
         SetStatus("WHERE clause copied from selected row");
