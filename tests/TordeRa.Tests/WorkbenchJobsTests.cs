@@ -12,6 +12,7 @@ namespace TordeRa.Tests;
 /// Workbench menu jobs on server connections: foreign-key impact and table metadata (indexes,
 /// foreign keys) on MariaDB and PostgreSQL, and Copy WHERE / Export Selected Rows from a table tab.
 /// </summary>
+[Collection("Main window")]
 public class WorkbenchJobsTests
 {
     [Theory]
@@ -62,39 +63,14 @@ public class WorkbenchJobsTests
     }
 
     /// <summary>
-    /// Runs the main window; a file dialog that opens (Mono's own dialog window) gets savePath as
-    /// its file name and is confirmed, and any other window (a message box) is closed.
+    /// A file dialog that opens (Mono's own dialog window) gets savePath as its file name and is
+    /// confirmed, and any other window (a message box) is closed.
     /// </summary>
-    static void RunWindow(Func<MainForm, Task> body, string savePath)
+    static void RunWindow(Func<MainForm, Task> body, string savePath) => MainWindowTests.RunWindow(body, d =>
     {
-        Exception? error = null;
-        var thread = new Thread(() =>
-        {
-            typeof(MainForm).Assembly.GetType("ApplicationConfiguration")!.GetMethod("Initialize")!.Invoke(null, null);
-            var form = new MainForm();
-            var timer = new System.Windows.Forms.Timer { Interval = 200 };
-            timer.Tick += (_, _) =>
-            {
-                foreach (var d in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f != form).ToList())
-                {
-                    if (d.GetType().Name != "DialogForm") { d.Close(); continue; }
-                    var dialog = Field<object>(d, "owner");
-                    Field<ComboBox>(dialog, "fileNameComboBox").Text = savePath;
-                    Field<Button>(dialog, "openSaveButton").PerformClick();
-                }
-            };
-            timer.Start();
-            form.Shown += async (_, _) =>
-            {
-                try { await body(form); }
-                catch (Exception ex) { error = ex; }
-                finally { timer.Stop(); form.Close(); }
-            };
-            Application.Run(form);
-        });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the main window did not close");
-        if (error != null) throw new Exception("in the main window", error);
-    }
+        if (d.GetType().Name != "DialogForm") { d.Close(); return; }
+        var dialog = Field<object>(d, "owner");
+        Field<ComboBox>(dialog, "fileNameComboBox").Text = savePath;
+        Field<Button>(dialog, "openSaveButton").PerformClick();
+    });
 }
