@@ -80,9 +80,9 @@ public partial class MainForm : Form
         if(tabWorkspace.SelectedTab?.Tag is not TableTabState st || st.Grid==null){ MessageBox.Show(this,"Open a table tab first."); return null; }
         // Null rows are dropped, and Distinct removes duplicates, so each row gets one predicate
         // however it was selected.
-        var rows=st.Grid.SelectedRows.Cast<DataGridViewRow>().Select(x=>(x.DataBoundItem as DataRowView)?.Row).Where(x=>x!=null).Cast<DataRow>().Distinct().ToList();
-        // When nothing is fully selected, the row under the cursor is used, so a single-cell focus
-        // still yields a script.
+        var rows=st.Grid.SelectedCells.Cast<DataGridViewCell>().Select(x=>(x.OwningRow.DataBoundItem as DataRowView)?.Row).Where(x=>x!=null).Cast<DataRow>().Distinct().ToList();
+        // The grid selects cells, not rows, so every row holding a selected cell counts; with no
+        // cell selected the row under the cursor is used.
         if(rows.Count==0 && st.Grid.CurrentRow?.DataBoundItem is DataRowView drv) rows.Add(drv.Row);
         if(rows.Count==0){MessageBox.Show(this,"Select one or more rows first.");return null;}
         // Metadata is loaded lazily and cached on the tab state, so later script commands on the

@@ -294,7 +294,7 @@ public sealed class DatabaseConversionService
             // This relies on placeholders and parameters being built in the same loop, so their
             // order stays the same.
             placeholders.Add(kind == DatabaseKind.Access ? "?" : p.ParameterName);
-            p.Value = NormalizeTransferValue(row[columns[i]], options);
+            SetTransferValue(p, kind, NormalizeTransferValue(row[columns[i]], options));
             cmd.Parameters.Add(p);
         }
         cmd.CommandText = $"INSERT INTO {provider.QuoteIdentifier(table)} ({string.Join(", ", columns.Select(c => provider.QuoteIdentifier(c.ColumnName)))}) VALUES ({string.Join(", ", placeholders)});";
@@ -339,7 +339,7 @@ public sealed class DatabaseConversionService
             p.ParameterName = kind == DatabaseKind.Access ? $"v{n}" : $"@v{n}";
             string token = kind == DatabaseKind.Access ? "?" : p.ParameterName;
             set.Add(provider.QuoteIdentifier(col.ColumnName) + " = " + token);
-            p.Value = NormalizeTransferValue(row[col], options);
+            SetTransferValue(p, kind, NormalizeTransferValue(row[col], options));
             cmd.Parameters.Add(p);
             n++;
         }
@@ -361,6 +361,21 @@ public sealed class DatabaseConversionService
         if (set.Count == 0) return;
         cmd.CommandText = $"UPDATE {provider.QuoteIdentifier(table)} SET {string.Join(", ", set)} WHERE {string.Join(" AND ", where)};";
         await cmd.ExecuteNonQueryAsync(ct);
+    }
+
+    /// <summary>
+    /// PostgreSQL refuses a text or integer parameter for a column of another type (a SQLite date
+    /// string for TIMESTAMP, 0/1 for BOOLEAN), so for it such values go as untyped text that the
+    /// server reads as the column's type.
+    /// </summary>
+    private static void SetTransferValue(DbParameter p, DatabaseKind kind, object value)
+    {
+        p.Value = value;
+        if (kind == DatabaseKind.PostgreSql && p is NpgsqlParameter np && value is string or long or int or short)
+        {
+            np.Value = Convert.ToString(value, CultureInfo.InvariantCulture);
+            np.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown;
+        }
     }
 
     private static object NormalizeTransferValue(object? value, DatabaseConversionOptions options)

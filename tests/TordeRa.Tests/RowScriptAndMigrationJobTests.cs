@@ -1,0 +1,124 @@
+using System.Data;
+using System.Reflection;
+using System.Windows.Forms;
+using TordeRa.Core;
+using TordeRa.Forms;
+using TordeRa.Models;
+using TordeRa.Services;
+
+namespace TordeRa.Tests;
+
+/// <summary>
+/// Jobs of the row-script and migration menus: a bulk script from the rows of a cell selection,
+/// the v2.0 / v2.1 migration centers opening, a SQLite conversion into PostgreSQL with dates and
+/// flags, and foreign keys and indexes read from MariaDB and PostgreSQL for lineage and the dump.
+/// </summary>
+public class RowScriptAndMigrationJobTests
+{
+    const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+    static readonly DatabaseProviderFactory Factory = new();
+
+    // The main window with every other window closed as soon as it shows; returns their types.
+    static List<string> RunWindow(Func<MainForm, Task> body)
+    {
+        Exception? error = null; var shown = new List<string>();
+        var thread = new Thread(() =>
+        {
+            typeof(MainForm).Assembly.GetType("ApplicationConfiguration")!.GetMethod("Initialize")!.Invoke(null, null);
+            var form = new MainForm();
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (_, _) => { foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f != form && f.Visible).ToList()) { shown.Add(f.GetType().Name); f.Close(); } };
+            form.Shown += async (_, _) =>
+            {
+                timer.Start();
+                try { await body(form); }
+                catch (Exception ex) { error = ex; }
+                finally { timer.Stop(); form.Close(); }
+            };
+            Application.Run(form);
+        });
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the main window did not close");
+        if (error != null) throw new Exception("in the main window", error);
+        return shown;
+    }
+
+    static Task Connect(MainForm form, DatabaseConnectionInfo c) => (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { c })!;
+    static void Click(MainForm form, string handler) => typeof(MainForm).GetMethod(handler, Private)!.Invoke(form, new object[] { form, EventArgs.Empty });
+    static TabControl Tabs(MainForm form) => (TabControl)typeof(MainForm).GetField("tabWorkspace", Private)!.GetValue(form)!;
+
+    [Fact]
+    public void BulkDeleteScriptTakesEveryRowWithASelectedCell()
+    {
+        var c = TestDatabases.Sqlite();
+        Factory.Get(c.Kind).ExecuteAsync(c, "CREATE TABLE t(id INTEGER PRIMARY KEY, name TEXT); INSERT INTO t VALUES (1,'a'),(2,'b'),(3,'c');").GetAwaiter().GetResult();
+        RunWindow(async form =>
+        {
+            await Connect(form, c);
+            await (Task)typeof(MainForm).GetMethod("OpenTableTab", Private)!.Invoke(form, new object[] { c, "t" })!;
+            var grid = Tabs(form).SelectedTab!.Controls[0].Controls.OfType<DataGridView>().Single();
+            grid.CurrentCell = grid.Rows[0].Cells[1];
+            grid.Rows[2].Cells[1].Selected = true;
+            Click(form, "menuBulkDeleteScriptV13_Click");
+            for (int i = 0; i < 50 && Tabs(form).SelectedTab!.Tag is not DatabaseConnectionInfo; i++) await Task.Delay(100);
+            var script = ((RichTextBox)typeof(MainForm).GetMethod("FindEditor", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object[] { Tabs(form).SelectedTab! })!).Text;
+            Assert.Equal(new[] { "DELETE FROM \"t\" WHERE \"id\" = 1;", "DELETE FROM \"t\" WHERE \"id\" = 3;" }, script.Split('\n').Select(x => x.Trim()).Where(x => x.StartsWith("DELETE")).OrderBy(x => x));
+        });
+    }
+
+    [Fact]
+    public void MigrationCentersV20AndV21Open()
+    {
+        var c = TestDatabases.Sqlite();
+        Factory.Get(c.Kind).ExecuteAsync(c, "CREATE TABLE t(id INTEGER PRIMARY KEY)").GetAwaiter().GetResult();
+        var shown = RunWindow(async form =>
+        {
+            await Connect(form, c);
+            Click(form, "menuMdbMigrationV20_Click");
+            Click(form, "menuMdbMigrationV21_Click");
+        });
+        Assert.Equal(new[] { nameof(MdbMigrationCenterV20Form), nameof(MdbMigrationCenterV21Form) }, shown);
+    }
+
+    // As the converter window and the sync of the migration centers run it: SQLite keeps dates as
+    // text and flags as integers, which PostgreSQL takes for TIMESTAMP and BOOLEAN columns.
+    [Fact]
+    public async Task SqliteDatesAndFlagsConvertAndUpdateIntoPostgreSql()
+    {
+        var source = TestDatabases.Sqlite(); var target = TestDatabases.Postgres();
+        var sp = Factory.Get(source.Kind);
+        await sp.ExecuteAsync(source, "CREATE TABLE events(id INTEGER PRIMARY KEY, at DATETIME, done BOOLEAN, amount NUMERIC(10,2))");
+        await sp.ExecuteAsync(source, "INSERT INTO events VALUES (1,'2024-01-02 03:04:05',1,'12.50'),(2,NULL,0,3)");
+        var runner = new DatabaseConversionAdvancedRunner(Factory);
+        var first = await runner.ConvertAsync(source, target, new[] { "events" }, new DatabaseConversionOptions());
+        Assert.True(first.Errors.Count == 0, string.Join("; ", first.Errors));
+        await sp.ExecuteAsync(source, "UPDATE events SET at='2025-05-06 07:08:09', done=0 WHERE id=1");
+        var second = await runner.ConvertAsync(source, target, new[] { "events" }, new DatabaseConversionOptions { ConflictMode = DatabaseConversionConflictMode.UpdateExistingByPrimaryKey });
+        Assert.True(second.Errors.Count == 0, string.Join("; ", second.Errors));
+        var rows = (await Factory.Get(target.Kind).ExecuteQueryAsync(target, "SELECT at, done, amount FROM events ORDER BY id")).Rows;
+        Assert.Equal(new object[] { new DateTime(2025, 5, 6, 7, 8, 9), false, 12.50m }, rows[0].ItemArray);
+        Assert.Equal(new object[] { DBNull.Value, false, 3m }, rows[1].ItemArray);
+    }
+
+    [Theory]
+    [InlineData(DatabaseKind.MySql)]
+    [InlineData(DatabaseKind.PostgreSql)]
+    public async Task LineageAndDumpSeeForeignKeysAndIndexes(DatabaseKind kind)
+    {
+        var c = kind == DatabaseKind.MySql ? TestDatabases.MySql() : TestDatabases.Postgres();
+        var p = Factory.Get(kind);
+        await p.ExecuteAsync(c, "CREATE TABLE parent(id INT PRIMARY KEY)");
+        await p.ExecuteAsync(c, "CREATE TABLE child(id INT PRIMARY KEY, parent_id INT, note VARCHAR(20), CONSTRAINT fk_child_parent FOREIGN KEY (parent_id) REFERENCES parent(id))");
+        await p.ExecuteAsync(c, "CREATE UNIQUE INDEX ix_child_note ON child(note)");
+
+        var lineage = Assert.Single(await DataLineageService.BuildAsync(p, c, "parent"));
+        Assert.Equal(new LineageItem("IN", "child", "parent_id", "parent", "id", "fk_child_parent"), lineage);
+
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sql");
+        await new MySqlDumpExportService().ExportAsync(p, c, new[] { "parent", "child" }, file, new MySqlDumpOptions(), new Progress<string>(_ => { }));
+        var dump = File.ReadAllLines(file);
+        Assert.Contains("CREATE UNIQUE INDEX `ix_child_note` ON `child` (`note`);", dump);
+        Assert.Contains("ALTER TABLE `child` ADD CONSTRAINT `fk_child_parent` FOREIGN KEY (`parent_id`) REFERENCES `parent` (`id`);", dump);
+    }
+}
