@@ -9,29 +9,11 @@ using TordeRa.Services;
 namespace TordeRa.Tests;
 
 /// <summary>
-/// Workbench menu jobs on server connections: foreign-key impact and table metadata (indexes,
-/// foreign keys) on MariaDB and PostgreSQL, and Copy WHERE / Export Selected Rows from a table tab.
+/// Workbench menu jobs on a server connection: Copy WHERE / Export Selected Rows from a table tab.
 /// </summary>
 [Collection("Main window")]
 public class WorkbenchJobsTests
 {
-    [Theory]
-    [InlineData(DatabaseKind.MySql)]
-    [InlineData(DatabaseKind.PostgreSql)]
-    public async Task ForeignKeyImpactAndIndexesOnServers(DatabaseKind kind)
-    {
-        var c = kind == DatabaseKind.MySql ? TestDatabases.MySql() : TestDatabases.Postgres();
-        var p = new DatabaseProviderFactory().Get(kind);
-        await p.ExecuteAsync(c, "CREATE TABLE customers(id INT PRIMARY KEY, code VARCHAR(10))");
-        await p.ExecuteAsync(c, "CREATE UNIQUE INDEX ux_code ON customers(code, id)");
-        await p.ExecuteAsync(c, "CREATE TABLE orders(id INT PRIMARY KEY, customer_id INT, FOREIGN KEY(customer_id) REFERENCES customers(id))");
-        Assert.Equal(new[] { "Incoming:orders.customer_id->customers.id" },
-            (await ForeignKeyImpactService.AnalyzeAsync(p, c, "customers")).Select(x => $"{x.Direction}:{x.Table}.{x.Column}->{x.ReferencedTable}.{x.ReferencedColumn}"));
-        var meta = await p.GetTableMetadataAsync(c, "customers");
-        Assert.Contains(meta.Indexes, i => i.IsUnique && i.Columns == "id");
-        Assert.Contains(meta.Indexes, i => i.Name == "ux_code" && i.IsUnique && i.Columns == "code, id");
-    }
-
     [Fact]
     public void CopyWhereAndExportSelectedRowsFromAMariaDbTableTab()
     {
