@@ -21,8 +21,9 @@ public static class DataGeneratorService
                 if (col.AutoIncrement) continue;
                 var t = Nullable.GetUnderlyingType(col.DataType) ?? col.DataType;
                 // Integer columns get the row number. For example, row 3 gives 3 and string values
-                // like "Sample_Name_3"; dates go back one day per row from today.
-                object? value = t == typeof(string) ? $"Sample_{col.ColumnName}_{i}" :
+                // like "Sample_Name_3", cut from the front to the column's MaxLength so the row
+                // number stays; dates go back one day per row from today.
+                object? value = t == typeof(string) ? Fit($"Sample_{col.ColumnName}_{i}", col.MaxLength) :
                     t == typeof(int) ? i :
                     t == typeof(long) ? (long)i :
                     t == typeof(short) ? (short)Math.Min(i, short.MaxValue) :
@@ -46,4 +47,6 @@ public static class DataGeneratorService
         }
         return table;
     }
+
+    private static string Fit(string value, int maxLength) => maxLength > 0 && value.Length > maxLength ? value.Substring(value.Length - maxLength) : value;
 }

@@ -1,0 +1,118 @@
+using System.Data;
+using System.Reflection;
+using System.Windows.Forms;
+using TordeRa.Core;
+using TordeRa.Forms;
+using TordeRa.Models;
+using TordeRa.Services;
+
+namespace TordeRa.Tests;
+
+/// <summary>
+/// Jobs of the main window's Tools menu that work on a table's data and structure: sample data,
+/// the data transfer script builder, the ER map, CREATE TABLE scripts and CSV dialect detection.
+/// </summary>
+public class DataJobsTests
+{
+    static readonly DatabaseProviderFactory Factory = new();
+
+    [Fact]
+    public async Task SampleDataFitsTheColumnsOfAServerTable()
+    {
+        var c = TestDatabases.Postgres(); var p = Factory.Get(c.Kind);
+        await p.ExecuteAsync(c, "CREATE TABLE customers(id SERIAL PRIMARY KEY, name VARCHAR(10), active BOOLEAN, joined DATE); INSERT INTO customers(name) VALUES ('ann')");
+        // The table tab's data, loaded the way the tab loads it.
+        var data = await p.GetTableDataAsync(c, "customers", 500, 0);
+        var generated = DataGeneratorService.Generate(data, 12);
+        Assert.Equal(12, generated.Rows.Count);
+        var names = generated.Rows.Cast<DataRow>().Select(r => (string)r["name"]).ToList();
+        Assert.All(names, n => Assert.True(n.Length <= 10, n));
+        Assert.Equal(12, names.Distinct().Count());
+        Assert.EndsWith("_12", names[11]);
+    }
+
+    [Fact]
+    public async Task DataTransferBuilderLoadsThePreviewAndScriptsIt()
+    {
+        var c = TestDatabases.Sqlite(); var c2 = TestDatabases.Sqlite(); var p = Factory.Get(c.Kind);
+        await p.ExecuteAsync(c, "CREATE TABLE customers(id INTEGER PRIMARY KEY, name TEXT); INSERT INTO customers VALUES (1,'ann'),(2,'O''Neil')");
+        await p.ExecuteAsync(c2, "CREATE TABLE customers(id INTEGER PRIMARY KEY, name TEXT)");
+        int rows = -1; string sql = "";
+        RunWindow(async form =>
+        {
+            await AddConnection(form, c); await AddConnection(form, c2);
+            async void Drive()
+            {
+                DataTransferForm? f = null;
+                for (int i = 0; i < 40 && f == null; i++) { await Task.Delay(250); f = Application.OpenForms.OfType<DataTransferForm>().FirstOrDefault(); }
+                try
+                {
+                    await Task.Delay(1000);
+                    Get<Button>(f!, "btnLoad").PerformClick();
+                    await Task.Delay(1500);
+                    rows = Get<DataGridView>(f!, "grid").Rows.Count;
+                    Get<Button>(f!, "btnBuild").PerformClick();
+                    sql = Get<TextBox>(f!, "txtSql").Text;
+                }
+                finally { foreach (var open in Application.OpenForms.Cast<Form>().Where(x => x != form).Reverse().ToList()) open.Close(); }
+            }
+            Drive();
+            typeof(MainForm).GetMethod("menuDataTransferV09_Click", Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
+        });
+        Assert.Equal(2, rows);
+        Assert.Contains("INSERT INTO \"customers\" (\"id\", \"name\") VALUES (2, 'O''Neil');", sql);
+    }
+
+    [Fact]
+    public async Task ErMapListsEachTableWithKeysAndForeignKeys()
+    {
+        var c = TestDatabases.Sqlite(); var p = Factory.Get(c.Kind);
+        await p.ExecuteAsync(c, "CREATE TABLE orders(id INTEGER PRIMARY KEY, customer_id INTEGER REFERENCES customers(id)); CREATE TABLE customers(id INTEGER PRIMARY KEY, name TEXT); CREATE VIEW v AS SELECT * FROM orders");
+        var map = await ErMapService.BuildTextMapAsync(p, c);
+        var nl = Environment.NewLine;
+        Assert.Equal($"[customers]{nl}  PK id : INTEGER{nl}     name : TEXT{nl}{nl}[orders]{nl}  PK id : INTEGER{nl}     customer_id : INTEGER{nl}  FK customer_id -> customers(id){nl}{nl}", map);
+    }
+
+    [Fact]
+    public async Task CreateTableScriptFromMetadataRebuildsTheTable()
+    {
+        var c = TestDatabases.Postgres(); var copy = TestDatabases.Postgres(); var p = Factory.Get(c.Kind);
+        await p.ExecuteAsync(c, "CREATE TABLE \"Order Lines\"(id SERIAL PRIMARY KEY, sku VARCHAR(20) NOT NULL, qty INT, price NUMERIC(8,2))");
+        var meta = await p.GetTableMetadataAsync(c, "Order Lines");
+        var sql = SchemaScriptBuilder.CreateTable(p, "Order Lines", meta.Columns.Select(x => (x.Name, x.DataType, x.IsNullable, x.IsPrimaryKey)));
+        await p.ExecuteAsync(copy, sql);
+        var rebuilt = await p.GetTableMetadataAsync(copy, "Order Lines");
+        Assert.Equal(meta.Columns.Select(x => (x.Name, x.DataType, x.IsNullable, x.IsPrimaryKey)), rebuilt.Columns.Select(x => (x.Name, x.DataType, x.IsNullable, x.IsPrimaryKey)));
+    }
+
+    [Theory]
+    [InlineData("id;name;city", ';', true)]
+    [InlineData("id\tname\tname", '\t', false)]
+    [InlineData("1,ann,,Oslo", ',', false)]
+    [InlineData("a|b|c,d", '|', true)]
+    public void CsvDialectFromTheFirstLine(string line, char delimiter, bool header)
+    {
+        Assert.Equal(delimiter, CsvDialectDetector.DetectDelimiter(line));
+        Assert.Equal(header, CsvDialectDetector.LooksLikeHeader(line, delimiter));
+    }
+
+    const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+    static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
+    static Task AddConnection(MainForm form, DatabaseConnectionInfo c) => (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { c })!;
+
+    static void RunWindow(Func<MainForm, Task> body)
+    {
+        Exception? error = null;
+        var thread = new Thread(() =>
+        {
+            Application.ThreadException += (_, e) => error ??= e.Exception;
+            var form = new MainForm();
+            form.Shown += async (_, _) => { try { await body(form); } catch (Exception ex) { error = ex; } finally { form.Close(); } };
+            Application.Run(form);
+        });
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the main window did not close");
+        if (error != null) throw new Exception("in the main window", error);
+    }
+}
