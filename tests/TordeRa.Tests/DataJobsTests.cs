@@ -12,6 +12,7 @@ namespace TordeRa.Tests;
 /// Jobs of the main window's Tools menu that work on a table's data and structure: sample data,
 /// the data transfer script builder, the ER map, CREATE TABLE scripts and CSV dialect detection.
 /// </summary>
+[Collection("Main window")]
 public class DataJobsTests
 {
     static readonly DatabaseProviderFactory Factory = new();
@@ -41,22 +42,24 @@ public class DataJobsTests
         RunWindow(async form =>
         {
             await AddConnection(form, c); await AddConnection(form, c2);
-            async void Drive()
+            // A timer, not awaits: Mono posts await continuations only to the first UI thread of
+            // the test process. SQLite's async calls complete at once, so each click finishes here.
+            var timer = new System.Windows.Forms.Timer { Interval = 250 }; var ticks = 0;
+            timer.Tick += (_, _) =>
             {
-                DataTransferForm? f = null;
-                for (int i = 0; i < 40 && f == null; i++) { await Task.Delay(250); f = Application.OpenForms.OfType<DataTransferForm>().FirstOrDefault(); }
+                var f = Application.OpenForms.OfType<DataTransferForm>().FirstOrDefault();
+                if (f == null && ++ticks < 40) return;
+                timer.Stop();
                 try
                 {
-                    await Task.Delay(1000);
                     Get<Button>(f!, "btnLoad").PerformClick();
-                    await Task.Delay(1500);
                     rows = Get<DataGridView>(f!, "grid").Rows.Count;
                     Get<Button>(f!, "btnBuild").PerformClick();
                     sql = Get<TextBox>(f!, "txtSql").Text;
                 }
-                finally { foreach (var open in Application.OpenForms.Cast<Form>().Where(x => x != form).Reverse().ToList()) open.Close(); }
-            }
-            Drive();
+                finally { f?.Close(); }
+            };
+            timer.Start();
             typeof(MainForm).GetMethod("menuDataTransferV09_Click", Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
         });
         Assert.Equal(2, rows);
