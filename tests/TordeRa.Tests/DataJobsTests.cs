@@ -103,19 +103,6 @@ public class DataJobsTests
     static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
     static Task AddConnection(MainForm form, DatabaseConnectionInfo c) => (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { c })!;
 
-    static void RunWindow(Func<MainForm, Task> body)
-    {
-        Exception? error = null;
-        var thread = new Thread(() =>
-        {
-            Application.ThreadException += (_, e) => error ??= e.Exception;
-            var form = new MainForm();
-            form.Shown += async (_, _) => { try { await body(form); } catch (Exception ex) { error = ex; } finally { form.Close(); } };
-            Application.Run(form);
-        });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the main window did not close");
-        if (error != null) throw new Exception("in the main window", error);
-    }
+    // The test's own timer drives the transfer window, so no other window is closed for it.
+    static void RunWindow(Func<MainForm, Task> body) => MainWindowTests.RunWindow(body, _ => { });
 }
