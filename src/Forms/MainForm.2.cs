@@ -125,7 +125,9 @@ namespace TordeRa.Forms
                 // first 500 characters plus "...".
                 _auditLog.Write(new AuditLogEntry { Action = "Query", Connection = c.Name, Kind = c.Kind, Details = sql.Length > 500 ? sql.Substring(0, 500) + "..." : sql, Success = true, DurationMs = (long)result.Elapsed.TotalMilliseconds });
             }
-            catch (OperationCanceledException) { info.Text = "Query cancelled"; SetStatus("Query cancelled"); }
+            // MySqlConnector reports a cancelled query as a "Query execution was interrupted" error, not
+            // OperationCanceledException, so any failure after Cancel was pressed counts as cancelled.
+            catch (Exception ex) when (ex is OperationCanceledException || _queryCts?.IsCancellationRequested == true) { info.Text = "Query cancelled"; SetStatus("Query cancelled"); }
             catch (Exception ex) { _auditLog.Write(new AuditLogEntry { Action = "Query", Connection = c.Name, Kind = c.Kind, Details = ex.Message, Success = false }); info.Text = "ERROR: " + ex.Message; MessageBox.Show(this, ex.Message, "SQL Error", MessageBoxButtons.OK, MessageBoxIcon.Error); SetStatus("Query failed"); }
         }
 

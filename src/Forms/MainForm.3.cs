@@ -147,7 +147,8 @@ public partial class MainForm : Form
             this.btnPostgreSql = new System.Windows.Forms.ToolStripButton("PostgreSQL");
             this.btnNewQuery = new System.Windows.Forms.ToolStripButton("New Query");
             this.btnRefresh = new System.Windows.Forms.ToolStripButton("Refresh");
-            this.txtTreeSearch = new System.Windows.Forms.ToolStripTextBox { Width = 180, ToolTipText = "Search database objects" };
+            // Mono reports a ToolStripTextBox's preferred width as 0, so the hosted box's minimum width keeps it visible.
+            this.txtTreeSearch = new System.Windows.Forms.ToolStripTextBox { Width = 180, ToolTipText = "Search database objects", TextBox = { MinimumSize = new System.Drawing.Size(180, 0) } };
             this.cboRowLimit = new System.Windows.Forms.ToolStripComboBox { Width = 80, DropDownStyle = ComboBoxStyle.DropDownList };
             this.splitMain = new System.Windows.Forms.SplitContainer();
             this.treeConnections = new System.Windows.Forms.TreeView();

@@ -41,7 +41,8 @@ public partial class MainForm : Form
         var sql = new ToolStripButton("Export SQL");
         var copy = new ToolStripButton("Copy Name");
         var openQuery = new ToolStripButton("SELECT Query");
-        var filter = new ToolStripTextBox { Width = 220, ToolTipText = "Filter rows currently loaded" };
+        // Mono reports a ToolStripTextBox's preferred width as 0; the hosted box's minimum width keeps it visible.
+        var filter = new ToolStripTextBox { Width = 220, ToolTipText = "Filter rows currently loaded", TextBox = { MinimumSize = new Size(220, 0) } };
         var pageLabel = new ToolStripLabel("Page 1");
         toolbar.Items.AddRange(new ToolStripItem[] { prev, next, refresh, new ToolStripSeparator(), edit, addRow, deleteRow, save, reject, new ToolStripSeparator(), pageLabel, new ToolStripSeparator(), new ToolStripLabel("Filter:"), filter, new ToolStripSeparator(), schema, csv, sql, copy, openQuery });
         var grid = CreateResultGrid();
@@ -64,12 +65,14 @@ public partial class MainForm : Form
         // becomes DBNull.
         addRow.Click += (_, _) => { if (grid.ReadOnly) { MessageBox.Show("Enable Edit first."); return; } if (grid.CurrentRow == null || grid.CurrentRow.IsNewRow) { MessageBox.Show("Select an existing row to copy structure from."); return; } var table = grid.DataSource as DataTable; if (table == null) return; var original = (grid.CurrentRow.DataBoundItem as DataRowView)?.Row; var row = table.NewRow(); foreach (DataColumn col in table.Columns) row[col.ColumnName] = col.ExtendedProperties.ContainsKey("Key") && string.Equals(col.ExtendedProperties["Key"]?.ToString(), "PRI", StringComparison.OrdinalIgnoreCase) ? DBNull.Value : original?[col.ColumnName] ?? DBNull.Value; table.Rows.Add(row); };
         // A bound row is only marked deleted, so saving can still see it and Undo can restore it;
-        // an unbound row is removed outright.
-        deleteRow.Click += (_, _) => { if (grid.ReadOnly || grid.CurrentRow == null || grid.CurrentRow.IsNewRow) { MessageBox.Show("Enable Edit and select a row first."); return; } var drv = grid.CurrentRow.DataBoundItem as DataRowView; if (MessageBox.Show("Delete selected row?", "Confirm", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK) { if (drv != null) drv.Row.Delete(); else if (grid.DataSource is DataTable dtd) dtd.Rows.RemoveAt(grid.CurrentRow.Index); } };
+        // an unbound row is removed outright. The current cell is cleared first: Mono's grid keeps
+        // a stale current cell on a deleted last row and then throws on the next move or reload.
+        deleteRow.Click += (_, _) => { if (grid.ReadOnly || grid.CurrentRow == null || grid.CurrentRow.IsNewRow) { MessageBox.Show("Enable Edit and select a row first."); return; } var drv = grid.CurrentRow.DataBoundItem as DataRowView; if (MessageBox.Show("Delete selected row?", "Confirm", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK) { if (drv != null) { grid.CurrentCell = null; drv.Row.Delete(); } else if (grid.DataSource is DataTable dtd) dtd.Rows.RemoveAt(grid.CurrentRow.Index); } };
         save.Click += async (_, _) => await SaveTableChangesAsync(state);
         // RejectChanges reverts every pending add, edit and delete in the table, not just the
-        // current row.
-        reject.Click += (_, _) => { if (grid.DataSource is DataTable dt) { dt.RejectChanges(); SetStatus("Changes rejected"); } };
+        // current row. The new-row line is dropped meanwhile: Mono's grid would leave its current
+        // cell on it and throw on the next move.
+        reject.Click += (_, _) => { if (grid.DataSource is DataTable dt) { grid.AllowUserToAddRows = false; dt.RejectChanges(); grid.AllowUserToAddRows = !grid.ReadOnly; SetStatus("Changes rejected"); } };
         schema.Click += async (_, _) => await OpenSchemaAsync(connection, tableName);
         csv.Click += (_, _) => ExportGrid(grid, tableName);
         sql.Click += (_, _) => ExportGridAsSql(grid, connection, tableName);

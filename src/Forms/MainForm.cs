@@ -372,9 +372,14 @@ public partial class MainForm : Form
             // The limit is read on every load, so changing the row-limit box between pages shifts
             // where later pages start.
             var data = await _providerFactory.Get(state.Connection.Kind).GetTableDataAsync(state.Connection, state.TableName, limit, state.Page * limit);
+            // Primary-key columns are marked "Key" = "PRI" for + Row, and may hold DBNull until the
+            // database generates the key on save, so the loaded table's own key constraints are dropped.
+            data.PrimaryKey = null; foreach (DataColumn col in data.Columns) if (state.Metadata?.Columns.Any(x => x.IsPrimaryKey && x.Name.Equals(col.ColumnName, StringComparison.OrdinalIgnoreCase)) == true) { col.ExtendedProperties["Key"] = "PRI"; col.AllowDBNull = true; col.Unique = false; }
             // AcceptChanges marks every loaded row Unchanged. Only edits made in the grid after
             // loading then count as changed rows.
-            data.AcceptChanges(); state.Grid.DataSource = data; state.Data = data;
+            // The new-row line is dropped while rebinding: Mono's auto-sizing grid fails on it while
+            // the columns are being rebuilt, so a page could not reload during Edit.
+            data.AcceptChanges(); state.Grid.AllowUserToAddRows = false; state.Grid.DataSource = data; state.Grid.AllowUserToAddRows = !state.Grid.ReadOnly; state.Data = data;
             state.PageLabel.Text = $"Page {state.Page + 1} • {data.Rows.Count} row(s)";
             SetStatus($"Loaded {data.Rows.Count} rows from {state.TableName}");
             // An empty page past the first moves the page index back one, so the next step forward

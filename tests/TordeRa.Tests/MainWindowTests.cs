@@ -11,6 +11,7 @@ namespace TordeRa.Tests;
 /// The main window under Xvfb: it starts with its menus, and a SQLite file opened the way the File
 /// menu opens it lists its tables and opens one as a table tab.
 /// </summary>
+[Collection("Main window")]
 public class MainWindowTests
 {
     const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
