@@ -18,40 +18,14 @@ public class MainWindowTableTabTests
 
     static List<string> RunWindow(Func<MainForm, Task> body, Func<string, DialogResult>? answer = null)
     {
-        Exception? error = null; var seen = new List<string>();
-        var thread = new Thread(() =>
+        var seen = new List<string>();
+        MainWindowTests.RunWindow(body, f =>
         {
-          try {
-            var form = new MainForm();
-            // Mono's WindowsFormsSynchronizationContext posts every await continuation through one
-            // static control made on the first UI thread, which is gone once an earlier test window
-            // closed; it is pointed at a control of this window's thread.
-            var invoker = new Control(); invoker.CreateControl();
-            typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, invoker);
-            var timer = new System.Windows.Forms.Timer { Interval = 200 };
-            timer.Tick += (_, _) =>
-            {
-                foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f != form && f.Visible && f.DialogResult == DialogResult.None).ToList())
-                {
-                    var text = f.Text + " | " + string.Join(" ", f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f)));
-                    seen.Add(text);
-                    f.DialogResult = answer?.Invoke(text) ?? DialogResult.Cancel;
-                }
-            };
-            timer.Start();
-            form.Shown += async (_, _) =>
-            {
-                try { await body(form); }
-                catch (Exception ex) { error = ex; }
-                finally { timer.Stop(); form.Close(); }
-            };
-            Application.Run(form);
-          } catch (Exception ex) { error = ex; }
+            if (f.DialogResult != DialogResult.None) return;
+            var text = f.Text + " | " + string.Join(" ", f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f)));
+            seen.Add(text);
+            f.DialogResult = answer?.Invoke(text) ?? DialogResult.Cancel;
         });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        Assert.True(thread.Join(TimeSpan.FromSeconds(90)), "the main window did not close; seen: " + string.Join("\n", seen));
-        if (error != null) throw new Exception("in the main window; seen: " + string.Join("\n", seen), error);
         return seen;
     }
 
