@@ -34,14 +34,9 @@ public class CsvImportWindowTests
         {
             // The Open dialog gets the file name typed in; any other window is noted and closed.
             dialogs.Add(f.Text);
-            var all = Controls(f).ToList();
-            if (f.Text != "Open") { f.Close(); return; }
-            all.OfType<ComboBox>().Single(x => x.GetType() == typeof(ComboBox) && x.DropDownStyle == ComboBoxStyle.DropDown).Text = csv;
-            all.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+            if (f.Text != "Open") f.Close(); else PickFile(f, csv);
         });
         Assert.Equal(new[] { "Open" }, dialogs);
         Assert.Equal(new object[] { "carl", "dan" }, data!.GetChanges(DataRowState.Added)!.Rows.Cast<DataRow>().Select(r => r["name"]));
     }
-
-    static IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Controls(x)));
 }

@@ -64,6 +64,22 @@ public class MainWindowTests
         if (error != null) throw new Exception("in the main window", error);
     }
 
+    /// <summary>
+    /// Picks path in Mono's own file dialog window: goes to its folder first (a rooted name is
+    /// refused while the dialog shows a virtual folder such as Desktop), then confirms after the
+    /// timer tick, so that a message box the dialog shows is closed like any other window.
+    /// </summary>
+    internal static void PickFile(Form dialogForm, string path)
+    {
+        var dialog = dialogForm.GetType().GetField("owner", Private)!.GetValue(dialogForm)!;
+        FieldInfo DialogField(string name) => typeof(FileDialog).GetField(name, Private)!;
+        var view = DialogField("mwfFileView").GetValue(dialog)!;
+        view.GetType().GetMethod("ChangeDirectory", Private | BindingFlags.Public, null, new[] { typeof(object), typeof(string) }, null)!.Invoke(view, new object?[] { null, Path.GetDirectoryName(path) });
+        ((ComboBox)DialogField("fileNameComboBox").GetValue(dialog)!).Text = Path.GetFileName(path);
+        var button = (Button)DialogField("openSaveButton").GetValue(dialog)!;
+        dialogForm.BeginInvoke(new Action(button.PerformClick));
+    }
+
     internal static T Field<T>(MainForm form, string name) => (T)typeof(MainForm).GetField(name, Private)!.GetValue(form)!;
 
     [Fact]

@@ -50,9 +50,6 @@ public class WorkbenchJobsTests
     /// </summary>
     static void RunWindow(Func<MainForm, Task> body, string savePath) => MainWindowTests.RunWindow(body, d =>
     {
-        if (d.GetType().Name != "DialogForm") { d.Close(); return; }
-        var dialog = Field<object>(d, "owner");
-        Field<ComboBox>(dialog, "fileNameComboBox").Text = savePath;
-        Field<Button>(dialog, "openSaveButton").PerformClick();
+        if (d.GetType().Name != "DialogForm") d.Close(); else MainWindowTests.PickFile(d, savePath);
     });
 }
