@@ -350,12 +350,12 @@ public partial class MainForm : Form
     private async void treeConnections_NodeMouseDoubleClick(object? sender, TreeNodeMouseClickEventArgs e)
     {
         if (e.Node.Tag is not DatabaseTreeItem item) return;
-        // Tables and views open their data. Procedures open a query tab with an EXEC call using
-        // the provider's quoting. Any other object type does nothing on double-click.
+        // Tables and views open their data. Procedures open a query tab with a CALL (MySQL) or EXEC
+        // call using the provider's quoting. Any other object type does nothing on double-click.
         if (item.Object.Type.Contains("table", StringComparison.OrdinalIgnoreCase) || item.Object.Type.Contains("view", StringComparison.OrdinalIgnoreCase))
             await OpenTableTab(item.Connection, item.Object.Name);
         else if (item.Object.Type.Contains("procedure", StringComparison.OrdinalIgnoreCase))
-            CreateQueryTab(item.Connection, $"EXEC {_providerFactory.Get(item.Connection.Kind).QuoteIdentifier(item.Object.Name)};");
+            CreateQueryTab(item.Connection, $"{(item.Connection.Kind == DatabaseKind.MySql ? "CALL" : "EXEC")} {_providerFactory.Get(item.Connection.Kind).QuoteIdentifier(item.Object.Name)};");
     }
 
     /// <summary>

@@ -180,8 +180,8 @@ public sealed class AccessDatabaseProvider : IDatabaseProvider
         return await ProviderChangeHelper.ApplyAsync(cn, table, data, metadata, QuoteIdentifier, "@", ct);
     }
 
-    public Task<string> GetCreateScriptAsync(DatabaseConnectionInfo c, string name, string type, CancellationToken ct = default)
-        => Task.FromResult($"-- Access does not expose a fully reliable CREATE script through OleDb.{Environment.NewLine}-- Object: {name} ({type})");
+    public async Task<string> GetCreateScriptAsync(DatabaseConnectionInfo c, string name, string type, CancellationToken ct = default)
+        => type.Equals("table", StringComparison.OrdinalIgnoreCase) ? TordeRa.Services.SchemaScriptBuilder.CreateTable(this, name, (await GetTableMetadataAsync(c, name, ct)).Columns.Select(x => (x.Name, x.DataType, x.IsNullable, x.IsPrimaryKey))) : $"-- Access does not expose a fully reliable CREATE script through OleDb.{Environment.NewLine}-- Object: {name} ({type})";
 
     /// <summary>
     /// Closing brackets are doubled inside the brackets, so "a]b" becomes "[a]]b]".

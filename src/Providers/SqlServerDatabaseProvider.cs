@@ -77,15 +77,15 @@ public sealed class SqlServerDatabaseProvider : IDatabaseProvider
     {
         using SqlConnection db = new(c.ConnectionString);
         await db.OpenAsync(ct);
-        // Only procedures, views and triggers have stored definitions. Every other type gets a
-        // placeholder query.
+        // Only procedures, views and triggers have stored definitions. A table's script is built
+        // from its metadata.
         if (type.Contains("procedure", StringComparison.OrdinalIgnoreCase) || type.Contains("view", StringComparison.OrdinalIgnoreCase) || type.Contains("trigger", StringComparison.OrdinalIgnoreCase))
         {
             // A null result from OBJECT_DEFINITION, for a missing object or no access, falls back
             // to the comment text.
-            using SqlCommand cmd = new("SELECT OBJECT_DEFINITION(OBJECT_ID(@n))", db); cmd.Parameters.AddWithValue("@n", n); return Convert.ToString(await cmd.ExecuteScalarAsync(ct)) ?? "-- Definition not available";
+            using SqlCommand cmd = new("SELECT OBJECT_DEFINITION(OBJECT_ID(@n))", db); cmd.Parameters.AddWithValue("@n", n); return await cmd.ExecuteScalarAsync(ct) is string d ? d.TrimEnd().TrimEnd(';') + ";" : "-- Definition not available";
         }
-        return "-- Table scripting helper\nSELECT * FROM " + QuoteIdentifier(n) + " WHERE 1=0;";
+        return TordeRa.Services.SchemaScriptBuilder.CreateTable(this, n, (await GetTableMetadataAsync(c, n, ct)).Columns.Select(x => (x.Name, x.DataType, x.IsNullable, x.IsPrimaryKey)));
     }
     /// <summary>
     /// Doubling each closing bracket keeps it inside the quoted name: a]b becomes [a]]b]. A dotted

@@ -53,7 +53,7 @@ public sealed class SqliteDatabaseProvider : IDatabaseProvider
     /// The lookup is by name alone, so the type argument does not narrow it; a null sql value gives
     /// the fallback text.
     /// </summary>
-    public async Task<string> GetCreateScriptAsync(DatabaseConnectionInfo c, string n, string type, CancellationToken ct = default) { using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); using var cmd = db.CreateCommand(); cmd.CommandText = "SELECT sql FROM sqlite_master WHERE name=@n LIMIT 1"; cmd.Parameters.AddWithValue("@n", n); return Convert.ToString(await cmd.ExecuteScalarAsync(ct)) ?? "-- Definition not available"; }
+    public async Task<string> GetCreateScriptAsync(DatabaseConnectionInfo c, string n, string type, CancellationToken ct = default) { using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); using var cmd = db.CreateCommand(); cmd.CommandText = "SELECT sql FROM sqlite_master WHERE name=@n LIMIT 1"; cmd.Parameters.AddWithValue("@n", n); return await cmd.ExecuteScalarAsync(ct) is string sql ? sql + ";" : "-- Definition not available"; }
     /// <summary>
     /// Embedded double quotes are doubled, so a"b becomes "a""b".
     /// </summary>

@@ -9,7 +9,8 @@ using TordeRa.Services;
 namespace TordeRa.Tests;
 
 /// <summary>
-/// Workbench menu jobs on a server connection: Copy WHERE / Export Selected Rows from a table tab.
+/// Workbench menu jobs on a server connection: Copy WHERE / Export Selected Rows from a table tab;
+/// schema scripts that replay into an empty database of the same kind.
 /// </summary>
 [Collection("Main window")]
 public class WorkbenchJobsTests
@@ -34,6 +35,43 @@ public class WorkbenchJobsTests
         }, csv);
         foreach (var w in where) Assert.Single((p.ExecuteQueryAsync(c, "SELECT * FROM people " + w).GetAwaiter().GetResult()).Rows.Cast<DataRow>());
         Assert.Equal(new[] { "\"id\"", "\"1\"", "\"3\"" }, File.ReadAllLines(csv).Select(l => l.Split(',')[0]));
+    }
+
+    [Fact]
+    public void SchemaExportAndSnapshotReplayIntoAnEmptyDatabase()
+    {
+        var factory = new DatabaseProviderFactory();
+        var dbs = new[] { TestDatabases.Sqlite(), TestDatabases.MySql(), TestDatabases.Postgres() };
+        foreach (var c in dbs) factory.Get(c.Kind).ExecuteAsync(c, "CREATE TABLE orders(id INT PRIMARY KEY); CREATE TABLE order_items(order_id INT NOT NULL, line INT NOT NULL, qty INT, PRIMARY KEY(order_id, line), FOREIGN KEY(order_id) REFERENCES orders(id)); CREATE VIEW order_totals AS SELECT order_id, SUM(qty) AS qty FROM order_items GROUP BY order_id;").GetAwaiter().GetResult();
+        factory.Get(DatabaseKind.MySql).ExecuteAsync(dbs[1], "CREATE PROCEDURE order_count() SELECT COUNT(*) FROM orders").GetAwaiter().GetResult();
+        string save = "", call = "";
+        var files = new List<string>();
+        MainWindowTests.RunWindow(async form =>
+        {
+            foreach (var c in dbs)
+            {
+                await (Task)Call(form, "AddConnectionAsync", c)!;
+                foreach (var job in new[] { "menuSchemaExport_Click", "menuMigrationSnapshot_Click" })
+                {
+                    files.Add(save = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sql"));
+                    Call(form, job, form, EventArgs.Empty);
+                    for (int i = 0; i < 100 && !File.Exists(save); i++) await Task.Delay(100);
+                }
+            }
+            var tree = Field<TreeView>(form, "treeConnections");
+            var node = tree.Nodes.Cast<TreeNode>().Single(n => n.Tag == dbs[1]).Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).Single(n => n.Text == "order_count");
+            Call(form, "treeConnections_NodeMouseDoubleClick", tree, new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 2, 0, 0));
+            call = ((RichTextBox)Call(form, "FindEditor", Field<TabControl>(form, "tabWorkspace").SelectedTab)!).Text;
+        }, d => { if (d.GetType().Name != "DialogForm") d.Close(); else MainWindowTests.PickFile(d, save); });
+        factory.Get(DatabaseKind.MySql).ExecuteAsync(dbs[1], call).GetAwaiter().GetResult();
+        for (int i = 0; i < files.Count; i++)
+        {
+            var c = dbs[i / 2]; var p = factory.Get(c.Kind);
+            var copy = c.Kind == DatabaseKind.MySql ? TestDatabases.MySql() : c.Kind == DatabaseKind.PostgreSql ? TestDatabases.Postgres() : TestDatabases.Sqlite();
+            p.ExecuteAsync(copy, File.ReadAllText(files[i])).GetAwaiter().GetResult();
+            Assert.Equal(2, p.GetTableMetadataAsync(copy, "order_items").GetAwaiter().GetResult().Columns.Count(x => x.IsPrimaryKey));
+            Assert.Contains(ObjectDependencyService.ScanAsync(p, copy).GetAwaiter().GetResult(), x => x.Object == "order_totals" && x.DependsOn == "order_items");
+        }
     }
 
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
