@@ -20,6 +20,8 @@ public static class DatabasePackageExportService
             var selected = objs.Where(x => x.Type.Equals("Table", StringComparison.OrdinalIgnoreCase) || x.Type.Equals("View", StringComparison.OrdinalIgnoreCase)).ToList();
             var n = 0;
             var schema = new System.Text.StringBuilder();
+            // MySQL checks foreign keys on CREATE TABLE, and the tables come in name order.
+            if (c.Kind == DatabaseKind.MySql) schema.AppendLine("SET FOREIGN_KEY_CHECKS=0;");
             foreach (var o in selected)
             {
                 ct.ThrowIfCancellationRequested();
@@ -41,6 +43,7 @@ public static class DatabasePackageExportService
                 // failed, so the count reaches selected.Count.
                 progress?.Report(new PackageExportProgress(++n, selected.Count, o.Name));
             }
+            if (c.Kind == DatabaseKind.MySql) schema.AppendLine("SET FOREIGN_KEY_CHECKS=1;");
             await File.WriteAllTextAsync(Path.Combine(temp,"schema.sql"),schema.ToString(),System.Text.Encoding.UTF8,ct);
             var manifest = new { package="MT MultiDB Package", version="1.3", created=DateTime.UtcNow, connection=c.Name, provider=p.DisplayName, includeData, rowLimit, objects=selected.Count };
             await File.WriteAllTextAsync(Path.Combine(temp,"manifest.json"), System.Text.Json.JsonSerializer.Serialize(manifest,new System.Text.Json.JsonSerializerOptions{WriteIndented=true}), System.Text.Encoding.UTF8,ct);

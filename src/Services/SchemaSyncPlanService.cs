@@ -21,9 +21,10 @@ public static class SchemaSyncPlanService
         var targetKeys = targetObjects.Select(x=>Key(x.Type,x.Name)).ToHashSet(StringComparer.OrdinalIgnoreCase);
         var result = new List<SchemaSyncItem>();
 
-        // Sorted by type then name, so the output order is stable whatever order the provider
-        // returns.
-        foreach(var obj in sourceObjects.OrderBy(x=>x.Type).ThenBy(x=>x.Name))
+        // Tables come first, each after the tables its foreign keys reference, then views, then the
+        // rest by type and name, so the script runs in order whatever order the provider returns.
+        var tables = (await new DatabaseDependencyOrderService(factory).OrderAsync(source, sourceObjects.Where(x=>x.Type=="table").Select(x=>x.Name), token)).ToList();
+        foreach(var obj in sourceObjects.OrderBy(x=>x.Type=="table"?0:x.Type=="view"?1:2).ThenBy(x=>x.Type).ThenBy(x=>tables.IndexOf(x.Name)).ThenBy(x=>x.Name))
         {
             var exists = targetKeys.Contains(Key(obj.Type,obj.Name));
             var item = new SchemaSyncItem { Status = exists ? "Exists" : "Missing", Type=obj.Type, Name=obj.Name };

@@ -154,10 +154,11 @@ public class ToolWindowTests
         var target = TestDatabases.Sqlite();
         await Factory.Get(target.Kind).ExecuteAsync(target, "CREATE TABLE Customers(id INTEGER)");
         var items = await SchemaSyncPlanService.BuildAsync(Factory, source, target);
-        Assert.Equal(new[] { "index:ix_orders_date:Missing", "table:customers:Exists", "table:log:Missing", "table:orders:Missing" }, items.Select(x => $"{x.Type}:{x.Name}:{x.Status}"));
-        Assert.Equal("", items[1].Script);
+        Assert.Equal(new[] { "table:customers:Exists", "table:log:Missing", "table:orders:Missing", "index:ix_orders_date:Missing" }, items.Select(x => $"{x.Type}:{x.Name}:{x.Status}"));
+        Assert.Equal("", items[0].Script);
         var script = SchemaSyncPlanService.CombineMissingScripts(items);
         Assert.Contains("CREATE TABLE log(msg TEXT)", script); Assert.DoesNotContain("CREATE TABLE customers", script);
+        await Factory.Get(target.Kind).ExecuteAsync(target, script);
     }
 
     [Fact]
