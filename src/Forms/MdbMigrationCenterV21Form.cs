@@ -81,9 +81,10 @@ public class MdbMigrationCenterV21Form:Form{
  /// <summary>
  /// MaxBlobBytes is the MB value times 1024*1024. For example, 5 MB gives 5242880 bytes, and 0
  /// passes through as 0, which the label calls unlimited. RetryCount and the copy/preserve/validate
- /// switches are fixed here; only the checkboxes and numeric boxes feed user choices in.
+ /// switches are fixed here; the checkboxes, numeric boxes and the rule's column transform feed
+ /// user choices in.
  /// </summary>
- private DatabaseConversionOptions Options()=>new(){CreateMissingTables=true,CopyData=true,CopyIndexes=true,CopyForeignKeys=true,PreservePrimaryKey=true,PreserveNullability=true,PreserveDefaults=true,VerifySampleChecksum=true,ChecksumSampleRows=(int)numSample.Value,ContinueOnError=chkContinue.Checked,BatchSize=(int)numBatch.Value,RetryCount=2,OrderTablesByForeignKeys=true,EnableResumeCheckpoint=chkResume.Checked,NormalizeUnicodeText=chkUnicode.Checked,TrimTextValues=chkTrim.Checked,EmptyStringToNull=chkEmptyNull.Checked,MaxBlobBytes=(int)numBlob.Value*1024*1024,ValidateSchemaAfterCopy=true};
+ private DatabaseConversionOptions Options()=>new(){CreateMissingTables=true,CopyData=true,CopyIndexes=true,CopyForeignKeys=true,PreservePrimaryKey=true,PreserveNullability=true,PreserveDefaults=true,VerifySampleChecksum=true,ChecksumSampleRows=(int)numSample.Value,ContinueOnError=chkContinue.Checked,BatchSize=(int)numBatch.Value,RetryCount=2,OrderTablesByForeignKeys=true,EnableResumeCheckpoint=chkResume.Checked,NormalizeUnicodeText=chkUnicode.Checked,TrimTextValues=chkTrim.Checked,EmptyStringToNull=chkEmptyNull.Checked,MaxBlobBytes=(int)numBlob.Value*1024*1024,ValidateSchemaAfterCopy=true,ColumnRule=new(){Column=txtRuleColumn.Text,Transform=cboTransform.Text,Find=txtFind.Text,Replace=txtReplace.Text}};
  private void ReloadRules(){cboRules.DataSource=_rules.Names().ToList();}
  /// <summary>
  /// Leaves the current selection unchanged when no item has the id, so a rule that names a deleted

@@ -28,6 +28,8 @@ public sealed class DatabaseConversionOptions
     public bool NormalizeUnicodeText { get; set; } = true;
     public bool TrimTextValues { get; set; }
     public bool EmptyStringToNull { get; set; }
+    /// <summary>A v2.1 migration rule whose Transform is applied to the text values of its Column; null means none.</summary>
+    public MdbV21MigrationRule? ColumnRule { get; set; }
     /// <summary>0 or less means no limit.</summary>
     public long MaxBlobBytes { get; set; }
     public bool ValidateSchemaAfterCopy { get; set; } = true;

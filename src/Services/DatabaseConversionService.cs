@@ -294,7 +294,7 @@ public sealed class DatabaseConversionService
             // This relies on placeholders and parameters being built in the same loop, so their
             // order stays the same.
             placeholders.Add(kind == DatabaseKind.Access ? "?" : p.ParameterName);
-            SetTransferValue(p, kind, NormalizeTransferValue(row[columns[i]], options));
+            SetTransferValue(p, kind, NormalizeTransferValue(row[columns[i]], options, columns[i].ColumnName));
             cmd.Parameters.Add(p);
         }
         cmd.CommandText = $"INSERT INTO {provider.QuoteIdentifier(table)} ({string.Join(", ", columns.Select(c => provider.QuoteIdentifier(c.ColumnName)))}) VALUES ({string.Join(", ", placeholders)});";
@@ -339,7 +339,7 @@ public sealed class DatabaseConversionService
             p.ParameterName = kind == DatabaseKind.Access ? $"v{n}" : $"@v{n}";
             string token = kind == DatabaseKind.Access ? "?" : p.ParameterName;
             set.Add(provider.QuoteIdentifier(col.ColumnName) + " = " + token);
-            SetTransferValue(p, kind, NormalizeTransferValue(row[col], options));
+            SetTransferValue(p, kind, NormalizeTransferValue(row[col], options, col.ColumnName));
             cmd.Parameters.Add(p);
             n++;
         }
@@ -378,13 +378,17 @@ public sealed class DatabaseConversionService
         }
     }
 
-    private static object NormalizeTransferValue(object? value, DatabaseConversionOptions options)
+    private static object NormalizeTransferValue(object? value, DatabaseConversionOptions options, string column)
     {
         if (value == null || value == DBNull.Value) return DBNull.Value;
         if (value is string s)
         {
             if (options.NormalizeUnicodeText) s = s.Normalize(NormalizationForm.FormC);
             if (options.TrimTextValues) s = s.Trim();
+            // The rule's transform applies to its column only; Prefix and Suffix add the rule's
+            // Replace text.
+            if (options.ColumnRule is { } r && string.Equals(r.Column, column, StringComparison.OrdinalIgnoreCase))
+                s = r.Transform switch { "Trim" => s.Trim(), "Upper" => s.ToUpperInvariant(), "Lower" => s.ToLowerInvariant(), "Replace" when !string.IsNullOrEmpty(r.Find) => s.Replace(r.Find, r.Replace ?? string.Empty), "Prefix" => r.Replace + s, "Suffix" => s + r.Replace, _ => s };
             // The check runs after trimming, so with both options on, whitespace-only text also
             // becomes NULL.
             if (options.EmptyStringToNull && s.Length == 0) return DBNull.Value;

@@ -56,10 +56,15 @@ public sealed class MdbReconcileV19Service
         return d;
     }
     /// <summary>
-    /// Blobs are compared by hash; other values by invariant-culture text, so a value and its text
-    /// form can compare equal across providers.
+    /// Blobs are compared by hash; fractional numbers by their decimal value without trailing
+    /// zeros, so 42.5 (double) and 42.50 (decimal) compare equal; other values by invariant-culture
+    /// text, so a value and its text form can compare equal across providers.
     /// </summary>
-    private static string Canon(object? v)=>v is null or DBNull?"<null>":v is byte[] b?Convert.ToHexString(SHA256.HashData(b)):Convert.ToString(v,System.Globalization.CultureInfo.InvariantCulture)??"";
+    private static string Canon(object? v)=>v is null or DBNull?"<null>":v is byte[] b?Convert.ToHexString(SHA256.HashData(b)):v is double or float or decimal?Number(v):Convert.ToString(v,System.Globalization.CultureInfo.InvariantCulture)??"";
+    /// <summary>
+    /// NaN, infinities and values past the decimal range keep their own text.
+    /// </summary>
+    internal static string Number(object v){try{return Convert.ToDecimal(v,System.Globalization.CultureInfo.InvariantCulture).ToString("G29",System.Globalization.CultureInfo.InvariantCulture);}catch(OverflowException){return Convert.ToString(v,System.Globalization.CultureInfo.InvariantCulture)??"";}}
     /// <summary>
     /// Assumes the count query returns one row with a single numeric cell.
     /// </summary>

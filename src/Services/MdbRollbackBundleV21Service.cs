@@ -23,8 +23,10 @@ public sealed class MdbRollbackBundleV21Service
         }finally{try{Directory.Delete(temp,true);}catch{}}
     }
     /// <summary>
-    /// Checks only that the manifest entry exists and returns its text; the listed hashes are not
-    /// compared with the entries.
+    /// Checks that the manifest entry exists and that every file it lists is in the bundle with the
+    /// listed SHA-256 (compared ignoring case); returns the verdict followed by the manifest text.
     /// </summary>
-    public string Verify(string zipPath){using var z=ZipFile.OpenRead(zipPath);var manifest=z.GetEntry("rollback_manifest.json"); if(manifest==null)return "Invalid rollback package: rollback_manifest.json missing."; using var r=new StreamReader(manifest.Open());return "Rollback package OK.\r\n"+r.ReadToEnd();}
+    public string Verify(string zipPath){using var z=ZipFile.OpenRead(zipPath);var manifest=z.GetEntry("rollback_manifest.json"); if(manifest==null)return "Invalid rollback package: rollback_manifest.json missing."; using var r=new StreamReader(manifest.Open());var text=r.ReadToEnd();var bad=new List<string>();using var doc=JsonDocument.Parse(text);
+        foreach(var f in doc.RootElement.GetProperty("files").EnumerateArray()){var name=f.GetProperty("file").GetString()??"";var e=z.GetEntry(name);if(e==null){bad.Add(name+" missing");continue;}using var s=e.Open();using var sha=SHA256.Create();if(!string.Equals(Convert.ToHexString(sha.ComputeHash(s)),f.GetProperty("sha256").GetString(),StringComparison.OrdinalIgnoreCase))bad.Add(name+" changed (SHA-256 differs)");}
+        return (bad.Count==0?"Rollback package OK.":"Invalid rollback package: "+string.Join(", ",bad)+".")+"\r\n"+text;}
 }

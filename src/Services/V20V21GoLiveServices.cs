@@ -38,10 +38,11 @@ foreach(var key in extra){var vals=key.Split('\u001F');lines.Add($"DELETE FROM {
  private static string HashRow(DataRow r){using var sha=SHA256.Create();var text=string.Join("\u001E",r.ItemArray.Select(Canon));return Convert.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(text)));}
  /// <summary>
  /// Null and DBNull both map to "&lt;NULL&gt;", so a null never equals an empty string. Blobs are
- /// reduced to their SHA-256 hex, and DateTime values are converted to UTC round-trip text, so both
- /// sides compare by the same text whatever the server's culture.
+ /// reduced to their SHA-256 hex, DateTime values are converted to UTC round-trip text and
+ /// fractional numbers to their decimal value without trailing zeros (42.5 and 42.50 alike), so
+ /// both sides compare by the same text whatever the server's culture or column type.
  /// </summary>
- private static string Canon(object? v)=>v is null||v is DBNull?"<NULL>":v is byte[] b?"BLOB:"+Convert.ToHexString(SHA256.HashData(b)):v is DateTime d?d.ToUniversalTime().ToString("O",System.Globalization.CultureInfo.InvariantCulture):Convert.ToString(v,System.Globalization.CultureInfo.InvariantCulture)??"";
+ private static string Canon(object? v)=>v is null||v is DBNull?"<NULL>":v is byte[] b?"BLOB:"+Convert.ToHexString(SHA256.HashData(b)):v is DateTime d?d.ToUniversalTime().ToString("O",System.Globalization.CultureInfo.InvariantCulture):v is double or float or decimal?MdbReconcileV19Service.Number(v):Convert.ToString(v,System.Globalization.CultureInfo.InvariantCulture)??"";
  /// <summary>
  /// The query tries LIMIT syntax first and falls back to TOP on any failure. ORDER BY on the PK
  /// makes both sides read the same leading key range, and n is raised to at least 1.
