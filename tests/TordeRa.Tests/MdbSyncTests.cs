@@ -115,6 +115,28 @@ public class MdbSyncTests
         Assert.Equal(2, System.Text.Json.JsonSerializer.Deserialize<List<ConversionTableValidationV18>>(File.ReadAllText(Path.Combine(dir, "v.json")))!.Count);
     }
 
+    // SQLite REAL 42.5 and 7 land in a DECIMAL(10,2) column as 42.50 and 7.00: right after the sync
+    // verify and reconcile see equal numbers; a v2.1 rule "city -> Upper" upper-cases the target.
+    [Theory]
+    [InlineData(DatabaseKind.MySql)]
+    [InlineData(DatabaseKind.PostgreSql)]
+    public async Task V21SyncAppliesRuleAndChecksCompareNumbersByValue(DatabaseKind kind)
+    {
+        var s = TestDatabases.Sqlite();
+        var t = kind == DatabaseKind.MySql ? TestDatabases.MySql() : TestDatabases.Postgres();
+        await Factory.Get(s.Kind).ExecuteAsync(s, "CREATE TABLE shop(id INTEGER PRIMARY KEY, city VARCHAR(40) NULL, price REAL NULL); INSERT INTO shop VALUES (1,'oslo',42.5),(2,'rome',7)");
+        await Factory.Get(t.Kind).ExecuteAsync(t, "CREATE TABLE shop(id INT PRIMARY KEY, city VARCHAR(40) NULL, price DECIMAL(10,2) NULL)");
+        var svc = new MdbTwoWaySyncV20Service(Factory);
+        await svc.SyncSourceToTargetAsync(s, t, ["shop"], WindowOptions(), new SyncProgress([]), default);
+        Assert.Equal("MATCH", (await new MdbVerificationV21Service(Factory).VerifyAsync(s, t, ["shop"], 300))[0].Status);
+        Assert.Equal("PASS", (await new MdbReconcileV19Service(Factory).CompareAsync(s, t, ["shop"]))[0].Status);
+
+        var o = WindowOptions();
+        o.ColumnRule = new MdbV21MigrationRule { Column = "city", Transform = "Upper" };
+        await svc.SyncSourceToTargetAsync(s, t, ["shop"], o, new SyncProgress([]), default);
+        Assert.Equal(new[] { "1|OSLO|42.50", "2|ROME|7.00" }, await Rows(t, "shop"));
+    }
+
     sealed class SyncProgress(List<DatabaseConversionProgress> list) : IProgress<DatabaseConversionProgress>
     {
         public void Report(DatabaseConversionProgress value) { lock (list) list.Add(value); }

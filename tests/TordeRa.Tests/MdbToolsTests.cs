@@ -154,6 +154,11 @@ public class MdbToolsTests
         var verified = svc.Verify(zip);
         Assert.StartsWith("Rollback package OK.", verified);
         Assert.Contains("\"includedDatabaseCopy\": false", verified);
+        // A replaced part, then a removed one, is reported against the manifest's SHA-256.
+        using (var z = ZipFile.Open(zip, ZipArchiveMode.Update)) { z.GetEntry("portable_tables.zip")!.Delete(); z.CreateEntry("portable_tables.zip"); }
+        Assert.StartsWith("Invalid rollback package: portable_tables.zip changed", svc.Verify(zip));
+        using (var z = ZipFile.Open(zip, ZipArchiveMode.Update)) z.GetEntry("portable_tables.zip")!.Delete();
+        Assert.StartsWith("Invalid rollback package: portable_tables.zip missing", svc.Verify(zip));
 
         var bad = Path.Combine(dir, "bad.zip");
         using (var z = ZipFile.Open(bad, ZipArchiveMode.Create)) z.CreateEntry("other.txt");
