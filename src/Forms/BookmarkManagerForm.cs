@@ -6,10 +6,11 @@ public class BookmarkManagerForm : Form { private readonly List<SqlBookmark> _it
  /// </summary>
  public BookmarkManagerForm(string initialSql=""){InitializeComponent();_items=_service.Load();InitialSql=initialSql;RefreshList();if(_items.Count==0 && initialSql.Length>0){txtName.Text="New bookmark";txtSql.Text=initialSql;}}
  /// <summary>
- /// DataSource is cleared first because a List raises no change events, so reassigning the same
- /// instance would not redraw the list.
+ /// A List raises no change events, so each refresh binds a new copy: its binding position starts
+ /// anew and never points past the end after a delete (Mono throws on that). No bookmark is left
+ /// selected, so Save adds a new one until one is picked.
  /// </summary>
- private void RefreshList(){lst.DataSource=null;lst.DataSource=_items;lst.DisplayMember="Name";}
+ private void RefreshList(){lst.DataSource=null;lst.DataSource=_items.ToList();lst.DisplayMember="Name";lst.ClearSelected();}
  private void lst_SelectedIndexChanged(object s,EventArgs e){if(lst.SelectedItem is SqlBookmark b){txtName.Text=b.Name;txtSql.Text=b.Sql;}}
  /// <summary>
  /// Both name and SQL are required. A selected bookmark is overwritten in place, and only with no

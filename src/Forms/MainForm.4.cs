@@ -104,7 +104,7 @@ public partial class MainForm : Form
         if (dlg.ShowDialog(this) != DialogResult.OK) return;
         // The table name and every column name are quoted by the connection's own provider, so the
         // script follows that database's identifier syntax.
-        File.WriteAllText(dlg.FileName, SqlScriptService.ToInsertStatements(data, provider.QuoteIdentifier(tableName), provider.QuoteIdentifier), Encoding.UTF8);
+        File.WriteAllText(dlg.FileName, SqlScriptService.ToInsertStatements(data, provider.QuoteIdentifier(tableName), provider.QuoteIdentifier, connection.Kind), Encoding.UTF8);
         SetStatus("Exported INSERT script: " + dlg.FileName);
     }
 

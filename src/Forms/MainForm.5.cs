@@ -426,7 +426,8 @@ public partial class MainForm : Form
         var keywords = new[] { "select", "from", "where", "join", "inner", "left", "right", "on", "group", "by", "order", "having", "insert", "into", "update", "delete", "create", "alter", "drop", "table", "view", "values", "set", "and", "or", "as", "limit", "top", "distinct", "union", "all", "case", "when", "then", "else", "end" };
         // The word boundaries keep keywords inside longer identifiers unchanged, e.g. "selected"
         // or "orders" stay as they are, while "select" becomes "SELECT".
-        foreach (var keyword in keywords) text = System.Text.RegularExpressions.Regex.Replace(text, "\\b" + keyword + "\\b", keyword.ToUpperInvariant(), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        // Quoted text and comments are matched whole and kept as they are: 'on hold' stays.
+        text = System.Text.RegularExpressions.Regex.Replace(text, "'(?:[^']|'')*'|\"(?:[^\"]|\"\")*\"|`[^`]*`|--[^\n]*|/\\*[\\s\\S]*?\\*/|\\b(?:" + string.Join("|", keywords) + ")\\b", m => char.IsLetter(m.Value[0]) ? m.Value.ToUpperInvariant() : m.Value, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         // The result goes back to the same region chosen above: the whole text or only the
         // selection.
         if (string.IsNullOrWhiteSpace(editor.SelectedText)) editor.Text = text; else editor.SelectedText = text;

@@ -35,11 +35,14 @@ public class SqlBatchRunnerV12Form : Form
         if (string.IsNullOrWhiteSpace(txtScript.Text)) return;
         _cts?.Dispose();
         _cts = new CancellationTokenSource();
+        // Progress reports are posted, so some arrive after the run has ended (at once on SQLite);
+        // those are dropped and the summary stays.
+        var running = true;
         try
         {
             btnRun.Enabled = false;
             gridResult.DataSource = null;
-            var progress = new Progress<string>(text => lblStatus.Text = text);
+            var progress = new Progress<string>(text => { if (running) lblStatus.Text = text; });
             var items = await SqlBatchRunnerV12Service.RunAsync(_provider, _connection, txtScript.Text, chkStopOnError.Checked, progress, _cts.Token);
             gridItems.DataSource = items.ToList();
             if (gridItems.Columns.Contains(nameof(BatchRunItem.Result))) gridItems.Columns[nameof(BatchRunItem.Result)].Visible = false;
@@ -47,7 +50,7 @@ public class SqlBatchRunnerV12Form : Form
         }
         catch (OperationCanceledException) { lblStatus.Text = "Cancelled"; }
         catch (Exception ex) { MessageBox.Show(this, ex.Message, "SQL Batch Runner"); lblStatus.Text = "Failed"; }
-        finally { btnRun.Enabled = true; }
+        finally { running = false; btnRun.Enabled = true; }
     }
 
     private void gridItems_SelectionChanged(object? sender, EventArgs e)

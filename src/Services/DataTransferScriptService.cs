@@ -1,6 +1,7 @@
 using TordeRa.Core;
 using System.Data;
 using System.Globalization;
+using TordeRa.Models;
 namespace TordeRa.Services;
 public static class DataTransferScriptService
 {
@@ -14,17 +15,18 @@ public static class DataTransferScriptService
         lines.Add($"-- Rows: {Math.Min(data.Rows.Count, maxRows)} / {data.Rows.Count}");
         foreach(DataRow row in data.Rows.Cast<DataRow>().Take(maxRows))
         {
-            var values = string.Join(", ", cols.Select(c=>SqlLiteral(row[c])));
+            var values = string.Join(", ", cols.Select(c=>SqlLiteral(row[c], target.Kind)));
             lines.Add($"INSERT INTO {q} ({list}) VALUES ({values});");
         }
         // Only the first maxRows rows are scripted; the note tells how many more were dropped.
         if(data.Rows.Count>maxRows) lines.Add($"-- Truncated: {data.Rows.Count-maxRows} more row(s) not scripted.");
         return string.Join(Environment.NewLine,lines);
     }
-    private static string SqlLiteral(object? v)
+    private static string SqlLiteral(object? v, DatabaseKind kind)
     {
         if (v is null || v is DBNull) return "NULL";
-        if (v is bool b) return b ? "1" : "0";
+        // PostgreSQL refuses 1/0 for a boolean column, so it gets TRUE/FALSE.
+        if (v is bool b) return kind == DatabaseKind.PostgreSql ? (b ? "TRUE" : "FALSE") : b ? "1" : "0";
         // Numbers use the invariant culture so a decimal comma never breaks the statement.
         if (v is byte or sbyte or short or ushort or int or uint or long or ulong or float or double or decimal) return Convert.ToString(v,CultureInfo.InvariantCulture)??"NULL";
         // Dates are written with milliseconds and no zone, which the target must read as local

@@ -99,6 +99,36 @@ public class DataJobsTests
         Assert.Equal(header, CsvDialectDetector.LooksLikeHeader(line, delimiter));
     }
 
+    [Fact]
+    public void SqlBookmarksSaveAddsANewOneAndDeletingTheLastKeepsTheList()
+    {
+        var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TordeRa", "bookmarks.json");
+        var before = File.Exists(path) ? File.ReadAllText(path) : null;
+        var names = new List<string>();
+        try
+        {
+            new SqlBookmarkService().Save(new[] { new SqlBookmark { Name = "a", Sql = "SELECT 1" }, new SqlBookmark { Name = "b", Sql = "SELECT 2" } });
+            RunWindow(form =>
+            {
+                var timer = new System.Windows.Forms.Timer { Interval = 250 }; var step = 0;
+                timer.Tick += (_, _) =>
+                {
+                    if (Application.OpenForms.OfType<BookmarkManagerForm>().FirstOrDefault() is not { } f) return;
+                    var lst = Get<ListBox>(f, "lst");
+                    if (step++ == 0) { Get<TextBox>(f, "txtName").Text = "c"; Get<TextBox>(f, "txtSql").Text = "SELECT 3"; Get<Button>(f, "btnSave").PerformClick(); names.AddRange(lst.Items.Cast<SqlBookmark>().Select(b => b.Name)); }
+                    else if (lst.Items.Count > 0) { lst.SelectedIndex = lst.Items.Count - 1; Get<Button>(f, "btnDelete").PerformClick(); }
+                    else { timer.Stop(); f.Close(); }
+                };
+                timer.Start();
+                typeof(MainForm).GetMethod("menuSqlBookmarks_Click", Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
+                return Task.CompletedTask;
+            });
+            Assert.Equal(new[] { "a", "b", "c" }, names);
+            Assert.Empty(new SqlBookmarkService().Load());
+        }
+        finally { if (before != null) File.WriteAllText(path, before); else File.Delete(path); }
+    }
+
     const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
     static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
     static Task AddConnection(MainForm form, DatabaseConnectionInfo c) => (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { c })!;
