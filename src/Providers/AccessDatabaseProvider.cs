@@ -42,8 +42,13 @@ public sealed class AccessDatabaseProvider : IDatabaseProvider
         return (IReadOnlyList<DatabaseObjectInfo>)result.OrderBy(x => x.Type).ThenBy(x => x.Name).ToList();
     }, ct);
 
-    public Task<DataTable> GetTableDataAsync(DatabaseConnectionInfo c, string table, int limit = 500, int offset = 0, CancellationToken ct = default)
-        => ExecuteQueryAsync(c, $"SELECT TOP {Math.Max(1, limit)} * FROM {QuoteIdentifier(table)};", ct);
+    public async Task<DataTable> GetTableDataAsync(DatabaseConnectionInfo c, string table, int limit = 500, int offset = 0, CancellationToken ct = default)
+    {
+        // Access SQL has no OFFSET, so the page is the last rows of TOP offset + limit.
+        var data = await ExecuteQueryAsync(c, $"SELECT TOP {Math.Max(0, offset) + Math.Max(1, limit)} * FROM {QuoteIdentifier(table)};", ct);
+        for (var i = Math.Min(Math.Max(0, offset), data.Rows.Count); i > 0; i--) data.Rows.RemoveAt(0);
+        return data;
+    }
 
     public Task<QueryExecutionResult> ExecuteAsync(DatabaseConnectionInfo c, string sql, CancellationToken ct = default) => Task.Run(() =>
     {

@@ -35,13 +35,20 @@ public sealed class SqlServerDatabaseProvider : IDatabaseProvider
         DataTable dt = new();
         using SqlConnection db = new(c.ConnectionString);
         await db.OpenAsync(ct);
+        // A SHOWPLAN setting must be alone in its batch, so the toggles that SqlTextService.BuildExplain
+        // puts around the query run as batches of their own on this connection.
+        var plan = System.Text.RegularExpressions.Regex.Match(sql, @"^\s*SET SHOWPLAN_TEXT ON;\s+([\s\S]*?)\s+SET SHOWPLAN_TEXT OFF;\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        if (plan.Success) { using SqlCommand on = new("SET SHOWPLAN_TEXT ON", db); await on.ExecuteNonQueryAsync(ct); sql = plan.Groups[1].Value; }
         using SqlCommand cmd = new(sql, db);
         using SqlDataReader rd = await cmd.ExecuteReaderAsync(ct);
         // A statement with no result columns gives no schema to load, so the table stays empty.
         if (rd.FieldCount > 0) dt.Load(rd);
+        // The first result set holds only the statement's text; the plan's rows come after it.
+        while (plan.Success && !rd.IsClosed) { dt = new(); dt.Load(rd); }
         // RecordsAffected is -1 for a plain SELECT, which makes the message report returned rows
         // instead of affected rows.
         int a = rd.RecordsAffected;
+        if (plan.Success) { rd.Close(); using SqlCommand off = new("SET SHOWPLAN_TEXT OFF", db); await off.ExecuteNonQueryAsync(ct); }
         sw.Stop();
         return new() { Table = dt, AffectedRows = a, Elapsed = sw.Elapsed, Message = a >= 0 ? $"{a} row(s) affected" : $"{dt.Rows.Count} row(s) returned" };
     }
