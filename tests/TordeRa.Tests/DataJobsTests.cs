@@ -10,7 +10,9 @@ namespace TordeRa.Tests;
 
 /// <summary>
 /// Jobs of the main window's Tools menu that work on a table's data and structure: sample data,
-/// the data transfer script builder, the ER map, CREATE TABLE scripts and CSV dialect detection.
+/// the data transfer script builder, the ER map, CREATE TABLE scripts and CSV dialect detection;
+/// booleans of Export SQL into PostgreSQL, and the query tools Uppercase SQL Keywords, SQL
+/// Bookmarks and SQL Batch Runner clicked in their menus.
 /// </summary>
 [Collection("Main window")]
 public class DataJobsTests
@@ -100,6 +102,67 @@ public class DataJobsTests
     }
 
     [Fact]
+    public void BooleansOfExportSqlAndTheTransferScriptLoadIntoPostgreSql()
+    {
+        var c = TestDatabases.Postgres(); var p = Factory.Get(c.Kind);
+        p.ExecuteAsync(c, "CREATE TABLE flags(id INT PRIMARY KEY, active BOOLEAN); INSERT INTO flags VALUES (1, TRUE), (2, FALSE)").GetAwaiter().GetResult();
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sql");
+        DataTable? data = null;
+        MainWindowTests.RunWindow(async form =>
+        {
+            await AddConnection(form, c);
+            await (Task)typeof(MainForm).GetMethod("OpenTableTab", Private)!.Invoke(form, new object[] { c, "flags" })!;
+            var page = MainWindowTests.Field<TabControl>(form, "tabWorkspace").SelectedTab!;
+            data = (DataTable)page.Controls[0].Controls.OfType<DataGridView>().Single().DataSource!;
+            page.Controls[0].Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == "Export SQL").PerformClick();
+        }, d => { if (d.GetType().Name == "DialogForm") MainWindowTests.PickFile(d, file); else d.Close(); });
+        // The tab's Export SQL file, then the transfer builder's script, each into the emptied table.
+        foreach (var sql in new[] { File.ReadAllText(file), DataTransferScriptService.BuildInsertScript(p, "flags", data!) })
+        {
+            p.ExecuteAsync(c, "DELETE FROM flags").GetAwaiter().GetResult();
+            p.ExecuteAsync(c, sql).GetAwaiter().GetResult();
+            Assert.Equal(new[] { "1:True", "2:False" }, p.ExecuteQueryAsync(c, "SELECT id, active FROM flags ORDER BY id").GetAwaiter().GetResult().Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1]));
+        }
+    }
+
+    [Fact]
+    public void UppercaseSqlKeywordsLeavesQuotedTextAndComments()
+    {
+        var c = TestDatabases.Sqlite(); var text = "";
+        RunWindow(async form =>
+        {
+            await AddConnection(form, c);
+            Menu(form, "menuNewQuery");
+            var editor = (RichTextBox)typeof(MainForm).GetMethod("FindEditor", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object?[] { MainWindowTests.Field<TabControl>(form, "tabWorkspace").SelectedTab })!;
+            editor.Text = "select * from t where s = 'on hold' and \"order\" = 1 -- or not\n/* from */ order by `on`";
+            Menu(form, "menuUppercaseSqlV08");
+            text = editor.Text;
+        });
+        Assert.Equal("SELECT * FROM t WHERE s = 'on hold' AND \"order\" = 1 -- or not\n/* from */ ORDER BY `on`", text);
+    }
+
+    [Fact]
+    public void SqlBatchRunnerOnSqliteEndsWithItsSummary()
+    {
+        var c = TestDatabases.Sqlite(); var status = "";
+        RunWindow(async form =>
+        {
+            await AddConnection(form, c);
+            Menu(form, "menuNewQuery");
+            ((RichTextBox)typeof(MainForm).GetMethod("FindEditor", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object?[] { MainWindowTests.Field<TabControl>(form, "tabWorkspace").SelectedTab })!).Text = "CREATE TABLE t(a INT); INSERT INTO t VALUES (1); INSERT INTO t VALUES (2); SELECT * FROM t; SELECT * FROM nope;";
+            var timer = new System.Windows.Forms.Timer { Interval = 250 }; var step = 0;
+            timer.Tick += (_, _) =>
+            {
+                if (Application.OpenForms.OfType<SqlBatchRunnerV12Form>().FirstOrDefault() is not { } f) return;
+                if (step++ == 0) Get<Button>(f, "btnRun").PerformClick(); else { status = Get<Label>(f, "lblStatus").Text; timer.Stop(); f.Close(); }
+            };
+            timer.Start();
+            Menu(form, "menuBatchRunnerV12");
+        });
+        Assert.Equal("4 succeeded, 1 failed", status);
+    }
+
+    [Fact]
     public void SqlBookmarksSaveAddsANewOneAndDeletingTheLastKeepsTheList()
     {
         var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TordeRa", "bookmarks.json");
@@ -120,7 +183,7 @@ public class DataJobsTests
                     else { timer.Stop(); f.Close(); }
                 };
                 timer.Start();
-                typeof(MainForm).GetMethod("menuSqlBookmarks_Click", Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
+                Menu(form, "menuSqlBookmarks");
                 return Task.CompletedTask;
             });
             Assert.Equal(new[] { "a", "b", "c" }, names);
@@ -131,6 +194,7 @@ public class DataJobsTests
 
     const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
     static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
+    static void Menu(MainForm form, string item) => MainWindowTests.Field<ToolStripMenuItem>(form, item).PerformClick();
     static Task AddConnection(MainForm form, DatabaseConnectionInfo c) => (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { c })!;
 
     // The test's own timer drives the transfer window, so no other window is closed for it.

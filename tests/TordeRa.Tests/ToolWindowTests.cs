@@ -262,6 +262,13 @@ public class ToolWindowTests
         var city = (await ColumnProfilerService.ProfileAsync(p, c, "customers", 5000)).Single(x => x.Column == "city");
         Assert.Equal((5, 3, 2, "Oslo", "oslo", 4.0), (city.Rows, city.Nulls, city.Distinct, city.Min, city.Max, city.AverageTextLength));
         Assert.Equal(2, (await ColumnProfilerService.ProfileAsync(p, c, "customers", 2))[0].Rows);
+        // Numbers and dates compare as values.
+        await p.ExecuteAsync(c, "CREATE TABLE m(v REAL); INSERT INTO m VALUES (12.5),(7.25),(100),(0),(9.5)");
+        var v = Assert.Single(await ColumnProfilerService.ProfileAsync(p, c, "m", 5000));
+        var pg = TestDatabases.Postgres(); var pp = Factory.Get(pg.Kind);
+        await pp.ExecuteAsync(pg, "CREATE TABLE d(day DATE); INSERT INTO d VALUES ('2024-12-01'),('2025-02-01')");
+        var d = Assert.Single(await ColumnProfilerService.ProfileAsync(pp, pg, "d", 5000));
+        Assert.Equal(("0", "100", Convert.ToString(new DateTime(2024, 12, 1)), Convert.ToString(new DateTime(2025, 2, 1))), (v.Min, v.Max, d.Min, d.Max));
     }
 
     [Fact]
