@@ -133,7 +133,7 @@ public class DataJobsTests
         {
             await AddConnection(form, c);
             Menu(form, "menuNewQuery");
-            var editor = (RichTextBox)typeof(MainForm).GetMethod("FindEditor", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object?[] { MainWindowTests.Field<TabControl>(form, "tabWorkspace").SelectedTab })!;
+            var editor = Editor(form);
             editor.Text = "select * from t where s = 'on hold' and \"order\" = 1 -- or not\n/* from */ order by `on`";
             Menu(form, "menuUppercaseSqlV08");
             text = editor.Text;
@@ -149,7 +149,7 @@ public class DataJobsTests
         {
             await AddConnection(form, c);
             Menu(form, "menuNewQuery");
-            ((RichTextBox)typeof(MainForm).GetMethod("FindEditor", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object?[] { MainWindowTests.Field<TabControl>(form, "tabWorkspace").SelectedTab })!).Text = "CREATE TABLE t(a INT); INSERT INTO t VALUES (1); INSERT INTO t VALUES (2); SELECT * FROM t; SELECT * FROM nope;";
+            Editor(form).Text = "CREATE TABLE t(a INT); INSERT INTO t VALUES (1); INSERT INTO t VALUES (2); SELECT * FROM t; SELECT * FROM nope;";
             var timer = new System.Windows.Forms.Timer { Interval = 250 }; var step = 0;
             timer.Tick += (_, _) =>
             {
@@ -194,6 +194,8 @@ public class DataJobsTests
 
     const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
     static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
+    // The selected query tab's editor, as the menu handlers find it.
+    static RichTextBox Editor(MainForm form) => (RichTextBox)typeof(MainForm).GetMethod("FindEditor", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object?[] { MainWindowTests.Field<TabControl>(form, "tabWorkspace").SelectedTab })!;
     static void Menu(MainForm form, string item) => MainWindowTests.Field<ToolStripMenuItem>(form, item).PerformClick();
     static Task AddConnection(MainForm form, DatabaseConnectionInfo c) => (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { c })!;
 
