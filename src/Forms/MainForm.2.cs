@@ -167,8 +167,9 @@ namespace TordeRa.Forms
             SetStatus("Closed " + c.Name);
         }
 
-        private void menuCloseTab_Click(object sender, EventArgs e) { if (tabWorkspace.SelectedTab != null) tabWorkspace.TabPages.Remove(tabWorkspace.SelectedTab); }
-        private void menuCloseAllTabs_Click(object sender, EventArgs e) => tabWorkspace.TabPages.Clear();
+        // The focus moves to the tab strip first: Mono's TabControl fails when a removed page holds it.
+        private void menuCloseTab_Click(object sender, EventArgs e) { tabWorkspace.Focus(); if (tabWorkspace.SelectedTab != null) tabWorkspace.TabPages.Remove(tabWorkspace.SelectedTab); }
+        private void menuCloseAllTabs_Click(object sender, EventArgs e) { tabWorkspace.Focus(); tabWorkspace.TabPages.Clear(); }
         private void menuExportCurrent_Click(object sender, EventArgs e) { var grid = FindGrid(tabWorkspace.SelectedTab); if (grid != null) ExportGrid(grid, tabWorkspace.SelectedTab?.Text ?? "result"); }
 
         private void ExportGrid(DataGridView grid, string name)

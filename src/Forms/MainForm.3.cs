@@ -488,6 +488,7 @@ public partial class MainForm : Form
             this.treeConnections.ContextMenuStrip = this.ctxTree;
             this.treeConnections.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeConnections_AfterSelect);
             this.treeConnections.NodeMouseDoubleClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.treeConnections_NodeMouseDoubleClick);
+            this.treeConnections.NodeMouseClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.treeConnections_NodeMouseClick);
             this.splitMain.Panel1.Controls.Add(this.treeConnections);
             this.tabWorkspace.Dock = System.Windows.Forms.DockStyle.Fill;
             this.splitMain.Panel2.Controls.Add(this.tabWorkspace);

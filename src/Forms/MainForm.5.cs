@@ -410,9 +410,9 @@ public partial class MainForm : Form
     {
         var editor = FindEditor(tabWorkspace.SelectedTab);
         if (editor is null) { MessageBox.Show(this, "Select a SQL query tab first.", "Duplicate Query Tab"); return; }
-        // The copy opens on the active connection, not the source tab's connection; with no active
-        // connection no tab is opened, yet the status line still reports success.
-        if (_activeConnection is not null) CreateQueryTab(_activeConnection, editor.Text);
+        // The copy opens on the source tab's own connection; a tab without one opens no copy, yet the
+        // status line still reports success.
+        if (GetTabConnection(tabWorkspace.SelectedTab!) is { } connection) CreateQueryTab(connection, editor.Text);
         SetStatus("Query tab duplicated");
     }
 

@@ -64,7 +64,7 @@ public partial class MainForm : Form
     /// The saved filter expression is inserted verbatim after WHERE, and only table and identifier
     /// parts are quoted; the SELECT is opened in a tab, not run.
     /// </summary>
-    private void menuSavedFiltersV13_Click(object s,EventArgs e){ var c=ActiveConnectionV13(); if(c==null||tabWorkspace.SelectedTab?.Tag is not TableTabState st){MessageBox.Show(this,"Open a table tab first.");return;} using var f=new SavedFilterV13Form(c.Name,st.TableName); if(f.ShowDialog(this)!=DialogResult.OK||f.SelectedFilter==null)return; var p=_providerFactory.Get(c.Kind); var sql=$"SELECT * FROM {p.QuoteIdentifier(st.TableName)} WHERE {f.SelectedFilter.Expression};"; CreateQueryTab(c,sql); SetStatus("Opened saved filter: "+f.SelectedFilter.Name); }
+    private void menuSavedFiltersV13_Click(object s,EventArgs e){ if(tabWorkspace.SelectedTab?.Tag is not TableTabState st){MessageBox.Show(this,"Open a table tab first.");return;} var c=st.Connection; using var f=new SavedFilterV13Form(c.Name,st.TableName); if(f.ShowDialog(this)!=DialogResult.OK||f.SelectedFilter==null)return; var p=_providerFactory.Get(c.Kind); var sql=$"SELECT * FROM {p.QuoteIdentifier(st.TableName)} WHERE {f.SelectedFilter.Expression};"; CreateQueryTab(c,sql); SetStatus("Opened saved filter: "+f.SelectedFilter.Name); }
     /// <summary>
     /// Loading a preset only reports its name and provider; no connection is opened or added to the
     /// open list.
@@ -100,7 +100,7 @@ public partial class MainForm : Form
     /// The snapshot stores the tab caption, connection name (empty when none) and full editor text,
     /// not just the selection.
     /// </summary>
-    private void menuRecoverySnapshotV13_Click(object s,EventArgs e){ var ed=FindEditor(tabWorkspace.SelectedTab); if(ed==null||string.IsNullOrWhiteSpace(ed.Text)){MessageBox.Show(this,"Open a query tab with SQL first.");return;} var c=ActiveConnectionV13(); Services.QueryRecoveryV13Service.Save(tabWorkspace.SelectedTab?.Text ?? "Query",c?.Name??"",ed.Text); SetStatus("Query recovery snapshot saved"); }
+    private void menuRecoverySnapshotV13_Click(object s,EventArgs e){ var ed=FindEditor(tabWorkspace.SelectedTab); if(ed==null||string.IsNullOrWhiteSpace(ed.Text)){MessageBox.Show(this,"Open a query tab with SQL first.");return;} var c=GetTabConnection(tabWorkspace.SelectedTab!); Services.QueryRecoveryV13Service.Save(tabWorkspace.SelectedTab?.Text ?? "Query",c?.Name??"",ed.Text); SetStatus("Query recovery snapshot saved"); }
 
     private void menuAccessSchemaV14_Click(object? sender, EventArgs e)
     {

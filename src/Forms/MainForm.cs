@@ -347,6 +347,9 @@ public partial class MainForm : Form
         lblConnection.Text = _activeConnection == null ? "No connection" : $"{_activeConnection.Kind}: {_activeConnection.Name}";
     }
 
+    // A right-click selects its node, so the tree's menu acts on the node clicked, not the one selected before.
+    private void treeConnections_NodeMouseClick(object? sender, TreeNodeMouseClickEventArgs e) { if (e.Button == MouseButtons.Right) treeConnections.SelectedNode = e.Node; }
+
     private async void treeConnections_NodeMouseDoubleClick(object? sender, TreeNodeMouseClickEventArgs e)
     {
         if (e.Node.Tag is not DatabaseTreeItem item) return;
@@ -373,8 +376,9 @@ public partial class MainForm : Form
             // where later pages start.
             var data = await _providerFactory.Get(state.Connection.Kind).GetTableDataAsync(state.Connection, state.TableName, limit, state.Page * limit);
             // Primary-key columns are marked "Key" = "PRI" for + Row, and may hold DBNull until the
-            // database generates the key on save, so the loaded table's own key constraints are dropped.
-            data.PrimaryKey = null; foreach (DataColumn col in data.Columns) if (state.Metadata?.Columns.Any(x => x.IsPrimaryKey && x.Name.Equals(col.ColumnName, StringComparison.OrdinalIgnoreCase)) == true) { col.ExtendedProperties["Key"] = "PRI"; col.AllowDBNull = true; col.Unique = false; }
+            // database generates the key on save, so the loaded table's own key constraints and
+            // auto-increment (which would number new rows from the page's highest key) are dropped.
+            data.PrimaryKey = null; foreach (DataColumn col in data.Columns) if (state.Metadata?.Columns.Any(x => x.IsPrimaryKey && x.Name.Equals(col.ColumnName, StringComparison.OrdinalIgnoreCase)) == true) { col.ExtendedProperties["Key"] = "PRI"; col.AllowDBNull = true; col.Unique = false; col.AutoIncrement = false; }
             // AcceptChanges marks every loaded row Unchanged. Only edits made in the grid after
             // loading then count as changed rows.
             // The new-row line is dropped while rebinding: Mono's auto-sizing grid fails on it while

@@ -14,7 +14,7 @@ public static class DataCleanupService
         var issues = new List<DataCleanupIssue>();
         foreach (DataColumn c in table.Columns)
         {
-            var values = table.Rows.Cast<DataRow>().Select(r => r[c]).ToList();
+            var values = table.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).Select(r => r[c]).ToList();
             var nulls = values.Count(v => v == null || v == DBNull.Value);
             if (nulls > 0) issues.Add(new DataCleanupIssue { Column = c.ColumnName, Issue = "NULL values", Count = nulls, SuggestedAction = "Review whether NULL should be retained or replaced." });
             if (c.DataType == typeof(string))
