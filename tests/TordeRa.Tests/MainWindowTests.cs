@@ -117,4 +117,59 @@ public class MainWindowTests
             Assert.Equal(new object[] { "ann", "bob" }, rows);
         });
     }
+    /// <summary>
+    /// With the tree on another connection, the table tab's Save Filter, Duplicate SQL Query Tab and
+    /// Save Query Recovery Snapshot keep to the tab's connection; the tree's right-click menu acts on
+    /// the node clicked; and closing the last tab while its editor has the focus leaves the program running.
+    /// </summary>
+    [Fact]
+    public void TabJobsAndTreeMenuUseTheirOwnConnectionAndFocusedTabsClose()
+    {
+        var a = TestDatabases.Postgres(); var b = TestDatabases.Sqlite();
+        new DatabaseProviderFactory().Get(a.Kind).ExecuteAsync(a, "CREATE TABLE products(id INT, name TEXT)").GetAwaiter().GetResult();
+        RunWindow(async form =>
+        {
+            void Menu(string name) => typeof(MainForm).GetMethod(name, Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
+            var tree = Field<TreeView>(form, "treeConnections"); var tabs = Field<TabControl>(form, "tabWorkspace");
+            DatabaseConnectionInfo? TabConnection() => tabs.SelectedTab!.Tag as DatabaseConnectionInfo;
+            await (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { a })!;
+            await (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { b })!;
+            await (Task)typeof(MainForm).GetMethod("OpenTableTab", Private)!.Invoke(form, new object[] { a, "products" })!;
+            Menu("menuSavedFiltersV13_Click");
+            Assert.Same(a, TabConnection());
+            Menu("menuDuplicateTabV08_Click");
+            Assert.Same(a, TabConnection());
+            Menu("menuRecoverySnapshotV13_Click");
+            Assert.Equal(a.Name, TordeRa.Services.QueryRecoveryV13Service.Load()[0].ConnectionName);
+
+            void RightClick(DatabaseConnectionInfo c, string item)
+            {
+                var bounds = tree.Nodes.Cast<TreeNode>().Single(n => n.Tag == c).Bounds;
+                var at = (IntPtr)((bounds.Y + 4) << 16 | (bounds.X + 4));
+                foreach (var msg in new[] { 0x0204, 0x0205 }) typeof(Control).GetMethod("WndProc", Private)!.Invoke(tree, new object[] { Message.Create(tree.Handle, msg, (IntPtr)(msg == 0x0204 ? 2 : 0), at) });
+                tree.ContextMenuStrip!.Items.Cast<ToolStripItem>().Single(i => i.Text == item).PerformClick();
+            }
+            tree.SelectedNode = tree.Nodes[1];
+            RightClick(a, "New Query");
+            Assert.Same(a, TabConnection());
+            RightClick(b, "Close Connection");
+            Assert.Same(a, tree.Nodes.Cast<TreeNode>().Single().Tag);
+
+            foreach (var menu in new[] { "menuCloseTab_Click", "menuCloseAllTabs_Click" })
+            {
+                tabs.SelectedIndex = tabs.TabCount - 1;
+                Assert.True(((SplitContainer)tabs.SelectedTab!.Controls[0]).Panel1.Controls[0].Controls.OfType<RichTextBox>().Single().Focus());
+                Menu(menu);
+            }
+            await Task.Delay(300);
+            Assert.Equal(0, tabs.TabCount);
+        }, f =>
+        {
+            // Saved Filters: a filter is saved and opened; any other window is closed.
+            if (f.Text != "Saved Filters v1.3") { f.Close(); return; }
+            void Set(string name, string text) => ((Control)f.GetType().GetField(name, Private)!.GetValue(f)!).Text = text;
+            Set("txtName", "named"); Set("txtExpression", "name = 'x'");
+            foreach (var button in new[] { "btnSave", "btnApply" }) ((Button)f.GetType().GetField(button, Private)!.GetValue(f)!).PerformClick();
+        });
+    }
 }
