@@ -13,30 +13,43 @@ namespace TordeRa.Tests;
 [Collection("Main window")]
 public class CsvImportWindowTests
 {
-    [Fact]
-    public void CsvRowsWithoutTheKeyBecomePendingInsertsOnSqlite()
+    [Theory]
+    [InlineData(DatabaseKind.SQLite)]
+    [InlineData(DatabaseKind.MySql)]
+    [InlineData(DatabaseKind.PostgreSql)]
+    public void CsvRowsWithoutTheKeyAreSavedWithKeysFromTheDatabase(DatabaseKind kind)
     {
-        var c = TestDatabases.Sqlite();
-        new DatabaseProviderFactory().Get(DatabaseKind.SQLite).ExecuteAsync(c, "CREATE TABLE people(id INTEGER PRIMARY KEY, name TEXT); INSERT INTO people(name) VALUES ('ann');").GetAwaiter().GetResult();
-        var csv = Path.ChangeExtension(c.FilePath!, ".csv");
+        // 101 rows, so the first page of 100 lacks the highest key.
+        var c = kind == DatabaseKind.SQLite ? TestDatabases.Sqlite() : kind == DatabaseKind.MySql ? TestDatabases.MySql() : TestDatabases.Postgres();
+        var provider = new DatabaseProviderFactory().Get(kind);
+        var key = kind == DatabaseKind.SQLite ? "id INTEGER PRIMARY KEY" : kind == DatabaseKind.MySql ? "id INT AUTO_INCREMENT PRIMARY KEY" : "id SERIAL PRIMARY KEY";
+        provider.ExecuteAsync(c, $"CREATE TABLE people({key}, name VARCHAR(20))").GetAwaiter().GetResult();
+        provider.ExecuteAsync(c, "INSERT INTO people(name) VALUES " + string.Join(",", Enumerable.Repeat("('ann')", 101))).GetAwaiter().GetResult();
+        var csv = Path.Combine(Path.GetTempPath(), c.Name + ".csv");
         File.WriteAllText(csv, "name\ncarl\ndan\n");
         var dialogs = new List<string>();
         DataTable? data = null;
         RunWindow(async form =>
         {
+            Field<ToolStripComboBox>(form, "cboRowLimit").Text = "100";
             await (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { c })!;
             await (Task)typeof(MainForm).GetMethod("OpenTableTab", Private)!.Invoke(form, new object[] { c, "people" })!;
             typeof(MainForm).GetMethod("menuImportCsv_Click", Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
             await Task.Delay(1000);
-            var grid = Field<TabControl>(form, "tabWorkspace").SelectedTab!.Controls[0].Controls.OfType<DataGridView>().Single();
+            var panel = Field<TabControl>(form, "tabWorkspace").SelectedTab!.Controls[0];
+            var grid = panel.Controls.OfType<DataGridView>().Single();
             data = (DataTable)grid.DataSource!;
+            Assert.Equal(new object[] { "carl", "dan" }, data.GetChanges(DataRowState.Added)!.Rows.Cast<DataRow>().Select(r => r["name"]));
+            panel.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == "Save").PerformClick();
+            for (int i = 0; i < 100 && grid.DataSource == data; i++) await Task.Delay(100);
         }, f =>
         {
-            // The Open dialog gets the file name typed in; any other window is noted and closed.
+            // The Open dialog gets the file name typed in and Save is confirmed; any other window is noted and closed.
             dialogs.Add(f.Text);
-            if (f.Text != "Open") f.Close(); else PickFile(f, csv);
+            if (f.Text == "Open") PickFile(f, csv); else if (f.Text == "Save changes") f.DialogResult = DialogResult.Yes; else f.Close();
         });
-        Assert.Equal(new[] { "Open" }, dialogs);
-        Assert.Equal(new object[] { "carl", "dan" }, data!.GetChanges(DataRowState.Added)!.Rows.Cast<DataRow>().Select(r => r["name"]));
+        Assert.Equal(new[] { "Open", "Save changes" }, dialogs);
+        var rows = provider.ExecuteQueryAsync(c, "SELECT id, name FROM people WHERE id > 101 ORDER BY id").GetAwaiter().GetResult();
+        Assert.Equal(new[] { "102 carl", "103 dan" }, rows.Rows.Cast<DataRow>().Select(r => $"{r[0]} {r[1]}"));
     }
 }

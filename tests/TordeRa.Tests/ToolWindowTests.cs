@@ -164,8 +164,13 @@ public class ToolWindowTests
     public async Task DataCleanupCountsNullBlankAndPaddedValues()
     {
         var (p, c) = await Shop();
-        var issues = DataCleanupService.Analyze(await p.GetTableDataAsync(c, "orders"));
-        Assert.Equal(new[] { "note:NULL values:1", "note:Blank strings:1", "note:Leading/trailing spaces:1" }, issues.Select(x => $"{x.Column}:{x.Issue}:{x.Count}"));
+        var data = await p.GetTableDataAsync(c, "orders");
+        Assert.Equal(new[] { "note:NULL values:1", "note:Blank strings:1", "note:Leading/trailing spaces:1" }, DataCleanupService.Analyze(data).Select(x => $"{x.Column}:{x.Issue}:{x.Count}"));
+        // A row deleted in the table tab and not yet saved is left out, here and in Export CSV.
+        data.Rows[0].Delete();
+        Assert.Equal(new[] { "note:NULL values:1", "note:Blank strings:1" }, DataCleanupService.Analyze(data).Select(x => $"{x.Column}:{x.Issue}:{x.Count}"));
+        CsvExportService.Export(data, c.FilePath + ".csv");
+        Assert.Equal(new[] { "\"id\",\"CustomerId\",\"OrderDate\",\"note\"", "\"11\",\"3\",\"2024-02-01\",\"\"", "\"12\",\"1\",\"2024-03-01\",\"\"" }, File.ReadAllLines(c.FilePath + ".csv"));
     }
 
     [Fact]
