@@ -178,7 +178,7 @@ namespace TordeRa.Forms
             using var dlg = new SaveFileDialog { Filter = "CSV (*.csv)|*.csv", FileName = SanitizeFileName(name) + ".csv" };
             if (dlg.ShowDialog(this) != DialogResult.OK) return;
             CsvExportService.Export(table, dlg.FileName);
-            SetStatus($"Exported {table.Rows.Count} rows to {dlg.FileName}");
+            SetStatus($"Exported {table.Select().Length} rows to {dlg.FileName}");
         }
 
         private void txtTreeSearch_TextChanged(object sender, EventArgs e) => ApplyTreeFilter();
