@@ -50,7 +50,7 @@ partial class MySqlDumpExportForm
 
         var right = new Panel { Dock = DockStyle.Fill };
         txtLog = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Both, WordWrap = false, Font = new Font("Consolas", 9F) };
-        var footer = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 48, Padding = new Padding(7) };
+        var footer = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, Padding = new Padding(7) };
         btnPreview = new Button { Text = "Preview CREATE", AutoSize = true }; btnExport = new Button { Text = "Export MySQL .sql", AutoSize = true }; btnCancel = new Button { Text = "Cancel", Enabled = false, AutoSize = true }; btnAnalyze = new Button { Text = "Compatibility", AutoSize = true }; btnValidate = new Button { Text = "Validate .sql", AutoSize = true }; btnSplit = new Button { Text = "Split dump", AutoSize = true }; btnGzip = new Button { Text = "GZip", AutoSize = true }; btnImportGuide = new Button { Text = "Import Guide", AutoSize = true };
         btnAuditHtml = new Button { Text = "Audit HTML", AutoSize = true }; btnImportBat = new Button { Text = "Import .BAT", AutoSize = true }; btnImportSh = new Button { Text = "Import .SH", AutoSize = true }; btnVerifyParts = new Button { Text = "Verify Parts", AutoSize = true }; progress = new ProgressBar { Width = 220 };
         footer.Controls.AddRange(new Control[] { btnPreview, btnAnalyze, btnExport, btnValidate, btnSplit, btnGzip, btnImportGuide, btnAuditHtml, btnImportBat, btnImportSh, btnVerifyParts, btnCancel, progress });

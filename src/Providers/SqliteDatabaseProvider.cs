@@ -30,9 +30,20 @@ public sealed class SqliteDatabaseProvider : IDatabaseProvider
     public async Task<QueryExecutionResult> ExecuteAsync(DatabaseConnectionInfo c, string sql, CancellationToken ct = default)
     {
         var sw = System.Diagnostics.Stopwatch.StartNew(); var table = new DataTable(); using var db = new SqliteConnection(c.ConnectionString); await db.OpenAsync(ct); using var cmd = db.CreateCommand(); cmd.CommandText = sql;
+        using var rd = await cmd.ExecuteReaderAsync(ct);
+        // DataTable.Load types a column by the driver's most frequent storage class, so 5, 7 and 12.75 in a DECIMAL column
+        // came as Int64 with 12.75 rounded to 13. The rows are read as stored: a column takes its values' type when they share
+        // one, object when they mix, and the driver's type when it holds none.
+        if (rd.FieldCount > 0)
+        {
+            var types = Enumerable.Range(0, rd.FieldCount).Select(rd.GetFieldType).ToArray(); var rows = new List<object[]>();
+            while (await rd.ReadAsync(ct)) { var v = new object[rd.FieldCount]; rd.GetValues(v); rows.Add(v); }
+            for (var i = 0; i < types.Length; i++) { var held = rows.Select(v => v[i]).Where(x => x is not DBNull).Select(x => x.GetType()).Distinct().ToList(); var name = rd.GetName(i); for (var n = 1; table.Columns.Contains(name); n++) name = rd.GetName(i) + n; table.Columns.Add(name, held.Count == 1 ? held[0] : held.Count == 0 ? types[i] : typeof(object)); }
+            foreach (var v in rows) table.Rows.Add(v); table.AcceptChanges(); await rd.NextResultAsync(ct);
+        }
         // RecordsAffected is -1 for a plain SELECT, so the message counts returned rows then; a
         // statement that changes rows reports its affected count.
-        using var rd = await cmd.ExecuteReaderAsync(ct); if (rd.FieldCount > 0) table.Load(rd); var affected = rd.RecordsAffected; sw.Stop(); return new() { Table = table, AffectedRows = affected, Elapsed = sw.Elapsed, Message = affected >= 0 ? $"{affected} row(s) affected" : $"{table.Rows.Count} row(s) returned" };
+        var affected = rd.RecordsAffected; sw.Stop(); return new() { Table = table, AffectedRows = affected, Elapsed = sw.Elapsed, Message = affected >= 0 ? $"{affected} row(s) affected" : $"{table.Rows.Count} row(s) returned" };
     }
     public async Task<DataTable> ExecuteQueryAsync(DatabaseConnectionInfo c, string sql, CancellationToken ct = default) => (await ExecuteAsync(c, sql, ct)).Table;
     public async Task<TableMetadata> GetTableMetadataAsync(DatabaseConnectionInfo c, string t, CancellationToken ct = default)

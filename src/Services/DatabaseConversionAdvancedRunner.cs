@@ -10,6 +10,9 @@ public sealed class DatabaseConversionAdvancedRunner
    // With foreign-key ordering on, parent tables are copied before the tables that refer to them.
    var summary=new DatabaseConversionSummary(); var ordered=tables; if(options.OrderTablesByForeignKeys)ordered=await new DatabaseDependencyOrderService(_factory).OrderAsync(source,tables,ct);
    var checkpointSvc=new DatabaseConversionCheckpointService(); var checkpointPath=options.CheckpointPath??DatabaseConversionCheckpointService.DefaultPath(source,target); var state=options.EnableResumeCheckpoint?checkpointSvc.Load(checkpointPath,source,target):new DatabaseConversionCheckpointService.State{SourceId=source.Id,TargetId=target.Id}; var validation=new DatabaseConversionValidationService(_factory); int current=0;
+   // The tables still to copy are dropped or cleared before the first is copied, children before parents, so their
+   // foreign keys do not stop it.
+   var tp=_factory.Get(target.Kind); await DatabaseConversionService.DropOrClearTargetAsync(tp,target,ordered.Where(t=>!options.EnableResumeCheckpoint||!state.CompletedTables.Contains(t)).ToList(),new HashSet<string>((await tp.GetObjectsAsync(target,ct)).Where(x=>x.Type.Contains("table",StringComparison.OrdinalIgnoreCase)).Select(x=>x.Name),StringComparer.OrdinalIgnoreCase),options,progress,ct);
    foreach(var table in ordered){ct.ThrowIfCancellationRequested();current++;
      // Checkpoint names are compared without regard to case, so a table listed in another casing
      // is still skipped.

@@ -38,6 +38,8 @@ public sealed class DatabaseConversionService
         // case. The set is kept updated as tables are dropped and created during the run.
         var targetTableNames = new HashSet<string>(targetObjects.Where(x => x.Type.Contains("table", StringComparison.OrdinalIgnoreCase)).Select(x => x.Name), StringComparer.OrdinalIgnoreCase);
 
+        await DropOrClearTargetAsync(targetProvider, target, tables, targetTableNames, options, progress, ct);
+
         int tableNo = 0;
         foreach (var table in tables)
         {
@@ -48,16 +50,6 @@ public sealed class DatabaseConversionService
                 progress?.Report(new DatabaseConversionProgress(table, "Metadata", tableNo, tables.Count, "Reading source schema"));
                 var metadata = await sourceProvider.GetTableMetadataAsync(source, table, ct);
                 bool exists = targetTableNames.Contains(table);
-
-                if (exists && options.DropAndRecreate)
-                {
-                    progress?.Report(new DatabaseConversionProgress(table, "Schema", tableNo, tables.Count, "Dropping destination table"));
-                    await targetProvider.ExecuteAsync(target, $"DROP TABLE {targetProvider.QuoteIdentifier(table)};", ct);
-                    // The set is updated right away so the create step below sees the table as
-                    // missing.
-                    targetTableNames.Remove(table);
-                    exists = false;
-                }
 
                 if (!exists && options.CreateMissingTables)
                 {
@@ -71,15 +63,6 @@ public sealed class DatabaseConversionService
                 // Reached when the table is missing and creation is disabled. With
                 // ContinueOnError, this is counted as a failed table.
                 if (!exists) throw new InvalidOperationException($"Destination table '{table}' does not exist and Create Missing Tables is disabled.");
-
-                // Skipped under DropAndRecreate because the table was just recreated empty. The
-                // DELETE runs outside the copy transaction, so a later failed copy still leaves
-                // the table cleared.
-                if ((options.ClearTargetBeforeCopy || options.ConflictMode == DatabaseConversionConflictMode.ClearAndAppend) && options.CopyData && !options.DropAndRecreate)
-                {
-                    progress?.Report(new DatabaseConversionProgress(table, "Data", tableNo, tables.Count, "Clearing destination rows"));
-                    await targetProvider.ExecuteAsync(target, $"DELETE FROM {targetProvider.QuoteIdentifier(table)};", ct);
-                }
 
                 long copied = 0, sourceCount = 0;
                 if (options.CopyData)
@@ -159,6 +142,25 @@ public sealed class DatabaseConversionService
         return summary;
     }
 
+    /// <summary>
+    /// Drops (DropAndRecreate) or clears (Clear target rows, ClearAndAppend) the listed tables that
+    /// the target has, before any is copied and last first: the list runs parents first, so a child
+    /// goes before the parent its foreign key refers to. A dropped table is taken out of existing,
+    /// so it is created again. The DELETE runs outside the copy transaction, so a later failed copy
+    /// still leaves the table cleared.
+    /// </summary>
+    internal static async Task DropOrClearTargetAsync(IDatabaseProvider provider, DatabaseConnectionInfo target, IReadOnlyList<string> tables, HashSet<string> existing, DatabaseConversionOptions options, IProgress<DatabaseConversionProgress>? progress, CancellationToken ct)
+    {
+        if (!options.DropAndRecreate && !((options.ClearTargetBeforeCopy || options.ConflictMode == DatabaseConversionConflictMode.ClearAndAppend) && options.CopyData)) return;
+        for (int i = tables.Count - 1; i >= 0; i--)
+        {
+            if (!existing.Contains(tables[i])) continue;
+            progress?.Report(new DatabaseConversionProgress(tables[i], options.DropAndRecreate ? "Schema" : "Data", i + 1, tables.Count, options.DropAndRecreate ? "Dropping destination table" : "Clearing destination rows"));
+            await provider.ExecuteAsync(target, (options.DropAndRecreate ? "DROP TABLE " : "DELETE FROM ") + provider.QuoteIdentifier(tables[i]) + ";", ct);
+            if (options.DropAndRecreate) existing.Remove(tables[i]);
+        }
+    }
+
     public string PreviewCreateTable(DatabaseConnectionInfo source, DatabaseConnectionInfo target, string table, TableMetadata metadata, bool preservePk = true)
     {
         // The preview always keeps nullability and defaults, whatever the conversion options say.
@@ -212,6 +214,9 @@ public sealed class DatabaseConversionService
         // Defaults that contain statement separators or comment markers are dropped entirely, not
         // copied. They go straight into CREATE TABLE text.
         if (d.Contains(';') || d.Contains("--") || d.Contains("/*")) return string.Empty;
+        // A sequence default (PostgreSQL SERIAL's nextval('t_id_seq'::regclass)) names a sequence
+        // the target lacks, so it is not carried over.
+        if (d.StartsWith("nextval(", StringComparison.OrdinalIgnoreCase)) return string.Empty;
         // Only these three spellings of the current time are translated per target. Any other
         // default is emitted as written.
         if (d.Equals("now()", StringComparison.OrdinalIgnoreCase) || d.Equals("getdate()", StringComparison.OrdinalIgnoreCase) || d.Equals("current_timestamp", StringComparison.OrdinalIgnoreCase))

@@ -206,6 +206,8 @@ public sealed class MySqlDumpExportService
         // Wrapping parentheses are stripped repeatedly, so "((0))" becomes "0".
         while (value.Length >= 2 && value.StartsWith('(') && value.EndsWith(')'))
             value = value[1..^1].Trim();
+        // A sequence default (PostgreSQL SERIAL's nextval('t_id_seq'::regclass)) is not carried over.
+        if (value.StartsWith("nextval(", StringComparison.OrdinalIgnoreCase)) return string.Empty;
         if (value.Equals("now()", StringComparison.OrdinalIgnoreCase) || value.Equals("getdate()", StringComparison.OrdinalIgnoreCase) || value.Equals("current_timestamp", StringComparison.OrdinalIgnoreCase))
             return " DEFAULT CURRENT_TIMESTAMP";
         if (value.Equals("true", StringComparison.OrdinalIgnoreCase)) return " DEFAULT 1";

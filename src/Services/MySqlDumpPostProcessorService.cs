@@ -73,17 +73,21 @@ public sealed class MySqlDumpPostProcessorService
         }
         await OpenPartAsync();
         using var reader = new StreamReader(inputFile, Encoding.UTF8, true, 65536);
+        var statement = new List<string>(); long bytes = 0;
         while (await reader.ReadLineAsync(ct) is { } line)
         {
             ct.ThrowIfCancellationRequested();
             // The +1 counts the newline; "abc" counts as 4 bytes. Sizes are measured before
             // compression, so gzipped parts come out smaller than maxPartBytes.
-            var bytes = Encoding.UTF8.GetByteCount(line) + 1;
-            // The approxBytes > 0 guard puts a line longer than maxPartBytes into the current part
-            // alone instead of opening empty parts, so every part holds at least one line.
+            statement.Add(line); bytes += Encoding.UTF8.GetByteCount(line) + 1;
+            // Lines are gathered up to the one ending in ';' (with the comments before it), so a
+            // part ends at a statement's end and a multi-line INSERT is never cut.
+            if (!line.TrimEnd().EndsWith(";") && !reader.EndOfStream) continue;
+            // The approxBytes > 0 guard puts a statement longer than maxPartBytes into the current
+            // part alone instead of opening empty parts, so every part holds at least one statement.
             if (approxBytes > 0 && approxBytes + bytes > maxPartBytes) await OpenPartAsync();
-            await writer!.WriteLineAsync(line);
-            approxBytes += bytes;
+            foreach (var l in statement) await writer!.WriteLineAsync(l);
+            approxBytes += bytes; statement.Clear(); bytes = 0;
         }
         if (writer != null) { await writer.FlushAsync(ct); writer.Dispose(); }
         output?.Dispose();

@@ -13,9 +13,11 @@ public IReadOnlyList<MySqlDumpPreset> Load(){try{if(!File.Exists(_file))return B
 /// </summary>
 public void Save(IEnumerable<MySqlDumpPreset> presets){Directory.CreateDirectory(Path.GetDirectoryName(_file)!);File.WriteAllText(_file,JsonSerializer.Serialize(presets,new JsonSerializerOptions{WriteIndented=true}));}
 /// <summary>
-/// A new list is built on every call, so callers may change it without affecting later calls.
+/// A new list is built on every call, so callers may change it without affecting later calls. The
+/// merge presets load into a database that already has the tables, so they leave out the indexes
+/// and foreign keys it already has too.
 /// </summary>
-public static List<MySqlDumpPreset> BuiltIns()=>new(){new("Full migration",new MySqlDumpOptions{IncludeDropTable=true,IncludeCreateTable=true,IncludeData=true,IncludeIndexes=true,IncludeForeignKeys=true}),new("Schema only",new MySqlDumpOptions{IncludeDropTable=false,IncludeCreateTable=true,IncludeData=false,IncludeIndexes=true,IncludeForeignKeys=true}),new("Data only",new MySqlDumpOptions{IncludeDropTable=false,IncludeCreateTable=false,IncludeData=true,IncludeIndexes=false,IncludeForeignKeys=false}),new("Safe merge",new MySqlDumpOptions{IncludeDropTable=false,IncludeCreateTable=true,AddIfNotExistsToCreateTable=true,IncludeData=true,InsertMode=MySqlDumpInsertMode.InsertIgnore}),new("Upsert by PK",new MySqlDumpOptions{IncludeDropTable=false,IncludeCreateTable=true,AddIfNotExistsToCreateTable=true,IncludeData=true,InsertMode=MySqlDumpInsertMode.Upsert})};
+public static List<MySqlDumpPreset> BuiltIns()=>new(){new("Full migration",new MySqlDumpOptions{IncludeDropTable=true,IncludeCreateTable=true,IncludeData=true,IncludeIndexes=true,IncludeForeignKeys=true}),new("Schema only",new MySqlDumpOptions{IncludeDropTable=false,IncludeCreateTable=true,IncludeData=false,IncludeIndexes=true,IncludeForeignKeys=true}),new("Data only",new MySqlDumpOptions{IncludeDropTable=false,IncludeCreateTable=false,IncludeData=true,IncludeIndexes=false,IncludeForeignKeys=false}),new("Safe merge",new MySqlDumpOptions{IncludeDropTable=false,IncludeCreateTable=true,AddIfNotExistsToCreateTable=true,IncludeData=true,IncludeIndexes=false,IncludeForeignKeys=false,InsertMode=MySqlDumpInsertMode.InsertIgnore}),new("Upsert by PK",new MySqlDumpOptions{IncludeDropTable=false,IncludeCreateTable=true,AddIfNotExistsToCreateTable=true,IncludeData=true,IncludeIndexes=false,IncludeForeignKeys=false,InsertMode=MySqlDumpInsertMode.Upsert})};
 }
 /// <summary>
 /// A negative day count is treated as zero, so every matching file is listed. The age is truncated:
