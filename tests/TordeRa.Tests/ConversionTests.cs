@@ -48,6 +48,23 @@ public class ConversionTests
         await Assert.ThrowsAnyAsync<Exception>(() => tp.ExecuteAsync(target, "INSERT INTO orders(id, customer_id) VALUES (12, 99)"));
     }
 
+    // PostgreSQL SERIAL keys (nextval defaults) under a foreign key, converted into each target once
+    // and then again with the modes that drop or clear the target first.
+    [Fact]
+    public async Task PostgreSqlSerialTablesConvertAgainWithDropOrClear()
+    {
+        var source = TestDatabases.Postgres();
+        await Factory.Get(source.Kind).ExecuteAsync(source, "CREATE TABLE parent(id SERIAL PRIMARY KEY, name TEXT); CREATE TABLE child(id SERIAL PRIMARY KEY, parent_id INT NOT NULL REFERENCES parent(id)); INSERT INTO parent(name) VALUES ('a'),('b'); INSERT INTO child(parent_id) VALUES (1),(2),(2)");
+        foreach (var target in new[] { TestDatabases.Sqlite(), TestDatabases.MySql(), TestDatabases.Postgres() })
+            foreach (var options in new[] { new DatabaseConversionOptions(), new() { DropAndRecreate = true }, new() { ClearTargetBeforeCopy = true }, new() { ConflictMode = DatabaseConversionConflictMode.ClearAndAppend } })
+            {
+                options.CopyForeignKeys = true;
+                var summary = await new DatabaseConversionAdvancedRunner(Factory).ConvertAsync(source, target, new[] { "child", "parent" }, options);
+                Assert.True(summary.Errors.Count == 0, target.Kind + ": " + string.Join("; ", summary.Errors));
+                Assert.Equal("[1]:[1],[2]:[2],[3]:[2]", await Rows(target, "child"));
+            }
+    }
+
     static async Task<DatabaseConnectionInfo> Sqlite(params string[] sql)
     {
         var c = TestDatabases.Sqlite();

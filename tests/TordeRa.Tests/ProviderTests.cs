@@ -10,6 +10,22 @@ public class ProviderTests
     [Fact] public Task MariaDbProvider() => RoundTrip(TestDatabases.MySql());
     [Fact] public Task PostgreSqlProvider() => RoundTrip(TestDatabases.Postgres());
 
+    // DECIMAL(10,2) holding 5, 7 and 12.75 is stored as INTEGER, INTEGER and REAL: each value comes
+    // back as stored, text stays typed for the table tab's filter, and an edited row saves.
+    [Fact]
+    public async Task SqliteValuesArriveAsStored()
+    {
+        var c = TestDatabases.Sqlite();
+        var p = new DatabaseProviderFactory().Get(c.Kind);
+        await p.ExecuteAsync(c, "CREATE TABLE m(id INTEGER PRIMARY KEY, amount DECIMAL(10,2), name TEXT); INSERT INTO m(amount, name) VALUES (5,'a'),(7,'b'),(12.75,'c')");
+        var data = await p.GetTableDataAsync(c, "m");
+        Assert.Equal(new object[] { 5L, 7L, 12.75 }, data.Rows.Cast<DataRow>().Select(r => r["amount"]));
+        Assert.Equal(typeof(string), data.Columns["name"]!.DataType);
+        data.Rows[0]["amount"] = 5.5;
+        Assert.Equal(1, (await p.ApplyChangesAsync(c, "m", data, await p.GetTableMetadataAsync(c, "m"))).Updated);
+        Assert.Equal(new object[] { 5.5, 7L, 12.75 }, (await p.ExecuteQueryAsync(c, "SELECT amount FROM m ORDER BY id")).Rows.Cast<DataRow>().Select(r => r[0]));
+    }
+
     static async Task RoundTrip(DatabaseConnectionInfo c)
     {
         var p = new DatabaseProviderFactory().Get(c.Kind);
