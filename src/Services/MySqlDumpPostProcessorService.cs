@@ -55,8 +55,12 @@ public sealed class MySqlDumpPostProcessorService
         Directory.CreateDirectory(outputDirectory);
         var files = new List<string>();
         int part = 1; StreamWriter? writer = null; Stream? output = null; long approxBytes = 0;
+        // The dump's opening SET, START TRANSACTION and USE statements start every later part too,
+        // and a part that leaves the dump's transaction open commits it, so each part loads by itself.
+        var prologue = new List<string>(); var inPrologue = true;
         async Task OpenPartAsync()
         {
+            if (writer != null && prologue.Contains("START TRANSACTION;", StringComparer.OrdinalIgnoreCase)) await writer.WriteLineAsync("COMMIT;");
             // The writer was opened with leaveOpen, so output is disposed separately; for GZip,
             // that dispose writes the stream trailer.
             if (writer != null) { await writer.FlushAsync(ct); writer.Dispose(); }
@@ -70,6 +74,7 @@ public sealed class MySqlDumpPostProcessorService
             files.Add(path); part++; approxBytes = 0;
             // This header line is not counted in approxBytes.
             await writer.WriteLineAsync($"-- MT MultiDB Manager split part {part-1:000}");
+            foreach (var l in part > 2 ? prologue : new List<string>()) await writer.WriteLineAsync(l);
         }
         await OpenPartAsync();
         using var reader = new StreamReader(inputFile, Encoding.UTF8, true, 65536);
@@ -83,6 +88,8 @@ public sealed class MySqlDumpPostProcessorService
             // Lines are gathered up to the one ending in ';' (with the comments before it), so a
             // part ends at a statement's end and a multi-line INSERT is never cut.
             if (!line.TrimEnd().EndsWith(";") && !reader.EndOfStream) continue;
+            var last = line.Trim();
+            if (inPrologue) { if (System.Text.RegularExpressions.Regex.IsMatch(last, "^(SET |START TRANSACTION;|USE )", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) prologue.Add(last); else if (!last.StartsWith("CREATE DATABASE", StringComparison.OrdinalIgnoreCase)) inPrologue = false; }
             // The approxBytes > 0 guard puts a statement longer than maxPartBytes into the current
             // part alone instead of opening empty parts, so every part holds at least one statement.
             if (approxBytes > 0 && approxBytes + bytes > maxPartBytes) await OpenPartAsync();

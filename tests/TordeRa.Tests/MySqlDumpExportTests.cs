@@ -129,23 +129,25 @@ public class MySqlDumpExportTests
         Assert.Equal(new[] { true, false, true }, (await verifier.VerifyManifestAsync(result.ManifestFile)).Select(x => x.HashMatches));
     }
 
-    // A PostgreSQL table with a SERIAL key loads into MariaDB; the merge presets then load into that
-    // database, which has the table and its index, each split into parts loaded one by one.
+    // A PostgreSQL table with a SERIAL key loads into MariaDB (schema only); the data-only and merge
+    // presets then load into that database, which has the table and its index, each split into parts
+    // loaded one by one, each in its own session.
     [Fact]
     public async Task PostgreSqlDumpAndMergePresetPartsLoadIntoTheExistingDatabase()
     {
         var source = TestDatabases.Postgres();
         await Factory.Get(source.Kind).ExecuteAsync(source, "CREATE TABLE t(id SERIAL PRIMARY KEY, code VARCHAR(20), name TEXT); CREATE INDEX ix_t_code ON t(code); INSERT INTO t(code, name) SELECT 'c' || i, repeat('x', 1000) FROM generate_series(1, 1200) i");
         var target = TestDatabases.MySql();
-        Load(target, await Export(source, new MySqlDumpOptions(), "t"));
-        foreach (var preset in MySqlDumpPresetService.BuiltIns().Where(x => x.Name is "Safe merge" or "Upsert by PK"))
+        var presets = MySqlDumpPresetService.BuiltIns();
+        Load(target, await Export(source, presets.Single(x => x.Name == "Schema only").Options, "t"));
+        foreach (var preset in presets.Where(x => x.Name is "Data only" or "Safe merge" or "Upsert by PK"))
         {
             var file = await Export(source, preset.Options, "t");
             var split = await new MySqlDumpPostProcessorService().SplitAsync(file, file + ".parts", 1_048_576, false);
             Assert.Equal(2, split.Files.Count);
             foreach (var part in split.Files) Load(target, part);
+            Assert.Equal(new[] { "1200|1|1200|ix_t_code" }, await Rows(target, "SELECT COUNT(*), MIN(id), MAX(id), (SELECT GROUP_CONCAT(INDEX_NAME) FROM information_schema.STATISTICS WHERE TABLE_SCHEMA = DATABASE() AND INDEX_NAME <> 'PRIMARY') FROM t"));
         }
-        Assert.Equal(new[] { "1200|1|1200|ix_t_code" }, await Rows(target, "SELECT COUNT(*), MIN(id), MAX(id), (SELECT GROUP_CONCAT(INDEX_NAME) FROM information_schema.STATISTICS WHERE TABLE_SCHEMA = DATABASE() AND INDEX_NAME <> 'PRIMARY') FROM t"));
     }
 
     [Theory]
