@@ -432,6 +432,8 @@ public sealed class DatabaseConversionService
         {
             byte[] b => Convert.ToHexString(b),
             DateTime d => d.ToUniversalTime().ToString("O", CultureInfo.InvariantCulture),
+            // Fractional numbers by value, so 5.00 (DECIMAL) and 5 or 5.0000 on the other side agree.
+            double or float or decimal => MdbReconcileV19Service.Number(value),
             IFormattable f => f.ToString(null, CultureInfo.InvariantCulture) ?? string.Empty,
             _ => value.ToString() ?? string.Empty
         };

@@ -54,13 +54,13 @@ public class ConversionTests
     public async Task PostgreSqlSerialTablesConvertAgainWithDropOrClear()
     {
         var source = TestDatabases.Postgres();
-        await Factory.Get(source.Kind).ExecuteAsync(source, "CREATE TABLE parent(id SERIAL PRIMARY KEY, name TEXT); CREATE TABLE child(id SERIAL PRIMARY KEY, parent_id INT NOT NULL REFERENCES parent(id)); INSERT INTO parent(name) VALUES ('a'),('b'); INSERT INTO child(parent_id) VALUES (1),(2),(2)");
+        await Factory.Get(source.Kind).ExecuteAsync(source, "CREATE TABLE parent(id SERIAL PRIMARY KEY, name TEXT, price NUMERIC(10,2)); CREATE TABLE child(id SERIAL PRIMARY KEY, parent_id INT NOT NULL REFERENCES parent(id)); INSERT INTO parent(name, price) VALUES ('a', 5),('b', 12.75); INSERT INTO child(parent_id) VALUES (1),(2),(2)");
         foreach (var target in new[] { TestDatabases.Sqlite(), TestDatabases.MySql(), TestDatabases.Postgres() })
             foreach (var options in new[] { new DatabaseConversionOptions(), new() { DropAndRecreate = true }, new() { ClearTargetBeforeCopy = true }, new() { ConflictMode = DatabaseConversionConflictMode.ClearAndAppend } })
             {
                 options.CopyForeignKeys = true;
                 var summary = await new DatabaseConversionAdvancedRunner(Factory).ConvertAsync(source, target, new[] { "child", "parent" }, options);
-                Assert.True(summary.Errors.Count == 0, target.Kind + ": " + string.Join("; ", summary.Errors));
+                Assert.True(summary.Errors.Count == 0 && summary.SampleChecksumMismatches == 0, target.Kind + ": " + string.Join("; ", summary.Errors));
                 Assert.Equal("[1]:[1],[2]:[2],[3]:[2]", await Rows(target, "child"));
             }
     }
