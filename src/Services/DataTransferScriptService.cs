@@ -32,7 +32,7 @@ public static class DataTransferScriptService
         // Dates are written with milliseconds and no zone, which the target must read as local
         // text.
         if (v is DateTime d) return "'" + d.ToString("yyyy-MM-dd HH:mm:ss.fff",CultureInfo.InvariantCulture) + "'";
-        if (v is byte[] bytes) return "X'" + Convert.ToHexString(bytes) + "'";
+        if (v is byte[] bytes) return (kind == DatabaseKind.PostgreSql ? "'\\x" : "X'") + Convert.ToHexString(bytes) + "'";
         // Any other value is quoted as text with single quotes doubled, e.g. O'Neil becomes
         // 'O''Neil'.
         return "'" + Convert.ToString(v,CultureInfo.InvariantCulture)!.Replace("'", "''") + "'";

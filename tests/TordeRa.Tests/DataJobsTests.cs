@@ -102,10 +102,10 @@ public class DataJobsTests
     }
 
     [Fact]
-    public void BooleansOfExportSqlAndTheTransferScriptLoadIntoPostgreSql()
+    public void BooleansAndBytesOfExportSqlAndTheTransferScriptLoadIntoPostgreSql()
     {
         var c = TestDatabases.Postgres(); var p = Factory.Get(c.Kind);
-        p.ExecuteAsync(c, "CREATE TABLE flags(id INT PRIMARY KEY, active BOOLEAN); INSERT INTO flags VALUES (1, TRUE), (2, FALSE)").GetAwaiter().GetResult();
+        p.ExecuteAsync(c, "CREATE TABLE flags(id INT PRIMARY KEY, active BOOLEAN, data BYTEA); INSERT INTO flags VALUES (1, TRUE, '\\xcafe'), (2, FALSE, NULL)").GetAwaiter().GetResult();
         var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sql");
         DataTable? data = null;
         MainWindowTests.RunWindow(async form =>
@@ -121,7 +121,7 @@ public class DataJobsTests
         {
             p.ExecuteAsync(c, "DELETE FROM flags").GetAwaiter().GetResult();
             p.ExecuteAsync(c, sql).GetAwaiter().GetResult();
-            Assert.Equal(new[] { "1:True", "2:False" }, p.ExecuteQueryAsync(c, "SELECT id, active FROM flags ORDER BY id").GetAwaiter().GetResult().Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1]));
+            Assert.Equal(new[] { "1:True:cafe", "2:False:" }, p.ExecuteQueryAsync(c, "SELECT id, active, encode(data, 'hex') FROM flags ORDER BY id").GetAwaiter().GetResult().Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1] + ":" + r[2]));
         }
     }
 
