@@ -25,7 +25,7 @@ public static class DatabasePackageExportService
             foreach (var o in selected)
             {
                 ct.ThrowIfCancellationRequested();
-                try { schema.AppendLine(await p.GetCreateScriptAsync(c,o.Name,o.Type,ct)).AppendLine(); }
+                try { schema.AppendLine(await p.GetCreateScriptAsync(c,o.Name,o.Type,ct)).AppendLine(c.Kind==DatabaseKind.SqlServer?"GO":""); }
                 catch(Exception ex){ schema.AppendLine($"-- {o.Type} {o.Name}: {ex.Message}"); }
 
                 if(includeData && o.Type.Equals("Table", StringComparison.OrdinalIgnoreCase))

@@ -32,7 +32,7 @@ public static class SchemaSyncPlanService
             {
                 // A scripting failure for one object becomes a comment script, so the remaining
                 // objects are still processed.
-                try { item.Script = await sp.GetCreateScriptAsync(source, obj.Name, obj.Type, token); }
+                try { item.Script = await sp.GetCreateScriptAsync(source, obj.Name, obj.Type, token) + (source.Kind == DatabaseKind.SqlServer ? Environment.NewLine + "GO" : ""); }
                 catch (Exception ex) { item.Script = $"-- Could not script {obj.Type} {obj.Name}: {ex.Message}"; }
             }
             result.Add(item);
