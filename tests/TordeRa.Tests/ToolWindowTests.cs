@@ -268,8 +268,8 @@ public class ToolWindowTests
         var city = (await ColumnProfilerService.ProfileAsync(p, c, "customers", 5000)).Single(x => x.Column == "city");
         Assert.Equal((5, 3, 2, "Oslo", "oslo", 4.0), (city.Rows, city.Nulls, city.Distinct, city.Min, city.Max, city.AverageTextLength));
         Assert.Equal(2, (await ColumnProfilerService.ProfileAsync(p, c, "customers", 2))[0].Rows);
-        // Numbers and dates compare as values.
-        await p.ExecuteAsync(c, "CREATE TABLE m(v REAL); INSERT INTO m VALUES (12.5),(7.25),(100),(0),(9.5)");
+        // Numbers (SQLite's DECIMAL holds 100 and 0 as INTEGER, the rest as REAL) and dates compare as values.
+        await p.ExecuteAsync(c, "CREATE TABLE m(v DECIMAL(10,2)); INSERT INTO m VALUES (12.5),(7.25),(100),(0),(9.5)");
         var v = Assert.Single(await ColumnProfilerService.ProfileAsync(p, c, "m", 5000));
         var pg = TestDatabases.Postgres(); var pp = Factory.Get(pg.Kind);
         await pp.ExecuteAsync(pg, "CREATE TABLE d(day DATE); INSERT INTO d VALUES ('2024-12-01'),('2025-02-01')");
