@@ -6,7 +6,7 @@ public class BatchExportForm : Form {
  /// Tables load on Shown rather than in the constructor, so the window is visible before the
  /// provider call runs.
  /// </summary>
- public BatchExportForm(IDatabaseProvider p, DatabaseConnectionInfo c){InitializeComponent();_provider=p;_connection=c;Text="Batch Export - "+c.Name;Shown+=async(_,__)=>await LoadTablesAsync();}
+ public BatchExportForm(IDatabaseProvider p, DatabaseConnectionInfo c){InitializeComponent();_provider=p;_connection=c;Text="Batch Export - "+c.Name;Shown+=async(_,__)=>{try{await LoadTablesAsync();}catch(Exception ex){MessageBox.Show(this,ex.Message,"Batch Export");}};}
  /// <summary>
  /// The list is cleared first so a reload doesn't duplicate entries. Only objects whose Type
  /// contains "table" in any case are kept, so a type such as "BASE TABLE" also matches. Every table

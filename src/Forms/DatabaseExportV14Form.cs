@@ -3,7 +3,7 @@ using TordeRa.Models;
 using TordeRa.Services;
 namespace TordeRa.Forms;
 public class DatabaseExportV14Form : Form { private readonly IDatabaseProvider _p; private readonly DatabaseConnectionInfo _c; private CheckedListBox lstTables=null!; private ComboBox cboFormat=null!; private NumericUpDown numRows=null!; private TextBox txtFolder=null!, txtLog=null!; private Button btnBrowse=null!, btnAll=null!, btnNone=null!, btnExport=null!, btnCancel=null!; private ProgressBar progress=null!; private CancellationTokenSource? _cts; private System.ComponentModel.IContainer components=null!;
- public DatabaseExportV14Form(IDatabaseProvider p, DatabaseConnectionInfo c){_p=p;_c=c;InitializeComponent();Shown+=async(_,__)=> await LoadTables();}
+ public DatabaseExportV14Form(IDatabaseProvider p, DatabaseConnectionInfo c){_p=p;_c=c;InitializeComponent();Shown+=async(_,__)=>{try{await LoadTables();}catch(Exception ex){MessageBox.Show(this,ex.Message,"Export");}};}
  /// <summary>
  /// Only objects whose Type contains "table", in any case, are listed, sorted by name and
  /// pre-checked. Loading waits for Shown so the window is visible first.

@@ -18,7 +18,7 @@ public partial class MySqlDumpExportForm : Form
         Text = $"MySQL SQL Dump Center - {_connection.Kind} / {_connection.Name}";
         // Tables load only after the window is visible, so the form appears before the provider
         // call completes.
-        Shown += async (_, _) => await LoadTablesAsync();
+        Shown += async (_, _) => { try { await LoadTablesAsync(); } catch (Exception ex) { MessageBox.Show(this, ex.Message, "MySQL Dump"); } };
     }
 
     private async Task LoadTablesAsync()
@@ -231,16 +231,24 @@ public partial class MySqlDumpExportForm : Form
         // dump.import.bat next to the dump.
         var output = Path.ChangeExtension(txtOutput.Text, ".import.bat");
         // The database name is passed untrimmed, unlike the value Options() sends to the export.
-        await new MySqlDumpBatchScriptService().CreateWindowsImportBatAsync(txtOutput.Text, output, txtDatabase.Text);
-        txtLog.AppendText("Windows import script: " + output + Environment.NewLine);
+        try
+        {
+            await new MySqlDumpBatchScriptService().CreateWindowsImportBatAsync(txtOutput.Text, output, txtDatabase.Text);
+            txtLog.AppendText("Windows import script: " + output + Environment.NewLine);
+        }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "Windows Import Script"); }
     }
 
     private async void btnImportSh_Click(object? sender, EventArgs e)
     {
         if (!File.Exists(txtOutput.Text)) { MessageBox.Show(this, "Export a .sql file first."); return; }
         var output = Path.ChangeExtension(txtOutput.Text, ".import.sh");
-        await new MySqlDumpBatchScriptService().CreateLinuxImportShAsync(txtOutput.Text, output, txtDatabase.Text);
-        txtLog.AppendText("Linux import script: " + output + Environment.NewLine);
+        try
+        {
+            await new MySqlDumpBatchScriptService().CreateLinuxImportShAsync(txtOutput.Text, output, txtDatabase.Text);
+            txtLog.AppendText("Linux import script: " + output + Environment.NewLine);
+        }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "Linux Import Script"); }
     }
 
     private async void btnVerifyParts_Click(object? sender, EventArgs e)

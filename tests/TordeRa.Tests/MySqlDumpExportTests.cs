@@ -1,7 +1,9 @@
 using System.Data;
 using System.IO.Compression;
 using MySqlConnector;
+using System.Windows.Forms;
 using TordeRa.Core;
+using TordeRa.Forms;
 using TordeRa.Models;
 using TordeRa.Services;
 
@@ -190,5 +192,45 @@ public class MySqlDumpExportTests
         File.WriteAllLines(file, new[] { "SELECT 1;", line });
         var result = await new MySqlDumpDangerScanService().ScanAsync(file);
         Assert.Equal(rule is null ? new string[0] : new[] { "2:" + rule }, result.Findings.Select(x => $"{x.Line}:{x.Rule}"));
+    }
+}
+
+/// <summary>
+/// The export windows, opened from the main window's menus.
+/// </summary>
+[Collection("Main window")]
+public class ExportWindowTests
+{
+    // Batch Export, Export Database Tables and the MySQL dump window opened on a database that
+    // cannot be listed, and the dump window's two import scripts written where a folder of that
+    // name stands: each shows its error in a message box.
+    [Fact]
+    public void ExportWindowsShowWhatFails()
+    {
+        var missing = new DatabaseConnectionInfo { Name = "gone", Kind = DatabaseKind.SQLite, ConnectionString = "Data Source=" + Path.Combine(Path.GetTempPath(), "no_dir_" + Guid.NewGuid().ToString("N"), "x.db") };
+        var dump = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sql");
+        File.WriteAllText(dump, "SELECT 1;");
+        foreach (var script in new[] { ".import.bat", ".import.sh" }) Directory.CreateDirectory(Path.ChangeExtension(dump, script));
+        var shown = new List<string>(); var clicked = false;
+        MainWindowTests.RunWindow(form =>
+        {
+            typeof(MainForm).GetField("_activeConnection", MainWindowTests.Private)!.SetValue(form, missing);
+            foreach (var menu in new[] { "menuBatchExportV10_Click", "menuDatabaseExportV14_Click", "menuMySqlDumpV22_Click" })
+                typeof(MainForm).GetMethod(menu, MainWindowTests.Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
+            return Task.CompletedTask;
+        }, f =>
+        {
+            if (f is MySqlDumpExportForm && !clicked)
+            {
+                clicked = true;
+                ((TextBox)f.GetType().GetField("txtOutput", MainWindowTests.Private)!.GetValue(f)!).Text = dump;
+                foreach (var button in new[] { "btnImportBat_Click", "btnImportSh_Click" })
+                    f.BeginInvoke(new Action(() => f.GetType().GetMethod(button, MainWindowTests.Private)!.Invoke(f, new object?[] { f, EventArgs.Empty })));
+                return;
+            }
+            if (f.GetType().Name == "MessageBoxForm") shown.Add(f.Text);
+            f.Close();
+        });
+        Assert.Equal(new[] { "Batch Export", "Export", "Linux Import Script", "MySQL Dump", "Windows Import Script" }, shown.Distinct().OrderBy(x => x));
     }
 }
