@@ -208,14 +208,18 @@ public sealed class MySqlDumpExportService
             value = value[1..^1].Trim();
         // A sequence default (PostgreSQL SERIAL's nextval('t_id_seq'::regclass)) is not carried over.
         if (value.StartsWith("nextval(", StringComparison.OrdinalIgnoreCase)) return string.Empty;
-        if (value.Equals("now()", StringComparison.OrdinalIgnoreCase) || value.Equals("getdate()", StringComparison.OrdinalIgnoreCase) || value.Equals("current_timestamp", StringComparison.OrdinalIgnoreCase))
+        if (value.Equals("now()", StringComparison.OrdinalIgnoreCase) || value.Equals("getdate()", StringComparison.OrdinalIgnoreCase) || value.Equals("current_timestamp", StringComparison.OrdinalIgnoreCase) || value.Equals("current_timestamp()", StringComparison.OrdinalIgnoreCase))
             return " DEFAULT CURRENT_TIMESTAMP";
+        // Nor is any other function call, such as gen_random_uuid(), newid() or uuid().
+        if (System.Text.RegularExpressions.Regex.IsMatch(value, @"^\w+\s*\(.*\)$", System.Text.RegularExpressions.RegexOptions.Singleline)) return string.Empty;
         if (value.Equals("true", StringComparison.OrdinalIgnoreCase)) return " DEFAULT 1";
         if (value.Equals("false", StringComparison.OrdinalIgnoreCase)) return " DEFAULT 0";
         if (value.Equals("null", StringComparison.OrdinalIgnoreCase)) return " DEFAULT NULL";
         // Numeric defaults pass through unquoted, for example "-1.5" gives DEFAULT -1.5.
         // NumberStyles.Any also accepts thousands separators and currency symbols.
         if (decimal.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out _)) return " DEFAULT " + value;
+        // PostgreSQL reports a literal with its cast, such as '-1'::integer; the literal is kept.
+        value = System.Text.RegularExpressions.Regex.Replace(value, "^('.*')::[^']+$", "$1", System.Text.RegularExpressions.RegexOptions.Singleline);
         if ((value.StartsWith("'") && value.EndsWith("'")) || (value.StartsWith("\"") && value.EndsWith("\"")))
             value = value[1..^1];
         if (mysqlType.Contains("BLOB", StringComparison.OrdinalIgnoreCase) || mysqlType.Contains("TEXT", StringComparison.OrdinalIgnoreCase))
@@ -303,7 +307,7 @@ public sealed class MySqlDumpExportService
 
     /// <summary>
     /// Turns a value into a MySQL literal. Bytes become a hex X'..' literal, bools become 1 or 0,
-    /// and dates become text with microsecond precision.
+    /// and dates become text with microsecond precision, a date with an offset as its UTC time.
     /// </summary>
     private static string Literal(object? value, MySqlDumpOptions options)
     {
@@ -313,7 +317,7 @@ public sealed class MySqlDumpExportService
             byte[] bytes => "X'" + Convert.ToHexString(bytes) + "'",
             bool b => b ? "1" : "0",
             DateTime dt => "'" + dt.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture) + "'",
-            DateTimeOffset dto => "'" + dto.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture) + "'",
+            DateTimeOffset dto => "'" + dto.UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture) + "'",
             Guid g => "'" + g.ToString("D") + "'",
             sbyte or byte or short or ushort or int or uint or long or ulong or float or double or decimal => Convert.ToString(value, CultureInfo.InvariantCulture) ?? "NULL",
             _ => "'" + EscapeMySql(Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty) + "'"
