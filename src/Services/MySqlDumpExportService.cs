@@ -74,7 +74,7 @@ public sealed class MySqlDumpExportService
         }
         await writer.WriteLineAsync();
 
-        var metadataByTable = new Dictionary<string, TableMetadata>(StringComparer.OrdinalIgnoreCase);
+        var metadataByTable = new Dictionary<string, TableMetadata>(StringComparer.Ordinal);
 
         // The first pass reads all metadata before any data is written. The later passes reuse it,
         // so each table's metadata is fetched only once.
@@ -104,8 +104,7 @@ public sealed class MySqlDumpExportService
                 ct.ThrowIfCancellationRequested();
                 progress?.Report($"Data: {table}");
                 // The schema pass filled this dictionary for every table, so this lookup cannot
-                // miss. Because the keys ignore case, two names differing only in case share one
-                // entry.
+                // miss. The keys keep case, so two names differing only in case keep their own entry.
                 var metadata = metadataByTable[table];
                 var sql = BuildSelect(sourceProvider, source.Kind, table, options.MaxRowsPerTable);
                 var data = await sourceProvider.ExecuteQueryAsync(source, sql, ct);

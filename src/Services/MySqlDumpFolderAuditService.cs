@@ -21,7 +21,7 @@ public sealed class MySqlDumpFolderAuditService
                 var r = await validator.ValidateAsync(file, ct);
                 if (r.IsValid) valid++; else { invalid++; bad.Add(file); }
             }
-            catch { invalid++; bad.Add(file); }
+            catch (Exception ex) when (ex is not OperationCanceledException) { invalid++; bad.Add(file); }
         }
         return new MySqlDumpFolderAudit(files.Length, bytes, valid, invalid, bad);
     }

@@ -77,25 +77,30 @@ public sealed class MySqlDumpPostProcessorService
             foreach (var l in part > 2 ? prologue : new List<string>()) await writer.WriteLineAsync(l);
         }
         await OpenPartAsync();
-        using var reader = new StreamReader(inputFile, Encoding.UTF8, true, 65536);
-        var statement = new List<string>(); long bytes = 0;
-        while (await reader.ReadLineAsync(ct) is { } line)
+        // A failure or cancellation closes the open part, so its file is not left locked.
+        try
         {
-            ct.ThrowIfCancellationRequested();
-            // The +1 counts the newline; "abc" counts as 4 bytes. Sizes are measured before
-            // compression, so gzipped parts come out smaller than maxPartBytes.
-            statement.Add(line); bytes += Encoding.UTF8.GetByteCount(line) + 1;
-            // Lines are gathered up to the one ending in ';' (with the comments before it), so a
-            // part ends at a statement's end and a multi-line INSERT is never cut.
-            if (!line.TrimEnd().EndsWith(";") && !reader.EndOfStream) continue;
-            var last = line.Trim();
-            if (inPrologue) { if (System.Text.RegularExpressions.Regex.IsMatch(last, "^(SET |START TRANSACTION;|USE )", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) prologue.Add(last); else if (!last.StartsWith("CREATE DATABASE", StringComparison.OrdinalIgnoreCase)) inPrologue = false; }
-            // The approxBytes > 0 guard puts a statement longer than maxPartBytes into the current
-            // part alone instead of opening empty parts, so every part holds at least one statement.
-            if (approxBytes > 0 && approxBytes + bytes > maxPartBytes) await OpenPartAsync();
-            foreach (var l in statement) await writer!.WriteLineAsync(l);
-            approxBytes += bytes; statement.Clear(); bytes = 0;
+            using var reader = new StreamReader(inputFile, Encoding.UTF8, true, 65536);
+            var statement = new List<string>(); long bytes = 0;
+            while (await reader.ReadLineAsync(ct) is { } line)
+            {
+                ct.ThrowIfCancellationRequested();
+                // The +1 counts the newline; "abc" counts as 4 bytes. Sizes are measured before
+                // compression, so gzipped parts come out smaller than maxPartBytes.
+                statement.Add(line); bytes += Encoding.UTF8.GetByteCount(line) + 1;
+                // Lines are gathered up to the one ending in ';' (with the comments before it), so a
+                // part ends at a statement's end and a multi-line INSERT is never cut.
+                if (!line.TrimEnd().EndsWith(";") && !reader.EndOfStream) continue;
+                var last = line.Trim();
+                if (inPrologue) { if (System.Text.RegularExpressions.Regex.IsMatch(last, "^(SET |START TRANSACTION;|USE )", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) prologue.Add(last); else if (!last.StartsWith("CREATE DATABASE", StringComparison.OrdinalIgnoreCase)) inPrologue = false; }
+                // The approxBytes > 0 guard puts a statement longer than maxPartBytes into the current
+                // part alone instead of opening empty parts, so every part holds at least one statement.
+                if (approxBytes > 0 && approxBytes + bytes > maxPartBytes) await OpenPartAsync();
+                foreach (var l in statement) await writer!.WriteLineAsync(l);
+                approxBytes += bytes; statement.Clear(); bytes = 0;
+            }
         }
+        catch { output?.Dispose(); throw; }
         if (writer != null) { await writer.FlushAsync(ct); writer.Dispose(); }
         output?.Dispose();
         // Hashes and sizes are read from disk after every part is closed, so they describe the
