@@ -318,6 +318,8 @@ public sealed class MySqlDumpExportService
             DateTime dt => "'" + dt.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture) + "'",
             DateTimeOffset dto => "'" + dto.UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture) + "'",
             Guid g => "'" + g.ToString("D") + "'",
+            // "R" writes every digit a double or float needs to read back the same value.
+            double or float => ((IFormattable)value).ToString("R", CultureInfo.InvariantCulture),
             sbyte or byte or short or ushort or int or uint or long or ulong or float or double or decimal => Convert.ToString(value, CultureInfo.InvariantCulture) ?? "NULL",
             _ => "'" + EscapeMySql(Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty) + "'"
         };

@@ -44,10 +44,10 @@ public class MySqlDumpExportTests
     public async Task SqliteDumpLoadsIntoMariaDb()
     {
         var source = await Sqlite(
-            "CREATE TABLE parent(id INTEGER PRIMARY KEY, name TEXT, code VARCHAR(20))",
+            "CREATE TABLE parent(id INTEGER PRIMARY KEY, name TEXT, code VARCHAR(20), ratio REAL)",
             "CREATE INDEX ix_parent_code ON parent(code)",
             "CREATE TABLE child(id INTEGER PRIMARY KEY, parent_id INTEGER REFERENCES parent(id), data BLOB, note TEXT)",
-            "INSERT INTO parent VALUES (1, 'O''Brien \\ back', 'a'), (2, NULL, 'b'), (3, 'Grüße ☃ 😀 é', NULL)",
+            "INSERT INTO parent VALUES (1, 'O''Brien \\ back', 'a', 1.0 / 3), (2, NULL, 'b', NULL), (3, 'Grüße ☃ 😀 é', NULL, 2.5)",
             "INSERT INTO child VALUES (10, 1, X'00FF275C0A', 'line1' || char(10) || 'line2'), (11, 3, NULL, '')");
         var file = await Export(source, new MySqlDumpOptions(), "parent", "child");
         Assert.Contains("  `id` BIGINT NOT NULL,", File.ReadAllLines(file));
@@ -56,6 +56,7 @@ public class MySqlDumpExportTests
         foreach (var table in new[] { "parent", "child" })
             Assert.Equal(await Rows(source, $"SELECT * FROM {table} ORDER BY id"), await Rows(target, $"SELECT * FROM {table} ORDER BY id"));
         Assert.Contains(await Rows(target, "SELECT CONSTRAINT_NAME FROM information_schema.REFERENTIAL_CONSTRAINTS WHERE CONSTRAINT_SCHEMA = DATABASE()"), x => x == "FK_child_0");
+        Assert.Equal(1.0 / 3, (await Factory.Get(target.Kind).ExecuteQueryAsync(target, "SELECT ratio FROM parent WHERE id = 1")).Rows[0][0]);
     }
 
     [Fact]
