@@ -1,7 +1,9 @@
 using System.Data;
 using System.IO.Compression;
 using MySqlConnector;
+using System.Windows.Forms;
 using TordeRa.Core;
+using TordeRa.Forms;
 using TordeRa.Models;
 using TordeRa.Services;
 
@@ -42,10 +44,10 @@ public class MySqlDumpExportTests
     public async Task SqliteDumpLoadsIntoMariaDb()
     {
         var source = await Sqlite(
-            "CREATE TABLE parent(id INTEGER PRIMARY KEY, name TEXT, code VARCHAR(20))",
+            "CREATE TABLE parent(id INTEGER PRIMARY KEY, name TEXT, code VARCHAR(20), ratio REAL)",
             "CREATE INDEX ix_parent_code ON parent(code)",
             "CREATE TABLE child(id INTEGER PRIMARY KEY, parent_id INTEGER REFERENCES parent(id), data BLOB, note TEXT)",
-            "INSERT INTO parent VALUES (1, 'O''Brien \\ back', 'a'), (2, NULL, 'b'), (3, 'Grüße ☃ 😀 é', NULL)",
+            "INSERT INTO parent VALUES (1, 'O''Brien \\ back', 'a', 1.0 / 3), (2, NULL, 'b', NULL), (3, 'Grüße ☃ 😀 é', NULL, 2.5)",
             "INSERT INTO child VALUES (10, 1, X'00FF275C0A', 'line1' || char(10) || 'line2'), (11, 3, NULL, '')");
         var file = await Export(source, new MySqlDumpOptions(), "parent", "child");
         Assert.Contains("  `id` BIGINT NOT NULL,", File.ReadAllLines(file));
@@ -54,6 +56,7 @@ public class MySqlDumpExportTests
         foreach (var table in new[] { "parent", "child" })
             Assert.Equal(await Rows(source, $"SELECT * FROM {table} ORDER BY id"), await Rows(target, $"SELECT * FROM {table} ORDER BY id"));
         Assert.Contains(await Rows(target, "SELECT CONSTRAINT_NAME FROM information_schema.REFERENTIAL_CONSTRAINTS WHERE CONSTRAINT_SCHEMA = DATABASE()"), x => x == "FK_child_0");
+        Assert.Equal(1.0 / 3, (await Factory.Get(target.Kind).ExecuteQueryAsync(target, "SELECT ratio FROM parent WHERE id = 1")).Rows[0][0]);
     }
 
     [Fact]
@@ -150,6 +153,21 @@ public class MySqlDumpExportTests
         }
     }
 
+    // Function-call defaults (MariaDB's current_timestamp() and uuid(), PostgreSQL's
+    // gen_random_uuid()), PostgreSQL's cast literals ('-1'::integer) and a time with an offset.
+    [Fact]
+    public async Task ServerDefaultsAndOffsetsLoadIntoMariaDb()
+    {
+        var pg = TestDatabases.Postgres(); var maria = TestDatabases.MySql();
+        await Factory.Get(pg.Kind).ExecuteAsync(pg, "CREATE TABLE u(id INT PRIMARY KEY, tag UUID DEFAULT gen_random_uuid(), n INT DEFAULT -1, s VARCHAR(9) DEFAULT 'new', at TIMETZ); INSERT INTO u(id, at) VALUES (1, '10:00+02')");
+        await Factory.Get(maria.Kind).ExecuteAsync(maria, "CREATE TABLE m(id INT PRIMARY KEY, made DATETIME DEFAULT CURRENT_TIMESTAMP, code CHAR(36) DEFAULT uuid())");
+        var target = TestDatabases.MySql();
+        Load(target, await Export(pg, new MySqlDumpOptions { IncludeTimeZoneUtc = true }, "u"));
+        Load(target, await Export(maria, new MySqlDumpOptions(), "m"));
+        Assert.Equal(new[] { "m|made|current_timestamp()", "u|n|-1", "u|s|'new'" }, await Rows(target, "SELECT TABLE_NAME, COLUMN_NAME, COLUMN_DEFAULT FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND COLUMN_DEFAULT <> 'NULL' ORDER BY 1, 2"));
+        Assert.Equal(new[] { "-1|new|0001-01-02 08:00:00" }, await Rows(target, "SELECT n, s, CAST(at AS CHAR) FROM u"));
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -190,5 +208,45 @@ public class MySqlDumpExportTests
         File.WriteAllLines(file, new[] { "SELECT 1;", line });
         var result = await new MySqlDumpDangerScanService().ScanAsync(file);
         Assert.Equal(rule is null ? new string[0] : new[] { "2:" + rule }, result.Findings.Select(x => $"{x.Line}:{x.Rule}"));
+    }
+}
+
+/// <summary>
+/// The export windows, opened from the main window's menus.
+/// </summary>
+[Collection("Main window")]
+public class ExportWindowTests
+{
+    // Batch Export, Export Database Tables and the MySQL dump window opened on a database that
+    // cannot be listed, and the dump window's two import scripts written where a folder of that
+    // name stands: each shows its error in a message box.
+    [Fact]
+    public void ExportWindowsShowWhatFails()
+    {
+        var missing = new DatabaseConnectionInfo { Name = "gone", Kind = DatabaseKind.SQLite, ConnectionString = "Data Source=" + Path.Combine(Path.GetTempPath(), "no_dir_" + Guid.NewGuid().ToString("N"), "x.db") };
+        var dump = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sql");
+        File.WriteAllText(dump, "SELECT 1;");
+        foreach (var script in new[] { ".import.bat", ".import.sh" }) Directory.CreateDirectory(Path.ChangeExtension(dump, script));
+        var shown = new List<string>(); var clicked = false;
+        MainWindowTests.RunWindow(form =>
+        {
+            typeof(MainForm).GetField("_activeConnection", MainWindowTests.Private)!.SetValue(form, missing);
+            foreach (var menu in new[] { "menuBatchExportV10_Click", "menuDatabaseExportV14_Click", "menuMySqlDumpV22_Click" })
+                typeof(MainForm).GetMethod(menu, MainWindowTests.Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
+            return Task.CompletedTask;
+        }, f =>
+        {
+            if (f is MySqlDumpExportForm && !clicked)
+            {
+                clicked = true;
+                ((TextBox)f.GetType().GetField("txtOutput", MainWindowTests.Private)!.GetValue(f)!).Text = dump;
+                foreach (var button in new[] { "btnImportBat_Click", "btnImportSh_Click" })
+                    f.BeginInvoke(new Action(() => f.GetType().GetMethod(button, MainWindowTests.Private)!.Invoke(f, new object?[] { f, EventArgs.Empty })));
+                return;
+            }
+            if (f.GetType().Name == "MessageBoxForm") shown.Add(f.Text);
+            f.Close();
+        });
+        Assert.Equal(new[] { "Batch Export", "Export", "Linux Import Script", "MySQL Dump", "Windows Import Script" }, shown.Distinct().OrderBy(x => x));
     }
 }
