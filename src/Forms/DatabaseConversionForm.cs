@@ -236,8 +236,10 @@ public partial class DatabaseConversionForm : Form
             var summary = await svc.ConvertAsync(source, target, tables, options, reporter, _cts.Token);
             // History is appended only when ConvertAsync returns. A cancelled or failed run leaves
             // no history entry. The status is CompletedWithErrors whenever any table failed, and
-            // at most 5 warnings are stored.
-            new MigrationHistoryService().Append(new MigrationHistoryEntry(Guid.NewGuid(), startedUtc, DateTimeOffset.UtcNow, source.Name, source.Kind, target.Name, target.Kind, tables.Count, summary.RowsCopied, summary.TablesSucceeded, summary.TablesFailed, summary.TablesFailed == 0 ? "Completed" : "CompletedWithErrors", string.Join("; ", summary.Warnings.Take(5))));
+            // at most 5 warnings are stored. A history file that cannot be read or written is
+            // logged and left as it is, and the run is still reported.
+            try { new MigrationHistoryService().Append(new MigrationHistoryEntry(Guid.NewGuid(), startedUtc, DateTimeOffset.UtcNow, source.Name, source.Kind, target.Name, target.Kind, tables.Count, summary.RowsCopied, summary.TablesSucceeded, summary.TablesFailed, summary.TablesFailed == 0 ? "Completed" : "CompletedWithErrors", string.Join("; ", summary.Warnings.Take(5)))); }
+            catch (Exception ex) { txtLog.AppendText("History not saved: " + ex.Message + Environment.NewLine); }
             txtLog.AppendText(Environment.NewLine + $"DONE: {summary.TablesSucceeded} succeeded, {summary.TablesFailed} failed, inserted={summary.RowsCopied:N0}, updated={summary.RowsUpdated:N0}, skipped={summary.RowsSkipped:N0}, row-verified={summary.TablesVerified}, row-mismatch={summary.VerificationMismatches}, checksum-mismatch={summary.SampleChecksumMismatches}, retried={summary.TablesRetried}, resumed-skip={summary.TablesSkippedByCheckpoint}, schema-warnings={summary.SchemaValidationWarnings}." + Environment.NewLine);
 
             if (summary.Warnings.Count > 0)
@@ -422,7 +424,8 @@ public partial class DatabaseConversionForm : Form
     {
         if (cboSource.SelectedItem is not DatabaseConnectionInfo source || cboTarget.SelectedItem is not DatabaseConnectionInfo target) return;
         var name = $"{source.Name} -> {target.Name} [{DateTime.Now:yyyy-MM-dd HHmm}]";
-        new MigrationFavoriteService().Save(new MigrationFavorite(name, source.Id, target.Id, SelectedTables(), DateTimeOffset.UtcNow));
+        try { new MigrationFavoriteService().Save(new MigrationFavorite(name, source.Id, target.Id, SelectedTables(), DateTimeOffset.UtcNow)); }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "Save Favorite"); return; }
         txtLog.AppendText("Saved favorite: " + name + Environment.NewLine);
     }
 
@@ -448,9 +451,13 @@ public partial class DatabaseConversionForm : Form
         }
         using var dlg = new SaveFileDialog { Filter = "Retry plan (*.retry.json)|*.retry.json", FileName = "migration-retry.retry.json" };
         if (dlg.ShowDialog(this) != DialogResult.OK) return;
-        var service = new MigrationRetryPlanService();
-        await service.SaveAsync(service.FromErrors(_lastConversionErrors), dlg.FileName);
-        txtLog.AppendText("Retry plan: " + dlg.FileName + Environment.NewLine);
+        try
+        {
+            var service = new MigrationRetryPlanService();
+            await service.SaveAsync(service.FromErrors(_lastConversionErrors), dlg.FileName);
+            txtLog.AppendText("Retry plan: " + dlg.FileName + Environment.NewLine);
+        }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "Save Retry Plan"); }
     }
 
     private async void btnManifest_Click(object? sender, EventArgs e)
@@ -460,9 +467,13 @@ public partial class DatabaseConversionForm : Form
         if (tables.Count == 0) { MessageBox.Show(this, "Select tables first."); return; }
         using var dlg = new SaveFileDialog { Filter = "Migration manifest (*.manifest.json)|*.manifest.json", FileName = "migration.manifest.json" };
         if (dlg.ShowDialog(this) != DialogResult.OK) return;
-        var service = new MigrationManifestService();
-        await service.SaveAsync(service.Create(source, target, tables), dlg.FileName);
-        txtLog.AppendText("Migration manifest: " + dlg.FileName + Environment.NewLine);
+        try
+        {
+            var service = new MigrationManifestService();
+            await service.SaveAsync(service.Create(source, target, tables), dlg.FileName);
+            txtLog.AppendText("Migration manifest: " + dlg.FileName + Environment.NewLine);
+        }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "Migration Manifest"); }
     }
 
     private async void btnDataQuality_Click(object? sender, EventArgs e)
@@ -580,8 +591,12 @@ public partial class DatabaseConversionForm : Form
         using var dlg = new SaveFileDialog { Filter = "Migration checkpoint (*.checkpoint.json)|*.checkpoint.json", FileName = "migration.checkpoint.json" };
         if (dlg.ShowDialog(this) != DialogResult.OK) return;
         // Every selected table is recorded as pending and none as completed.
-        await new MigrationCheckpointService().SaveAsync(Array.Empty<string>(), pending, "Manual checkpoint from Database Converter", dlg.FileName);
-        txtLog.AppendText("Checkpoint: " + dlg.FileName + Environment.NewLine);
+        try
+        {
+            await new MigrationCheckpointService().SaveAsync(Array.Empty<string>(), pending, "Manual checkpoint from Database Converter", dlg.FileName);
+            txtLog.AppendText("Checkpoint: " + dlg.FileName + Environment.NewLine);
+        }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "Save Checkpoint"); }
     }
 
     private async void btnLoadCheckpoint_Click(object? sender, EventArgs e)

@@ -51,7 +51,7 @@ public sealed class DatabaseConversionService
                 var metadata = await sourceProvider.GetTableMetadataAsync(source, table, ct);
                 bool exists = targetTableNames.Contains(table);
 
-                if (!exists && options.CreateMissingTables)
+                if (!exists && (options.CreateMissingTables || options.DropAndRecreate))
                 {
                     string create = BuildCreateTable(targetProvider, target.Kind, table, metadata, options);
                     progress?.Report(new DatabaseConversionProgress(table, "Schema", tableNo, tables.Count, "Creating destination table"));
@@ -60,8 +60,8 @@ public sealed class DatabaseConversionService
                     exists = true;
                 }
 
-                // Reached when the table is missing and creation is disabled. With
-                // ContinueOnError, this is counted as a failed table.
+                // Reached when the table is missing and neither creation nor drop + recreate is on.
+                // With ContinueOnError, this is counted as a failed table.
                 if (!exists) throw new InvalidOperationException($"Destination table '{table}' does not exist and Create Missing Tables is disabled.");
 
                 long copied = 0, sourceCount = 0;

@@ -41,16 +41,17 @@ public static class DatabaseTypeMappingService
         // Order matters: checks run from most to least specific, so "datetime" never reaches the
         // "int" test and "bigint identity" maps to identity rather than int.
         if (normalized.Contains("counter") || normalized.Contains("autoincrement") || normalized.Contains("identity")) return "identity";
-        if (normalized.Contains("guid") || normalized.Contains("uuid")) return "guid";
+        if (normalized.Contains("guid") || normalized.Contains("uuid") || normalized.Contains("uniqueidentifier")) return "guid";
         if (normalized.Contains("blob") || normalized.Contains("binary") || normalized.Contains("image") || normalized.Contains("bytea")) return "blob";
         // "bit" also matches names such as "varbit", which then map to bool.
         if (normalized.Contains("bool") || normalized.Contains("bit") || normalized.Contains("yesno")) return "bool";
         if (normalized.Contains("date") || normalized.Contains("time")) return "date";
         if (normalized.Contains("decimal") || normalized.Contains("numeric") || normalized.Contains("money") || normalized.Contains("currency")) return "decimal";
         if (normalized.Contains("double") || normalized.Contains("float") || normalized.Contains("real") || normalized.Contains("single")) return "real";
-        if ((normalized.Contains("int") || normalized.Contains("long") || normalized.Contains("short") || normalized.Contains("byte")) && !normalized.Contains("text")) return "int";
-        // Only the bare name "text" is long text; "varchar" and similar fall to plain "text".
-        if (normalized.Contains("memo") || normalized.Contains("longtext") || normalized.Contains("ntext") || normalized == "text") return "longtext";
+        if ((normalized.Contains("int") || normalized.Contains("long") || normalized.Contains("short") || normalized.Contains("byte")) && !normalized.Contains("text") && !normalized.Contains("char")) return "int";
+        // The bare name "text" and the long types ("long varchar", "longchar") are long text;
+        // "varchar" and similar fall to plain "text".
+        if (normalized.Contains("memo") || normalized.Contains("longtext") || normalized.Contains("ntext") || normalized.Contains("long") || normalized == "text") return "longtext";
         return "text";
     }
 

@@ -65,6 +65,54 @@ public class ConversionTests
             }
     }
 
+    // Drop + recreate with Create Missing Tables off, as the converter window runs it: the dropped
+    // table is created again and filled.
+    [Fact]
+    public async Task DropAndRecreateRecreatesTheTableWithoutCreateMissing()
+    {
+        var source = await Sqlite("CREATE TABLE t(id INTEGER PRIMARY KEY, name TEXT)", "INSERT INTO t VALUES (1,'a'),(2,'b')");
+        var target = await Sqlite("CREATE TABLE t(id INTEGER PRIMARY KEY, name TEXT)", "INSERT INTO t VALUES (3,'z')");
+        var summary = await new DatabaseConversionAdvancedRunner(Factory).ConvertAsync(source, target, new[] { "t" }, new DatabaseConversionOptions { DropAndRecreate = true, CreateMissingTables = false, EnableResumeCheckpoint = false });
+        Assert.True(summary.Errors.Count == 0, string.Join("; ", summary.Errors));
+        Assert.Equal("[1]:[a],[2]:[b]", await Rows(target, "t"));
+    }
+
+    // A LONG VARCHAR column becomes text and a UNIQUEIDENTIFIER one a uuid column in PostgreSQL.
+    [Fact]
+    public async Task LongVarcharAndUniqueIdentifierColumnsConvertToPostgreSql()
+    {
+        var source = await Sqlite("CREATE TABLE t(id INTEGER PRIMARY KEY, body LONG VARCHAR, gid UNIQUEIDENTIFIER)", "INSERT INTO t VALUES (1,'long text','6f9619ff-8b86-d011-b42d-00c04fc964ff')");
+        var target = TestDatabases.Postgres();
+        var summary = await new DatabaseConversionService(Factory).ConvertAsync(source, target, new[] { "t" }, new DatabaseConversionOptions());
+        Assert.True(summary.Errors.Count == 0, string.Join("; ", summary.Errors));
+        var types = await Factory.Get(target.Kind).ExecuteQueryAsync(target, "SELECT column_name || ':' || data_type FROM information_schema.columns WHERE table_name='t' ORDER BY ordinal_position");
+        Assert.Equal(new[] { "id:bigint", "body:text", "gid:uuid" }, types.Rows.Cast<DataRow>().Select(r => (string)r[0]));
+    }
+
+    // Preflight and its repair script against a PostgreSQL table named in other letter case.
+    [Fact]
+    public async Task PreflightUsesTheTargetTableSpelling()
+    {
+        var source = await Sqlite("CREATE TABLE Orders(id INTEGER PRIMARY KEY, note TEXT)", "INSERT INTO Orders VALUES (1,'a'),(2,'b')");
+        var target = TestDatabases.Postgres();
+        await Factory.Get(target.Kind).ExecuteAsync(target, "CREATE TABLE orders(id BIGINT PRIMARY KEY); INSERT INTO orders VALUES (1)");
+        var preflight = new DatabaseConversionPreflightService(Factory);
+        var item = Assert.Single(await preflight.AnalyzeAsync(source, target, new[] { "Orders" }));
+        Assert.Equal((true, 2L, 1L), (item.TargetExists, item.SourceRows, item.TargetRows));
+        Assert.Equal(new[] { "id:OK", "note:MISSING" }, item.Columns.Select(c => c.Column + ":" + c.Status));
+        var script = await preflight.BuildMissingColumnRepairScriptAsync(source, target, new[] { "Orders" });
+        Assert.Equal("ALTER TABLE \"orders\" ADD COLUMN \"note\" TEXT;", script.Split('\n').Last().Trim());
+    }
+
+    // The converter's Data Quality check counts different blob values apart.
+    [Fact]
+    public async Task DataQualityCountsDistinctBlobs()
+    {
+        var source = await Sqlite("CREATE TABLE t(id INTEGER PRIMARY KEY, photo BLOB)", "INSERT INTO t VALUES (1,x'0102'),(2,x'0304'),(3,x'0102'),(4,NULL)");
+        var q = await new MigrationDataQualityService().AnalyzeAsync(Factory.Get(source.Kind), source, "t", 2000);
+        Assert.Equal((1L, 2L), (q.Columns[1].Nulls, q.Columns[1].DistinctValues));
+    }
+
     static async Task<DatabaseConnectionInfo> Sqlite(params string[] sql)
     {
         var c = TestDatabases.Sqlite();

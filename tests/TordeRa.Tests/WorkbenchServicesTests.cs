@@ -73,6 +73,21 @@ public class WorkbenchServicesTests
         Assert.Equal(0, log.Load(1500).Rows.Count);
     }
 
+    // The converter's favorites and history files, when they cannot be read, are reported and
+    // kept, not overwritten with the one new entry.
+    [Fact]
+    public void MigrationFavoritesAndHistoryKeepAnUnreadableFile()
+    {
+        using var favorites = new AppDataFile("migration-favorites.json");
+        using var history = new AppDataFile("migration-history.json");
+        var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TordeRa");
+        Directory.CreateDirectory(dir);
+        foreach (var file in new[] { "migration-favorites.json", "migration-history.json" }) File.WriteAllText(Path.Combine(dir, file), "[{\"Name\":");
+        Assert.ThrowsAny<Exception>(() => new MigrationFavoriteService().Save(new MigrationFavorite("f", Guid.NewGuid(), Guid.NewGuid(), new[] { "t" }, DateTimeOffset.UtcNow)));
+        Assert.ThrowsAny<Exception>(() => new MigrationHistoryService().Append(new MigrationHistoryEntry(Guid.NewGuid(), DateTimeOffset.UtcNow, null, "a", DatabaseKind.SQLite, "b", DatabaseKind.SQLite, 1, 0, 1, 0, "Completed", "")));
+        Assert.All(new[] { "migration-favorites.json", "migration-history.json" }, file => Assert.Equal("[{\"Name\":", File.ReadAllText(Path.Combine(dir, file))));
+    }
+
     [Fact]
     public async Task BackupCopyOpensWithTheSameRows()
     {
