@@ -20,8 +20,8 @@ public partial class DataTransferForm : Form
     private async void cboSource_SelectedIndexChanged(object? s, EventArgs e)
     {
         // Only objects whose type contains "table" are listed, sorted by name. On failure the
-        // previous table list stays as it was.
-        if (cboSource.SelectedItem is not DatabaseConnectionInfo c) return; try { var objs = await _factory.Get(c.Kind).GetObjectsAsync(c); cboTable.DataSource = objs.Where(x => x.Type.Contains("table", StringComparison.OrdinalIgnoreCase)).Select(x => x.Name).OrderBy(x=>x).ToList(); } catch { }
+        // list is emptied, so no table of the previous source stays, and the error is shown.
+        if (cboSource.SelectedItem is not DatabaseConnectionInfo c) return; try { var objs = await _factory.Get(c.Kind).GetObjectsAsync(c); cboTable.DataSource = objs.Where(x => x.Type.Contains("table", StringComparison.OrdinalIgnoreCase)).Select(x => x.Name).OrderBy(x=>x).ToList(); } catch (Exception ex) { cboTable.DataSource = null; MessageBox.Show(this, ex.Message, "Data Transfer"); }
     }
     private async void btnLoad_Click(object? s, EventArgs e)
     {

@@ -36,9 +36,10 @@ public partial class DatabaseConversionForm : Form
         // is left with no selection.
         if (sourceId is not null) cboSource.SelectedItem = _connections.FirstOrDefault(x => x.Id == sourceId);
         if (targetId is not null) cboTarget.SelectedItem = _connections.FirstOrDefault(x => x.Id == targetId);
-        // When nothing was restored for the target and at least two connections exist, the second
-        // one is selected, so source and target don't both start on the first connection.
-        if (cboTarget.SelectedIndex < 0 && _connections.Count > 1) cboTarget.SelectedIndex = 1;
+        // When nothing was restored for the target (binding alone selects the first connection)
+        // and at least two connections exist, the second one is selected, so source and target
+        // don't both start on the first connection.
+        if ((targetId is null || cboTarget.SelectedIndex < 0) && _connections.Count > 1) cboTarget.SelectedIndex = 1;
     }
 
     private async Task LoadTablesAsync()

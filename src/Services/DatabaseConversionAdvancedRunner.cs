@@ -40,7 +40,7 @@ public sealed class DatabaseConversionAdvancedRunner
 }
 public sealed class DatabaseConversionCheckpointService
 {
- public sealed class State{public Guid SourceId{get;set;}public Guid TargetId{get;set;}public HashSet<string>CompletedTables{get;set;}=new(StringComparer.OrdinalIgnoreCase);public DateTime UpdatedUtc{get;set;}=DateTime.UtcNow;}
+ public sealed class State{public Guid SourceId{get;set;}public Guid TargetId{get;set;}[System.Text.Json.Serialization.JsonObjectCreationHandling(System.Text.Json.Serialization.JsonObjectCreationHandling.Populate)]public HashSet<string>CompletedTables{get;set;}=new(StringComparer.OrdinalIgnoreCase);public DateTime UpdatedUtc{get;set;}=DateTime.UtcNow;}
  public static string DefaultPath(DatabaseConnectionInfo source,DatabaseConnectionInfo target){var root=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"TordeRa","conversion-checkpoints");Directory.CreateDirectory(root);return Path.Combine(root,Safe(source.Name)+"_to_"+Safe(target.Name)+".json");}
  /// <summary>
  /// An unreadable file or one written for another source or target pair starts a fresh state rather

@@ -31,9 +31,9 @@ public static class SchemaSyncPlanService
             if(!exists)
             {
                 // A scripting failure for one object becomes a comment script, so the remaining
-                // objects are still processed.
+                // objects are still processed; a cancellation ends the build.
                 try { item.Script = await sp.GetCreateScriptAsync(source, obj.Name, obj.Type, token) + (source.Kind == DatabaseKind.SqlServer ? Environment.NewLine + "GO" : ""); }
-                catch (Exception ex) { item.Script = $"-- Could not script {obj.Type} {obj.Name}: {ex.Message}"; }
+                catch (Exception ex) when (ex is not OperationCanceledException) { item.Script = $"-- Could not script {obj.Type} {obj.Name}: {ex.Message}"; }
             }
             result.Add(item);
         }

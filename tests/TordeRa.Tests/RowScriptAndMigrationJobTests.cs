@@ -64,6 +64,29 @@ public class RowScriptAndMigrationJobTests
         Assert.Equal(new[] { nameof(MdbMigrationCenterV20Form), nameof(MdbMigrationCenterV21Form) }, shown);
     }
 
+    // The converter window's Save Retry Plan into a folder that takes no new file (/proc): the
+    // failed write is shown in the window's own message box.
+    [Fact]
+    public void ConverterRetryPlanReportsAFailedWrite()
+    {
+        var c = TestDatabases.Sqlite();
+        Factory.Get(c.Kind).ExecuteAsync(c, "CREATE TABLE t(id INTEGER PRIMARY KEY)").GetAwaiter().GetResult();
+        var shown = new List<string>(); var clicked = false;
+        MainWindowTests.RunWindow(async form => { await Connect(form, c); Click(form, "menuDatabaseConvertV14_Click"); }, f =>
+        {
+            if (f is DatabaseConversionForm conv)
+            {
+                if (clicked) { if (shown.Count > 0) conv.Close(); return; }
+                clicked = true;
+                ((List<string>)typeof(DatabaseConversionForm).GetField("_lastConversionErrors", Private)!.GetValue(conv)!).Add("t: failed");
+                conv.BeginInvoke(new Action(() => typeof(DatabaseConversionForm).GetMethod("btnRetryPlan_Click", Private)!.Invoke(conv, new object?[] { conv, EventArgs.Empty })));
+            }
+            else if (f.GetType().Name == "DialogForm") MainWindowTests.PickFile(f, "/proc/tordera.retry.json");
+            else { shown.Add(f.Text); f.Close(); }
+        });
+        Assert.Equal(new[] { "Save Retry Plan" }, shown);
+    }
+
     // As the converter window and the sync of the migration centers run it: SQLite keeps dates as
     // text and flags as integers, which PostgreSQL takes for TIMESTAMP and BOOLEAN columns.
     [Fact]
