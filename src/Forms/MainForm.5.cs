@@ -80,11 +80,19 @@ public partial class MainForm : Form
     {
         var connection = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         if (connection is null) return;
-        SetStatus("Scanning object dependencies...");
-        var rows = await ObjectDependencyService.ScanAsync(_providerFactory.Get(connection.Kind), connection);
-        var page = MakeDataPage("Dependencies", rows);
-        tabWorkspace.TabPages.Add(page); tabWorkspace.SelectedTab = page;
-        SetStatus($"Dependency scan: {rows.Count} links");
+        try
+        {
+            SetStatus("Scanning object dependencies...");
+            var rows = await ObjectDependencyService.ScanAsync(_providerFactory.Get(connection.Kind), connection);
+            var page = MakeDataPage("Dependencies", rows);
+            tabWorkspace.TabPages.Add(page); tabWorkspace.SelectedTab = page;
+            SetStatus($"Dependency scan: {rows.Count} links");
+        }
+        catch (Exception ex)
+        {
+            SetStatus("Dependency scan failed");
+            MessageBox.Show(this, ex.Message, "Object Dependencies");
+        }
     }
 
     private async void menuProfileQuery_Click(object? sender, EventArgs e)
@@ -97,10 +105,17 @@ public partial class MainForm : Form
         // stray whitespace-only selection does not yield an empty query.
         var sql = !string.IsNullOrWhiteSpace(editor.SelectedText) ? editor.SelectedText : editor.Text;
         if (string.IsNullOrWhiteSpace(sql)) return;
-        var profile = await QueryProfilerService.RunAsync(_providerFactory.Get(connection.Kind), connection, sql);
-        var resultPage = MakeDataPage("Query Profile", new[] { profile });
-        tabWorkspace.TabPages.Add(resultPage); tabWorkspace.SelectedTab = resultPage;
-        SetStatus($"Profile: {profile.DurationMs} ms, {profile.Rows} rows");
+        try
+        {
+            var profile = await QueryProfilerService.RunAsync(_providerFactory.Get(connection.Kind), connection, sql);
+            var resultPage = MakeDataPage("Query Profile", new[] { profile });
+            tabWorkspace.TabPages.Add(resultPage); tabWorkspace.SelectedTab = resultPage;
+            SetStatus($"Profile: {profile.DurationMs} ms, {profile.Rows} rows");
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(this, ex.Message, "Query Profiler");
+        }
     }
 
     private void menuParameterRunner_Click(object? sender, EventArgs e)

@@ -23,7 +23,7 @@ public class MultiResultRunnerForm : Form
         // An empty or blank batch returns here, leaving the previous results and status text
         // untouched.
         if (parts.Count == 0) return;
-        tabs.TabPages.Clear(); _cts?.Dispose(); _cts = new System.Threading.CancellationTokenSource();
+        foreach (var old in tabs.TabPages.Cast<TabPage>().ToList()) old.Dispose(); tabs.TabPages.Clear(); _cts?.Dispose(); _cts = new System.Threading.CancellationTokenSource();
         // Disabling Run keeps a second batch from replacing _cts mid-run; finally always
         // re-enables it.
         btnRun.Enabled = false; lbl.Text = $"Running {parts.Count} statement(s)...";

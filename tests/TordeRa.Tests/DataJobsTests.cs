@@ -192,6 +192,55 @@ public class DataJobsTests
         finally { if (before != null) File.WriteAllText(path, before); else File.Delete(path); }
     }
 
+    /// <summary>
+    /// Profile Current Query on SQL with a syntax error and Object Dependencies on a MariaDB database
+    /// that is gone each show the error in a message box, and the status line says the scan failed.
+    /// </summary>
+    [Fact]
+    public void ProfilerAndDependenciesReportTheirErrors()
+    {
+        var s = TestDatabases.Sqlite(); var m = TestDatabases.MySql(); var seen = new List<string>(); var status = "";
+        MainWindowTests.RunWindow(async form =>
+        {
+            await AddConnection(form, s);
+            Menu(form, "menuNewQuery");
+            Editor(form).Text = "SELEC 1";
+            Menu(form, "menuProfileQuery");
+            await AddConnection(form, m);
+            await Factory.Get(m.Kind).ExecuteAsync(m, $"DROP DATABASE `{m.Name}`");
+            Menu(form, "menuDependencies");
+            for (int i = 0; i < 50 && seen.Count < 2; i++) await Task.Delay(100);
+            status = MainWindowTests.Field<ToolStripStatusLabel>(form, "lblStatus").Text;
+        }, f => { seen.Add(f.Text); f.Close(); });
+        Assert.Equal(new[] { "Query Profiler", "Object Dependencies" }, seen);
+        Assert.Equal("Dependency scan failed", status);
+    }
+
+    /// <summary>
+    /// Running a batch again in the Multi-Result Query Runner disposes the previous run's result tabs.
+    /// </summary>
+    [Fact]
+    public void MultiResultRunnerDisposesTheLastRunsTabs()
+    {
+        var c = TestDatabases.Sqlite(); TabPage? first = null; var disposed = false;
+        RunWindow(async form =>
+        {
+            await AddConnection(form, c);
+            var timer = new System.Windows.Forms.Timer { Interval = 250 }; var step = 0;
+            timer.Tick += (_, _) =>
+            {
+                if (Application.OpenForms.OfType<MultiResultRunnerForm>().FirstOrDefault() is not { } f) return;
+                var tabs = Get<TabControl>(f, "tabs");
+                if (step++ == 0) { Get<RichTextBox>(f, "txtSql").Text = "SELECT 1; SELECT 2"; Get<ToolStripButton>(f, "btnRun").PerformClick(); }
+                else if (first == null && tabs.TabCount == 2) { first = tabs.TabPages[0]; Get<ToolStripButton>(f, "btnRun").PerformClick(); }
+                else if (first != null && tabs.TabCount == 2 && tabs.TabPages[0] != first) { disposed = first.IsDisposed; timer.Stop(); f.Close(); }
+            };
+            timer.Start();
+            Menu(form, "menuMultiResultV11");
+        });
+        Assert.True(disposed, "the first run's result tab was not disposed");
+    }
+
     const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
     static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
     // The selected query tab's editor, as the menu handlers find it.
