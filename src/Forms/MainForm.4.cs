@@ -118,6 +118,7 @@ public partial class MainForm : Form
         }
         using var dlg = new OpenFileDialog { Filter = "CSV files (*.csv)|*.csv|TSV files (*.tsv)|*.tsv|All files (*.*)|*.*" };
         if (dlg.ShowDialog(this) != DialogResult.OK) return;
+        var added = new List<DataRow>();
         try
         {
             // The delimiter is chosen only from the file extension. A ".tsv" file, in any letter
@@ -138,15 +139,16 @@ public partial class MainForm : Form
             {
                 var dst = state.Data.NewRow();
                 // If a value does not fit the column type, the exception stops the loop, and the
-                // rows added before it stay in the table as pending inserts.
+                // rows added before it are taken out again, so no part of the file stays pending.
                 foreach (var c in common) dst[c.ColumnName] = src[c.ColumnName];
-                state.Data.Rows.Add(dst);
+                state.Data.Rows.Add(dst); added.Add(dst);
             }
             state.Grid.ReadOnly = false;
             SetStatus($"Imported {imported.Rows.Count} CSV row(s) as pending inserts. Review, then click Save.");
         }
         catch (Exception ex)
         {
+            foreach (var row in added) state.Data.Rows.Remove(row);
             MessageBox.Show(this, ex.Message, "Import CSV failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }

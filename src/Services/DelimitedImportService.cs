@@ -13,8 +13,15 @@ public static class DelimitedImportService
         var table = new DataTable();
         if (lines.Length == 0) return table;
         var headers = Parse(lines[0], delimiter);
-        // Blank header names get a position-based name such as Column3.
-        foreach (var h in headers) table.Columns.Add(string.IsNullOrWhiteSpace(h) ? $"Column{table.Columns.Count + 1}" : h);
+        // Blank header names get a position-based name such as Column3, and a name already taken
+        // gets a number, so a repeated "name" becomes "name_2".
+        foreach (var h in headers)
+        {
+            var name = string.IsNullOrWhiteSpace(h) ? $"Column{table.Columns.Count + 1}" : h;
+            var unique = name;
+            for (int n = 2; table.Columns.Contains(unique); n++) unique = $"{name}_{n}";
+            table.Columns.Add(unique);
+        }
         for (int i = 1; i < lines.Length; i++)
         {
             var values = Parse(lines[i], delimiter);

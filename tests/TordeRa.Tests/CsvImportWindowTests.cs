@@ -52,4 +52,32 @@ public class CsvImportWindowTests
         var rows = provider.ExecuteQueryAsync(c, "SELECT id, name FROM people WHERE id > 101 ORDER BY id").GetAwaiter().GetResult();
         Assert.Equal(new[] { "102 carl", "103 dan" }, rows.Rows.Cast<DataRow>().Select(r => $"{r[0]} {r[1]}"));
     }
+
+    /// <summary>
+    /// A CSV whose header repeats a column name imports; one with a value that does not fit its
+    /// column fails and leaves none of its rows pending.
+    /// </summary>
+    [Fact]
+    public void CsvWithARepeatedHeaderImportsAndABadValueAddsNoRows()
+    {
+        var c = TestDatabases.Sqlite();
+        new DatabaseProviderFactory().Get(c.Kind).ExecuteAsync(c, "CREATE TABLE people(id INTEGER PRIMARY KEY, name TEXT, age INTEGER)").GetAwaiter().GetResult();
+        var files = new Queue<string>();
+        foreach (var text in new[] { "name,name,age\ncarl,c,30\ndan,d,40\n", "name,age\neve,50\nfay,x\n" })
+        {
+            var csv = Path.Combine(Path.GetTempPath(), c.Name + files.Count + ".csv");
+            File.WriteAllText(csv, text); files.Enqueue(csv);
+        }
+        var dialogs = new List<string>(); var added = new List<object>();
+        RunWindow(async form =>
+        {
+            await (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { c })!;
+            await (Task)typeof(MainForm).GetMethod("OpenTableTab", Private)!.Invoke(form, new object[] { c, "people" })!;
+            for (int i = 0; i < 2; i++) typeof(MainForm).GetMethod("menuImportCsv_Click", Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
+            var data = (DataTable)Field<TabControl>(form, "tabWorkspace").SelectedTab!.Controls[0].Controls.OfType<DataGridView>().Single().DataSource!;
+            added.AddRange(data.Rows.Cast<DataRow>().Where(r => r.RowState == DataRowState.Added).Select(r => r["name"]));
+        }, f => { dialogs.Add(f.Text); if (f.Text == "Open") PickFile(f, files.Dequeue()); else f.Close(); });
+        Assert.Equal(new[] { "Open", "Open", "Import CSV failed" }, dialogs);
+        Assert.Equal(new object[] { "carl", "dan" }, added);
+    }
 }
