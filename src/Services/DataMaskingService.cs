@@ -31,7 +31,7 @@ public static class DataMaskingService
         if (value.Contains('@'))
         {
             var parts = value.Split('@', 2);
-            return parts[0][0] + "***@" + parts[1];
+            return parts[0].Substring(0, Math.Min(1, parts[0].Length)) + "***@" + parts[1];
         }
         // Always at least three stars, so "abc" becomes "ab***" and the masked length never hints
         // at a short original.

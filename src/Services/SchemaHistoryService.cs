@@ -11,10 +11,11 @@ public sealed class SchemaHistoryService{
  public async Task<SchemaSnapshot> CaptureAsync(IDatabaseProvider provider,DatabaseConnectionInfo connection,CancellationToken ct=default){var objects=await provider.GetObjectsAsync(connection,ct);var snap=new SchemaSnapshot{ConnectionName=connection.Name,CapturedAt=DateTime.Now,Objects=objects.Select(x=>x.Type+"|"+x.Name).OrderBy(x=>x).ToList()};Directory.CreateDirectory(Dir);var safe=string.Concat(connection.Name.Select(ch=>Path.GetInvalidFileNameChars().Contains(ch)?'_':ch));var path=Path.Combine(Dir,$"{safe}_{DateTime.Now:yyyyMMdd_HHmmss}.json");await File.WriteAllTextAsync(path,JsonSerializer.Serialize(snap,new JsonSerializerOptions{WriteIndented=true}),ct);return snap;}
  /// <summary>
  /// The connection name must be sanitized exactly as in CaptureAsync so that the search pattern
- /// finds the same files. Newest files come first, sorted by write time. Names that sanitize to the
- /// same string share one set of files.
+ /// finds the same files; only the name followed by CaptureAsync's timestamp counts, so another
+ /// connection named with this one's name, an underscore and more keeps its own files. Newest files
+ /// come first, sorted by write time. Names that sanitize to the same string share one set of files.
  /// </summary>
- public IReadOnlyList<string> ListFiles(string connectionName){if(!Directory.Exists(Dir))return Array.Empty<string>();var safe=string.Concat(connectionName.Select(ch=>Path.GetInvalidFileNameChars().Contains(ch)?'_':ch));return Directory.GetFiles(Dir,safe+"_*.json").OrderByDescending(File.GetLastWriteTime).ToList();}
+ public IReadOnlyList<string> ListFiles(string connectionName){if(!Directory.Exists(Dir))return Array.Empty<string>();var safe=string.Concat(connectionName.Select(ch=>Path.GetInvalidFileNameChars().Contains(ch)?'_':ch));return Directory.GetFiles(Dir,safe+"_*.json").Where(f=>System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(f),"^"+System.Text.RegularExpressions.Regex.Escape(safe)+@"_\d{8}_\d{6}\.json$")).OrderByDescending(File.GetLastWriteTime).ToList();}
  /// <summary>
  /// A missing or corrupt file returns null instead of throwing.
  /// </summary>

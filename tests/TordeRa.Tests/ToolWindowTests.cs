@@ -239,6 +239,9 @@ public class ToolWindowTests
         var (p, c) = await Shop();
         var svc = new SchemaHistoryService();
         var older = await svc.CaptureAsync(p, c);
+        // A connection whose name starts with this one's and an underscore keeps its own history.
+        var other = new DatabaseConnectionInfo { Name = c.Name + "_b", Kind = c.Kind, ConnectionString = c.ConnectionString };
+        await svc.CaptureAsync(p, other);
         try
         {
             Assert.Equal(new[] { "index|ix_orders_date", "table|customers", "table|log", "table|orders" }, older.Objects);
@@ -249,7 +252,7 @@ public class ToolWindowTests
             Assert.EndsWith("ADDED\r\nview|v\r\n\r\nREMOVED\r\ntable|log", diff);
             Assert.Null(svc.Load(Path.Combine(Path.GetTempPath(), "none.json")));
         }
-        finally { foreach (var f in svc.ListFiles(c.Name)) File.Delete(f); }
+        finally { foreach (var f in svc.ListFiles(c.Name).Concat(svc.ListFiles(other.Name))) File.Delete(f); }
     }
 
     [Fact]

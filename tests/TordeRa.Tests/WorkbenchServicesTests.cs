@@ -136,6 +136,15 @@ public class WorkbenchServicesTests
     }
 
     [Fact]
+    public void MaskedCopyMasksEmailsAndOtherValues()
+    {
+        var dt = new DataTable();
+        dt.Columns.Add("email", typeof(string));
+        dt.Rows.Add("ann@x.org"); dt.Rows.Add("@team"); dt.Rows.Add("secret");
+        Assert.Equal(new object[] { "a***@x.org", "***@team", "se****" }, DataMaskingService.CreateMaskedCopy(dt).Rows.Cast<DataRow>().Select(r => r[0]));
+    }
+
+    [Fact]
     public void ResultStatisticsPerColumn()
     {
         var dt = new DataTable();
