@@ -258,6 +258,8 @@ public partial class MainForm : Form
             item.Click += (_, _) => CreateQueryTab(connection, (string)item.Tag!);
             menu.Items.Add(item);
         }
+        // The menu is disposed once it has closed and any clicked item has run.
+        menu.Closed += (_, _) => BeginInvoke(new Action(menu.Dispose));
         menu.Show(Cursor.Position);
     }
 

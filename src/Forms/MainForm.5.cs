@@ -241,7 +241,7 @@ public partial class MainForm : Form
         }
 
         // A fresh context menu is built on each call and shown at the mouse position rather than
-        // under the menu item.
+        // under the menu item; it is disposed once it has closed and any clicked item has run.
         var menu = new ContextMenuStrip();
         foreach (var template in SqlTemplateService.Templates)
         {
@@ -252,6 +252,7 @@ public partial class MainForm : Form
             menu.Items.Add(item);
         }
 
+        menu.Closed += (_, _) => BeginInvoke(new Action(menu.Dispose));
         menu.Show(Cursor.Position);
     }
 

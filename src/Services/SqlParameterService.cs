@@ -16,9 +16,9 @@ public static class SqlParameterService
         {
             var val=kv.Value;
             // Numeric text is inserted bare, "NULL" unquoted, and anything else quoted with single
-            // quotes doubled.
+            // quotes doubled; the literal is inserted as it is, so "$1" in a value stays "$1".
             var literal=decimal.TryParse(val,out _)?val:(val.Equals("NULL",StringComparison.OrdinalIgnoreCase)?"NULL":"'"+val.Replace("'","''")+"'");
-            sql=Regex.Replace(sql,@"(?<![A-Za-z0-9_])"+Regex.Escape(kv.Key)+@"(?![A-Za-z0-9_])",literal,RegexOptions.IgnoreCase);
+            sql=Regex.Replace(sql,@"(?<![A-Za-z0-9_])"+Regex.Escape(kv.Key)+@"(?![A-Za-z0-9_])",_=>literal,RegexOptions.IgnoreCase);
         }
         return sql;
     }

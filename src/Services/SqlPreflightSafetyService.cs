@@ -25,7 +25,7 @@ public static class SqlPreflightGuardService{
  /// <summary>
  /// Each match runs from the keyword to the next semicolon or end of text, so "DELETE FROM t;
  /// SELECT ... WHERE" still flags the DELETE. A WHERE inside a subquery or string within that span
- /// counts as present.
+ /// counts as present. A foreign key's ON DELETE/ON UPDATE clause is no statement and is skipped.
  /// </summary>
- static void Check(SqlPreflightReport r,string text,string keyword,bool requireWhere){foreach(Match m in Regex.Matches(text,"\\b"+keyword+"\\b[\\s\\S]*?(?=;|$)",RegexOptions.IgnoreCase)) if(requireWhere&&!Regex.IsMatch(m.Value,"\\bWHERE\\b",RegexOptions.IgnoreCase))r.Findings.Add(new("HIGH",keyword+"_WITHOUT_WHERE",keyword+" without WHERE detected."));}
+ static void Check(SqlPreflightReport r,string text,string keyword,bool requireWhere){foreach(Match m in Regex.Matches(text,"(?<!\\bON\\s+)\\b"+keyword+"\\b[\\s\\S]*?(?=;|$)",RegexOptions.IgnoreCase)) if(requireWhere&&!Regex.IsMatch(m.Value,"\\bWHERE\\b",RegexOptions.IgnoreCase))r.Findings.Add(new("HIGH",keyword+"_WITHOUT_WHERE",keyword+" without WHERE detected."));}
 }
