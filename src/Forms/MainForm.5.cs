@@ -80,11 +80,19 @@ public partial class MainForm : Form
     {
         var connection = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         if (connection is null) return;
-        SetStatus("Scanning object dependencies...");
-        var rows = await ObjectDependencyService.ScanAsync(_providerFactory.Get(connection.Kind), connection);
-        var page = MakeDataPage("Dependencies", rows);
-        tabWorkspace.TabPages.Add(page); tabWorkspace.SelectedTab = page;
-        SetStatus($"Dependency scan: {rows.Count} links");
+        try
+        {
+            SetStatus("Scanning object dependencies...");
+            var rows = await ObjectDependencyService.ScanAsync(_providerFactory.Get(connection.Kind), connection);
+            var page = MakeDataPage("Dependencies", rows);
+            tabWorkspace.TabPages.Add(page); tabWorkspace.SelectedTab = page;
+            SetStatus($"Dependency scan: {rows.Count} links");
+        }
+        catch (Exception ex)
+        {
+            SetStatus("Dependency scan failed");
+            MessageBox.Show(this, ex.Message, "Object Dependencies");
+        }
     }
 
     private async void menuProfileQuery_Click(object? sender, EventArgs e)
@@ -97,10 +105,17 @@ public partial class MainForm : Form
         // stray whitespace-only selection does not yield an empty query.
         var sql = !string.IsNullOrWhiteSpace(editor.SelectedText) ? editor.SelectedText : editor.Text;
         if (string.IsNullOrWhiteSpace(sql)) return;
-        var profile = await QueryProfilerService.RunAsync(_providerFactory.Get(connection.Kind), connection, sql);
-        var resultPage = MakeDataPage("Query Profile", new[] { profile });
-        tabWorkspace.TabPages.Add(resultPage); tabWorkspace.SelectedTab = resultPage;
-        SetStatus($"Profile: {profile.DurationMs} ms, {profile.Rows} rows");
+        try
+        {
+            var profile = await QueryProfilerService.RunAsync(_providerFactory.Get(connection.Kind), connection, sql);
+            var resultPage = MakeDataPage("Query Profile", new[] { profile });
+            tabWorkspace.TabPages.Add(resultPage); tabWorkspace.SelectedTab = resultPage;
+            SetStatus($"Profile: {profile.DurationMs} ms, {profile.Rows} rows");
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(this, ex.Message, "Query Profiler");
+        }
     }
 
     private void menuParameterRunner_Click(object? sender, EventArgs e)
@@ -226,7 +241,7 @@ public partial class MainForm : Form
         }
 
         // A fresh context menu is built on each call and shown at the mouse position rather than
-        // under the menu item.
+        // under the menu item; it is disposed once it has closed and any clicked item has run.
         var menu = new ContextMenuStrip();
         foreach (var template in SqlTemplateService.Templates)
         {
@@ -237,6 +252,7 @@ public partial class MainForm : Form
             menu.Items.Add(item);
         }
 
+        menu.Closed += (_, _) => BeginInvoke(new Action(menu.Dispose));
         menu.Show(Cursor.Position);
     }
 
