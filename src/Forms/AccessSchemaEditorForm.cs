@@ -95,7 +95,7 @@ public partial class AccessSchemaEditorForm : Form
         if (string.IsNullOrWhiteSpace(newColumn)) { MessageBox.Show(this, "Enter the new column name in Column name."); return; }
         // The SQL preview is filled before the confirmation, so the user can read it while
         // deciding.
-        txtSqlPreview.Text = _service.BuildRenameColumnPreview(CurrentTable(), oldColumn, newColumn, CurrentType(), chkNullable.Checked);
+        try { txtSqlPreview.Text = _service.BuildRenameColumnPreview(CurrentTable(), oldColumn, newColumn, CurrentType(), chkNullable.Checked); } catch (Exception ex) { ShowError(ex); return; }
         if (MessageBox.Show(this, "Access column rename will use ADD + COPY + DROP and can affect indexes/relations. Execute now?", "Rename column", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return;
         await RunAsync(() => _service.RenameColumnByCopyAsync(_connection, CurrentTable(), oldColumn, newColumn, CurrentType(), chkNullable.Checked));
     }
@@ -117,9 +117,9 @@ public partial class AccessSchemaEditorForm : Form
     /// </summary>
     private async void btnCreateTable_Click(object? sender, EventArgs e) => await RunAsync(async () => { await _service.CreateTableAsync(_connection, txtNewTable.Text, txtNewTableColumns.Text); await LoadTablesAsync(); });
     private async void btnCloneTable_Click(object? sender, EventArgs e) => await RunAsync(async () => { await _service.CloneTableAsync(_connection, CurrentTable(), txtNewTable.Text, chkCloneData.Checked); await LoadTablesAsync(); });
-    private void btnRenameTablePreview_Click(object? sender, EventArgs e) => txtSqlPreview.Text = _service.BuildRenameTablePreview(CurrentTable(), txtNewTable.Text);
-    private async void btnEmptyTable_Click(object? sender, EventArgs e) { if (MessageBox.Show(this, "Delete ALL rows from '" + CurrentTable() + "'?", "Danger", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return; await RunAsync(() => _service.EmptyTableAsync(_connection, CurrentTable())); }
-    private async void btnDropTable_Click(object? sender, EventArgs e) { if (MessageBox.Show(this, "DROP table '" + CurrentTable() + "' permanently?", "Danger", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return; await RunAsync(async () => { await _service.DropTableAsync(_connection, CurrentTable()); await LoadTablesAsync(); }); }
+    private void btnRenameTablePreview_Click(object? sender, EventArgs e) { try { txtSqlPreview.Text = _service.BuildRenameTablePreview(CurrentTable(), txtNewTable.Text); } catch (Exception ex) { ShowError(ex); } }
+    private async void btnEmptyTable_Click(object? sender, EventArgs e) { try { if (MessageBox.Show(this, "Delete ALL rows from '" + CurrentTable() + "'?", "Danger", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return; await RunAsync(() => _service.EmptyTableAsync(_connection, CurrentTable())); } catch (Exception ex) { ShowError(ex); } }
+    private async void btnDropTable_Click(object? sender, EventArgs e) { try { if (MessageBox.Show(this, "DROP table '" + CurrentTable() + "' permanently?", "Danger", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return; await RunAsync(async () => { await _service.DropTableAsync(_connection, CurrentTable()); await LoadTablesAsync(); }); } catch (Exception ex) { ShowError(ex); } }
 
     private async void btnBulkAdd_Click(object? sender, EventArgs e)
     {
@@ -164,7 +164,7 @@ public partial class AccessSchemaEditorForm : Form
         var column = SelectedColumn(); if (column is null) return;
         // The migration plan is written to the preview, and the change then runs without a
         // separate confirmation.
-        txtSqlPreview.Text = _service.BuildColumnMigrationPlan(CurrentTable(), column, CurrentType(), chkNullable.Checked, txtDefault.Text, txtAdvancedExpression.Text);
+        try { txtSqlPreview.Text = _service.BuildColumnMigrationPlan(CurrentTable(), column, CurrentType(), chkNullable.Checked, txtDefault.Text, txtAdvancedExpression.Text); } catch (Exception ex) { ShowError(ex); return; }
         await RunAsync(() => _service.AlterColumnAdvancedAsync(_connection, CurrentTable(), column, CurrentType(), chkNullable.Checked));
     }
 
@@ -219,7 +219,8 @@ public partial class AccessSchemaEditorForm : Form
     private async void btnExportTemplate_Click(object? sender, EventArgs e)
     {
         // The suggested file name is the table name plus ".mdb-schema.json".
-        using var dialog = new SaveFileDialog { Filter = "MDB schema template (*.json)|*.json", FileName = CurrentTable() + ".mdb-schema.json" };
+        if (cboTable.SelectedItem is not string table) { ShowError(new InvalidOperationException("Select a table.")); return; }
+        using var dialog = new SaveFileDialog { Filter = "MDB schema template (*.json)|*.json", FileName = table + ".mdb-schema.json" };
         if (dialog.ShowDialog(this) != DialogResult.OK) return;
         try
         {

@@ -53,7 +53,9 @@ public class MdbMigrationCenterV18Form : Form
     private async Task LoadTables()
     {
         if (cboSource.SelectedItem is not DatabaseConnectionInfo c) return;
-        var objs = await _factory.Get(c.Kind).GetObjectsAsync(c);
+        IReadOnlyList<DatabaseObjectInfo> objs;
+        try { objs = await _factory.Get(c.Kind).GetObjectsAsync(c); }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "MDB Migration Center"); txtOutput.AppendText(Environment.NewLine + "ERROR: " + ex); return; }
         lstTables.Items.Clear();
         // Only objects whose type contains "table", in any case, are listed, sorted by name, and
         // all of them start checked.
@@ -137,11 +139,10 @@ public class MdbMigrationCenterV18Form : Form
             foreach (var t in Tables())
             {
                 // The spinner value is in megabytes and is converted to bytes, so 100 becomes
-                // 104,857,600. The label states that 0 means unlimited, and the spinner caps at
-                // 4096, so the byte count stays well inside int (4096 MB is 4,294,967,296 bytes?
-                // no: the cast multiplies as int, and 4096 * 1024 * 1024 equals 2^32, which wraps
-                // to 0).
-                var rows = await new BlobExportV18Service().ExportAsync(p, c, t, d.SelectedPath, (int)numBlobMb.Value * 1024 * 1024, ct);
+                // 104,857,600. The label states that 0 means unlimited. The spinner goes up to 4096,
+                // past int, so the product is taken in decimal and capped at int.MaxValue, which no
+                // byte array exceeds.
+                var rows = await new BlobExportV18Service().ExportAsync(p, c, t, d.SelectedPath, (int)Math.Min(numBlobMb.Value * 1024 * 1024, int.MaxValue), ct);
                 all.AddRange(rows);
             }
             txtOutput.Text = $"Exported {all.Count} BLOB file(s) to {d.SelectedPath}";
@@ -173,12 +174,15 @@ public class MdbMigrationCenterV18Form : Form
         if (_lastValidation.Count == 0) { MessageBox.Show(this, "Run validation first."); return; }
         using var d = new SaveFileDialog { Filter = "HTML (*.html)|*.html|JSON (*.json)|*.json", FileName = "conversion_validation.html" };
         if (d.ShowDialog(this) != DialogResult.OK) return;
-        var svc = new ConversionValidationReportV18Service(_factory);
-        // The format follows the chosen file extension, not the filter index, so any name not
-        // ending in .json is written as HTML.
-        if (Path.GetExtension(d.FileName).Equals(".json", StringComparison.OrdinalIgnoreCase)) await svc.SaveJsonAsync(d.FileName, _lastValidation);
-        else await svc.SaveHtmlAsync(d.FileName, _lastValidation);
-        txtOutput.Text = "Saved: " + d.FileName;
+        await Busy(async _ =>
+        {
+            var svc = new ConversionValidationReportV18Service(_factory);
+            // The format follows the chosen file extension, not the filter index, so any name not
+            // ending in .json is written as HTML.
+            if (Path.GetExtension(d.FileName).Equals(".json", StringComparison.OrdinalIgnoreCase)) await svc.SaveJsonAsync(d.FileName, _lastValidation);
+            else await svc.SaveHtmlAsync(d.FileName, _lastValidation);
+            txtOutput.Text = "Saved: " + d.FileName;
+        });
     }
 
     private async void btnIncrementalPlan_Click(object? s, EventArgs e)

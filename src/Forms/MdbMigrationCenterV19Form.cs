@@ -41,6 +41,8 @@ public class MdbMigrationCenterV19Form : Form
         // Preselects the second connection as target so source and target differ by default; with
         // a single connection both stay on the first item.
         if (cboTarget.Items.Count > 1) cboTarget.SelectedIndex = 1;
+        // A plan belongs to the MDB it was built from, so picking another MDB discards it.
+        cboAccess.SelectedIndexChanged += (_, _) => _lastPlan = new();
     }
 
     private DatabaseConnectionInfo AccessConnection() => cboAccess.SelectedItem as DatabaseConnectionInfo ?? throw new InvalidOperationException("Open/select an MDB/ACCDB connection first.");
@@ -49,7 +51,9 @@ public class MdbMigrationCenterV19Form : Form
     private async Task LoadTables()
     {
         if (cboSource.SelectedItem is not DatabaseConnectionInfo c) return;
-        var objs = await _factory.Get(c.Kind).GetObjectsAsync(c);
+        IReadOnlyList<DatabaseObjectInfo> objs;
+        try { objs = await _factory.Get(c.Kind).GetObjectsAsync(c); }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "MDB Migration Center v1.9"); txtOutput.AppendText(Environment.NewLine + "ERROR: " + ex); return; }
         lstTables.Items.Clear();
         // Any object whose type contains "table" in any case is listed, sorted by name and checked
         // by default.
@@ -186,7 +190,7 @@ public class MdbMigrationCenterV19Form : Form
     private void btnSaveOutput_Click(object? s, EventArgs e)
     {
         using SaveFileDialog d = new() { Filter = "Text (*.txt)|*.txt|SQL (*.sql)|*.sql|All files (*.*)|*.*", FileName = "mdb_v19_output.txt" };
-        if (d.ShowDialog(this) == DialogResult.OK) { File.WriteAllText(d.FileName, txtOutput.Text); MessageBox.Show(this, "Saved: " + d.FileName); }
+        if (d.ShowDialog(this) == DialogResult.OK) { try { File.WriteAllText(d.FileName, txtOutput.Text); MessageBox.Show(this, "Saved: " + d.FileName); } catch (Exception ex) { MessageBox.Show(this, ex.Message, "MDB Migration Center v1.9"); } }
     }
 
     private void btnOpenV18_Click(object? s, EventArgs e)

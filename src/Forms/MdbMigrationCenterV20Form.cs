@@ -4,12 +4,12 @@ namespace TordeRa.Forms; public partial class MdbMigrationCenterV20Form:Form{pri
 /// The target list starts on its second entry so that, with two or more connections, source and
 /// target do not default to the same database.
 /// </summary>
-void Bind(){cboAccess.DataSource=_connections.Where(x=>x.Kind==DatabaseKind.Access).ToList();cboSource.DataSource=_connections.ToList();cboTarget.DataSource=_connections.ToList();if(cboTarget.Items.Count>1)cboTarget.SelectedIndex=1;ReloadProfiles();} DatabaseConnectionInfo Access()=>cboAccess.SelectedItem as DatabaseConnectionInfo ?? throw new InvalidOperationException("Open/select an MDB/ACCDB connection first."); IReadOnlyList<string> Tables()=>lstTables.CheckedItems.Cast<object>().Select(x=>x.ToString()!).ToList(); string Table(){ return lstTables.SelectedItem?.ToString() ?? Tables().FirstOrDefault() ?? throw new InvalidOperationException("Select a table.");}
+void Bind(){cboAccess.DataSource=_connections.Where(x=>x.Kind==DatabaseKind.Access).ToList();cboSource.DataSource=_connections.ToList();cboTarget.DataSource=_connections.ToList();if(cboTarget.Items.Count>1)cboTarget.SelectedIndex=1;ReloadProfiles();cboAccess.SelectedIndexChanged+=(_,_)=>_lastPlan=[];} DatabaseConnectionInfo Access()=>cboAccess.SelectedItem as DatabaseConnectionInfo ?? throw new InvalidOperationException("Open/select an MDB/ACCDB connection first."); IReadOnlyList<string> Tables()=>lstTables.CheckedItems.Cast<object>().Select(x=>x.ToString()!).ToList(); string Table(){ return lstTables.SelectedItem?.ToString() ?? Tables().FirstOrDefault() ?? throw new InvalidOperationException("Select a table.");}
 /// <summary>
 /// Every loaded table starts checked. Only objects whose type contains "table", ignoring case, are
 /// listed, sorted by name.
 /// </summary>
-async Task LoadTables(){if(cboSource.SelectedItem is not DatabaseConnectionInfo c)return;var objs=await _factory.Get(c.Kind).GetObjectsAsync(c);lstTables.Items.Clear();foreach(var t in objs.Where(x=>x.Type.Contains("table",StringComparison.OrdinalIgnoreCase)).Select(x=>x.Name).OrderBy(x=>x))lstTables.Items.Add(t,true);} async void cboSource_SelectedIndexChanged(object?s,EventArgs e)=>await LoadTables(); async void btnReload_Click(object?s,EventArgs e)=>await LoadTables();
+async Task LoadTables(){if(cboSource.SelectedItem is not DatabaseConnectionInfo c)return;IReadOnlyList<DatabaseObjectInfo> objs;try{objs=await _factory.Get(c.Kind).GetObjectsAsync(c);}catch(Exception ex){MessageBox.Show(this,ex.Message,"MDB Migration Center v2.0");txtOutput.AppendText(Environment.NewLine+"ERROR: "+ex);return;}lstTables.Items.Clear();foreach(var t in objs.Where(x=>x.Type.Contains("table",StringComparison.OrdinalIgnoreCase)).Select(x=>x.Name).OrderBy(x=>x))lstTables.Items.Add(t,true);} async void cboSource_SelectedIndexChanged(object?s,EventArgs e)=>await LoadTables(); async void btnReload_Click(object?s,EventArgs e)=>await LoadTables();
 async void btnAddColumnPlan_Click(object?s,EventArgs e)=>await Busy(async ct=>{var a=Access();_lastPlan=await new MdbBulkSchemaV20Service(_factory.Get(DatabaseKind.Access)).BuildAddColumnPlanAsync(a,Tables(),txtColumn.Text,txtType.Text,chkNullable.Checked,txtDefault.Text,ct);Output(MdbBulkSchemaV20Service.Script(_lastPlan));});
 async void btnIndexPlan_Click(object?s,EventArgs e)=>await Busy(async ct=>{var a=Access();_lastPlan=await new MdbBulkSchemaV20Service(_factory.Get(DatabaseKind.Access)).BuildIndexPlanAsync(a,Table(),txtConstraint.Text,txtColumns.Text,chkUnique.Checked,ct);Output(MdbBulkSchemaV20Service.Script(_lastPlan));});
 async void btnPkPlan_Click(object?s,EventArgs e)=>await Busy(async ct=>{var a=Access();_lastPlan=await new MdbBulkSchemaV20Service(_factory.Get(DatabaseKind.Access)).BuildPrimaryKeyPlanAsync(a,Table(),txtConstraint.Text,txtColumns.Text,ct);Output(MdbBulkSchemaV20Service.Script(_lastPlan));});
@@ -37,10 +37,10 @@ void btnSaveProfile_Click(object?s,EventArgs e){var (src,dst)=Pair();_profiles.S
 /// <summary>
 /// Stored values are clamped into each control's Minimum..Maximum before being assigned, since
 /// NumericUpDown throws on an out-of-range Value. Table checks are matched by name ignoring case,
-/// and only against tables already listed, so a profile table missing from the current source is
-/// silently left out.
+/// and only against the listed tables, reloaded first when the profile names another source, so a
+/// profile table missing from that source is silently left out.
 /// </summary>
-void btnLoadProfile_Click(object?s,EventArgs e){if(cboProfiles.SelectedItem is not string n)return;var p=_profiles.Load(n);if(p==null)return;txtProfile.Text=p.Name;SelectConnection(cboSource,p.SourceConnectionId);SelectConnection(cboTarget,p.TargetConnectionId);for(int i=0;i<lstTables.Items.Count;i++)lstTables.SetItemChecked(i,p.Tables.Contains(lstTables.Items[i].ToString()!,StringComparer.OrdinalIgnoreCase));chkUnicode.Checked=p.NormalizeUnicode;chkSyncTrim.Checked=p.TrimText;chkEmptyNull.Checked=p.EmptyToNull;numBlobMb.Value=Math.Clamp(p.MaxBlobMb,(int)numBlobMb.Minimum,(int)numBlobMb.Maximum);chkResume.Checked=p.EnableResume;chkContinue.Checked=p.ContinueOnError;numBatch.Value=Math.Clamp(p.BatchSize,(int)numBatch.Minimum,(int)numBatch.Maximum);Output("Migration profile loaded: "+p.Name);}
+async void btnLoadProfile_Click(object?s,EventArgs e){if(cboProfiles.SelectedItem is not string n)return;var p=_profiles.Load(n);if(p==null)return;txtProfile.Text=p.Name;var old=cboSource.SelectedItem;cboSource.SelectedIndexChanged-=cboSource_SelectedIndexChanged;SelectConnection(cboSource,p.SourceConnectionId);cboSource.SelectedIndexChanged+=cboSource_SelectedIndexChanged;if(cboSource.SelectedItem!=old)await LoadTables();SelectConnection(cboTarget,p.TargetConnectionId);for(int i=0;i<lstTables.Items.Count;i++)lstTables.SetItemChecked(i,p.Tables.Contains(lstTables.Items[i].ToString()!,StringComparer.OrdinalIgnoreCase));chkUnicode.Checked=p.NormalizeUnicode;chkSyncTrim.Checked=p.TrimText;chkEmptyNull.Checked=p.EmptyToNull;numBlobMb.Value=Math.Clamp(p.MaxBlobMb,(int)numBlobMb.Minimum,(int)numBlobMb.Maximum);chkResume.Checked=p.EnableResume;chkContinue.Checked=p.ContinueOnError;numBatch.Value=Math.Clamp(p.BatchSize,(int)numBatch.Minimum,(int)numBatch.Maximum);Output("Migration profile loaded: "+p.Name);}
 void btnDeleteProfile_Click(object?s,EventArgs e){if(cboProfiles.SelectedItem is string n){_profiles.Delete(n);ReloadProfiles();}}
 /// <summary>
 /// The service is resolved from the selected connection's kind, so an Access connection must be
@@ -62,10 +62,10 @@ void btnCancel_Click(object?s,EventArgs e)=>_cts?.Cancel();
 /// <summary>
 /// Sync options rebuilt from the controls on every run. MaxBlobBytes converts megabytes to bytes,
 /// e.g. 5 MB gives 5*1024*1024 = 5242880. The blob control tops out at 2048, and 2048 MB comes to
-/// 2147483648, one past int.MaxValue, so the int multiply overflows at that maximum. A value of 0
-/// is labelled unlimited in the UI.
+/// 2147483648, one past int.MaxValue, so the multiply is done in long. A value of 0 is labelled
+/// unlimited in the UI.
 /// </summary>
-DatabaseConversionOptions Options()=>new(){CreateMissingTables=true,CopyData=true,CopyIndexes=true,CopyForeignKeys=true,PreservePrimaryKey=true,PreserveNullability=true,PreserveDefaults=true,VerifySampleChecksum=true,ChecksumSampleRows=(int)numSample.Value,ContinueOnError=chkContinue.Checked,BatchSize=(int)numBatch.Value,RetryCount=2,OrderTablesByForeignKeys=true,EnableResumeCheckpoint=chkResume.Checked,NormalizeUnicodeText=chkUnicode.Checked,TrimTextValues=chkSyncTrim.Checked,EmptyStringToNull=chkEmptyNull.Checked,MaxBlobBytes=(int)numBlobMb.Value*1024*1024,ValidateSchemaAfterCopy=true};
+DatabaseConversionOptions Options()=>new(){CreateMissingTables=true,CopyData=true,CopyIndexes=true,CopyForeignKeys=true,PreservePrimaryKey=true,PreserveNullability=true,PreserveDefaults=true,VerifySampleChecksum=true,ChecksumSampleRows=(int)numSample.Value,ContinueOnError=chkContinue.Checked,BatchSize=(int)numBatch.Value,RetryCount=2,OrderTablesByForeignKeys=true,EnableResumeCheckpoint=chkResume.Checked,NormalizeUnicodeText=chkUnicode.Checked,TrimTextValues=chkSyncTrim.Checked,EmptyStringToNull=chkEmptyNull.Checked,MaxBlobBytes=(long)numBlobMb.Value*1024*1024,ValidateSchemaAfterCopy=true};
 void ReloadProfiles()=>cboProfiles.DataSource=_profiles.Names().ToList();
 /// <summary>
 /// Selects the first item whose Id matches. If none matches, the current selection is kept.

@@ -10,7 +10,8 @@ namespace TordeRa.Tests;
 
 /// <summary>
 /// Jobs of the row-script and migration menus: a bulk script from the rows of a cell selection,
-/// the v2.0 / v2.1 migration centers opening, a SQLite conversion into PostgreSQL with dates and
+/// the v2.0 / v2.1 migration centers opening, their errors and saved profiles, the Access schema
+/// editor's errors, a SQLite conversion into PostgreSQL with dates and
 /// flags, and foreign keys and indexes read from MariaDB and PostgreSQL for lineage and the dump.
 /// </summary>
 [Collection("Main window")]
@@ -62,6 +63,93 @@ public class RowScriptAndMigrationJobTests
             Click(form, "menuMdbMigrationV21_Click");
         });
         Assert.Equal(new[] { nameof(MdbMigrationCenterV20Form), nameof(MdbMigrationCenterV21Form) }, shown);
+    }
+
+    // Shows a tool window over the main window; message boxes are closed and counted by caption.
+    static void RunTool(Func<MainForm, Task> body, List<string> boxes) => MainWindowTests.RunWindow(body, f => { if (f.GetType().Name != "MessageBoxForm") return; boxes.Add(f.Text); f.Close(); });
+    static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
+    static void Handler(Form f, string name) => f.GetType().GetMethod(name, Private)!.Invoke(f, new object?[] { f, EventArgs.Empty });
+
+    // With no table listed (Access cannot open here), the Access schema editor's table buttons
+    // report "Select a table." as its other errors are reported.
+    [Fact]
+    public void AccessSchemaEditorReportsNoSelectedTable()
+    {
+        var c = new DatabaseConnectionInfo { Name = "a.mdb", Kind = DatabaseKind.Access, FilePath = "/tmp/a.mdb", ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=/tmp/a.mdb" };
+        var boxes = new List<string>();
+        RunTool(async form =>
+        {
+            using var editor = new AccessSchemaEditorForm(Factory.Get(c.Kind), c);
+            editor.Show(form);
+            await Task.Delay(500);
+            foreach (var handler in new[] { "btnEmptyTable_Click", "btnDropTable_Click", "btnRenameTablePreview_Click", "btnExportTemplate_Click" })
+            {
+                Get<Label>(editor, "lblStatus").Text = "";
+                Handler(editor, handler);
+                await Task.Delay(300);
+                Assert.Equal(handler + " ERROR: Select a table.", handler + " " + Get<Label>(editor, "lblStatus").Text);
+            }
+        }, boxes);
+        Assert.Equal(5, boxes.Count(x => x == "Access / MDB Schema Editor"));
+    }
+
+    // A source whose tables cannot be listed (its folder is gone) is reported by each migration
+    // center, on opening and on Reload Tables.
+    [Fact]
+    public void MigrationCentersReportAFailedTableList()
+    {
+        var gone = new DatabaseConnectionInfo { Name = "gone", Kind = DatabaseKind.SQLite, ConnectionString = "Data Source=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "x.db") };
+        var boxes = new List<string>();
+        RunTool(async form =>
+        {
+            foreach (var type in new[] { typeof(MdbMigrationCenterV18Form), typeof(MdbMigrationCenterV19Form), typeof(MdbMigrationCenterV20Form), typeof(MdbMigrationCenterV21Form) })
+            {
+                using var center = (Form)Activator.CreateInstance(type, Factory, new[] { gone })!;
+                center.Show(form);
+                foreach (var step in new[] { "opening", "reload" })
+                {
+                    if (step == "reload") { Get<TextBox>(center, "txtOutput").Text = ""; Handler(center, "btnReload_Click"); }
+                    await Task.Delay(500);
+                    Assert.True(Get<TextBox>(center, "txtOutput").Text.Contains("ERROR: "), type.Name + " " + step);
+                }
+            }
+        }, boxes);
+        Assert.All(new[] { "", " v1.9", " v2.0", " v2.1" }, v => Assert.Contains("MDB Migration Center" + v, boxes));
+    }
+
+    // A v2.0 profile and a v2.1 rule saved on another source (MariaDB, whose tables list
+    // asynchronously) bring back their own table checks.
+    [Fact]
+    public void LoadedProfileAndRuleKeepTheirTables()
+    {
+        var a = TestDatabases.Sqlite(); var b = TestDatabases.MySql();
+        Factory.Get(a.Kind).ExecuteAsync(a, "CREATE TABLE x(id INT)").GetAwaiter().GetResult();
+        Factory.Get(b.Kind).ExecuteAsync(b, "CREATE TABLE p(id INT); CREATE TABLE q(id INT); CREATE TABLE r(id INT)").GetAwaiter().GetResult();
+        var name = "t" + Guid.NewGuid().ToString("N");
+        try
+        {
+            RunTool(async form =>
+            {
+                foreach (var (type, box, list, save, load) in new[] { (typeof(MdbMigrationCenterV20Form), "txtProfile", "cboProfiles", "btnSaveProfile_Click", "btnLoadProfile_Click"), (typeof(MdbMigrationCenterV21Form), "txtRuleName", "cboRules", "btnSaveRule_Click", "btnLoadRule_Click") })
+                {
+                    using var center = (Form)Activator.CreateInstance(type, Factory, new[] { a, b })!;
+                    center.Show(form);
+                    var source = Get<ComboBox>(center, "cboSource"); var tables = Get<CheckedListBox>(center, "lstTables");
+                    source.SelectedIndex = 1;
+                    await Task.Delay(500);
+                    tables.SetItemChecked(1, false);
+                    Get<TextBox>(center, box).Text = name;
+                    Handler(center, save);
+                    source.SelectedIndex = 0;
+                    await Task.Delay(500);
+                    Get<ComboBox>(center, list).SelectedItem = name;
+                    Handler(center, load);
+                    await Task.Delay(500);
+                    Assert.Equal(new[] { "p", "r" }, tables.CheckedItems.Cast<object>().Select(x => x.ToString()));
+                }
+            }, new List<string>());
+        }
+        finally { new MdbMigrationProfileV20Service().Delete(name); new MdbMigrationRulesV21Service().Delete(name); }
     }
 
     // As the converter window and the sync of the migration centers run it: SQLite keeps dates as
