@@ -7,9 +7,10 @@ public sealed class MdbTwoWaySyncV20Service
  {var sp=_f.Get(source.Kind);var tp=_f.Get(target.Kind);var res=new List<MdbV20KeyDiff>();
  foreach(var table in tables){ct.ThrowIfCancellationRequested();var sm=await sp.GetTableMetadataAsync(source,table,ct);
  // With no primary key, rows cannot be matched, so only the row counts are reported, with the
- // status NO_PK.
+ // status NO_PK. A target table that cannot be read, for example because it does not exist yet, is
+ // reported as MISSING_TARGET and the preview goes on with the next table.
  var pk=sm.Columns.Where(x=>x.IsPrimaryKey).OrderBy(x=>x.Ordinal).Select(x=>x.Name).ToArray();if(pk.Length==0){res.Add(new(table,await Count(sp,source,table,ct),await SafeCount(tp,target,table,ct),0,0,0,"NO_PK"));continue;}
- var st=await ReadSample(sp,source,table,pk,sample,ct);var tt=await ReadSample(tp,target,table,pk,sample,ct);var s=Index(st,pk);var t=Index(tt,pk);
+ var st=await ReadSample(sp,source,table,pk,sample,ct);DataTable tt;try{tt=await ReadSample(tp,target,table,pk,sample,ct);}catch(Exception ex) when(ex is not OperationCanceledException){res.Add(new(table,await Count(sp,source,table,ct),0,0,0,0,"MISSING_TARGET"));continue;}var s=Index(st,pk);var t=Index(tt,pk);
  // Counts cover only the sampled rows, not the whole table. A key in both samples counts as
  // different when its row hashes differ, and the hash covers every column in ItemArray order, so
  // the two sides need the same column order.
@@ -24,11 +25,14 @@ public sealed class MdbTwoWaySyncV20Service
  /// </summary>
  public Task<DatabaseConversionSummary> SyncTargetToSourceAsync(DatabaseConnectionInfo source,DatabaseConnectionInfo target,IReadOnlyList<string> tables,DatabaseConversionOptions options,IProgress<DatabaseConversionProgress> progress,CancellationToken ct)=>new IncrementalSyncV18Service(_f).SyncAsync(target,source,tables,options,progress,ct);
  /// <summary>
- /// Each side samples at most 5000 rows, and at most 500 DELETE statements are drafted. The text is
- /// only returned, never executed.
+ /// Each side samples at most 5000 rows, and at most 500 DELETE statements are drafted. When the
+ /// authoritative sample is full, only other-side keys up to the last key both samples share count
+ /// (Index keeps each sample's key order), since keys beyond the authoritative window may exist
+ /// there. A table the other side cannot read gets a note instead. The text is only returned, never
+ /// executed.
  /// </summary>
  public async Task<string> BuildDeletePreviewSqlAsync(DatabaseConnectionInfo authoritative,DatabaseConnectionInfo other,string table,CancellationToken ct=default)
- {var ap=_f.Get(authoritative.Kind);var op=_f.Get(other.Kind);var meta=await ap.GetTableMetadataAsync(authoritative,table,ct);var pk=meta.Columns.Where(x=>x.IsPrimaryKey).OrderBy(x=>x.Ordinal).Select(x=>x.Name).ToArray();if(pk.Length==0)return "-- Delete detection unavailable: table has no Primary Key.";var ad=await ReadSample(ap,authoritative,table,pk,5000,ct);var od=await ReadSample(op,other,table,pk,5000,ct);var a=Index(ad,pk);var o=Index(od,pk);var extra=o.Keys.Where(k=>!a.ContainsKey(k)).Take(500).ToList();var lines=new List<string>{$"-- DELETE PREVIEW ONLY: {extra.Count} key(s) exist only on target/other side.","-- Review every statement before execution."};
+ {var ap=_f.Get(authoritative.Kind);var op=_f.Get(other.Kind);var meta=await ap.GetTableMetadataAsync(authoritative,table,ct);var pk=meta.Columns.Where(x=>x.IsPrimaryKey).OrderBy(x=>x.Ordinal).Select(x=>x.Name).ToArray();if(pk.Length==0)return "-- Delete detection unavailable: table has no Primary Key.";var ad=await ReadSample(ap,authoritative,table,pk,5000,ct);DataTable od;try{od=await ReadSample(op,other,table,pk,5000,ct);}catch(Exception ex) when(ex is not OperationCanceledException){return "-- Delete detection unavailable: table cannot be read on target/other side: "+ex.Message;}var a=Index(ad,pk);var o=Index(od,pk);var keys=o.Keys.ToList();if(ad.Rows.Count>=5000)keys=keys.Take(keys.FindLastIndex(a.ContainsKey)+1).ToList();var extra=keys.Where(k=>!a.ContainsKey(k)).Take(500).ToList();var lines=new List<string>{$"-- DELETE PREVIEW ONLY: {extra.Count} key(s) exist only on target/other side.","-- Review every statement before execution."};
 // This splits the key at U+001F to recover the PK values in the same order as pk. A key value that
 // itself contains U+001F would split into too many parts. Every value is written as a quoted
 // string literal, whatever its column type.

@@ -115,6 +115,22 @@ public class MdbSyncTests
         Assert.Equal(2, System.Text.Json.JsonSerializer.Deserialize<List<ConversionTableValidationV18>>(File.ReadAllText(Path.Combine(dir, "v.json")))!.Count);
     }
 
+    // The other side lacks keys 1-3 and has 0: past the 5000-row windows only 0 is drafted for
+    // deletion; a table not yet on the target is reported by the preview, which goes on.
+    [Fact]
+    public async Task V20DeletePreviewKeepsToTheSampleWindowAndPreviewReportsAMissingTable()
+    {
+        var a = TestDatabases.Sqlite(); var o = TestDatabases.Sqlite();
+        const string rows = "CREATE TABLE big(id INTEGER PRIMARY KEY); WITH RECURSIVE n(i) AS (SELECT {0} UNION ALL SELECT i+1 FROM n WHERE i<5005) INSERT INTO big SELECT i FROM n";
+        await Factory.Get(a.Kind).ExecuteAsync(a, string.Format(rows, 1) + "; CREATE TABLE fresh(id INTEGER PRIMARY KEY)");
+        await Factory.Get(o.Kind).ExecuteAsync(o, string.Format(rows, 4) + "; INSERT INTO big VALUES (0)");
+        var svc = new MdbTwoWaySyncV20Service(Factory);
+        var sql = await svc.BuildDeletePreviewSqlAsync(a, o, "big");
+        Assert.Equal(new[] { "DELETE FROM \"big\" WHERE \"id\" = '0';" }, sql.Split('\n').Select(x => x.Trim()).Where(x => x.StartsWith("DELETE")));
+        var preview = await svc.PreviewAsync(a, o, ["fresh", "big"], 10);
+        Assert.Equal(new[] { "fresh MISSING_TARGET", "big DIFF" }, preview.Select(x => x.Table + " " + x.Status));
+    }
+
     // SQLite REAL 42.5 and 7 land in a DECIMAL(10,2) column as 42.50 and 7.00: right after the sync
     // verify and reconcile see equal numbers; a v2.1 rule "city -> Upper" upper-cases the target.
     [Theory]
