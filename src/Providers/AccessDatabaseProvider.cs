@@ -140,9 +140,10 @@ public sealed class AccessDatabaseProvider : IDatabaseProvider
                 // e.g. "A,B".
                 var columnNames = group.Select(r => Convert.ToString(r["COLUMN_NAME"]) ?? string.Empty).Where(x => x.Length > 0);
                 var first = group.First();
-                // Uniqueness is read from the group's first row. A missing or null NON_UNIQUE
-                // counts as not unique.
-                var unique = first.Table.Columns.Contains("NON_UNIQUE") && first["NON_UNIQUE"] != DBNull.Value && !Convert.ToBoolean(first["NON_UNIQUE"]);
+                // Uniqueness is read from the group's first row, from the OLE DB UNIQUE column
+                // (true for unique and primary-key indexes). A missing or null UNIQUE counts as
+                // not unique.
+                var unique = first.Table.Columns.Contains("UNIQUE") && first["UNIQUE"] != DBNull.Value && Convert.ToBoolean(first["UNIQUE"]);
                 metadata.Indexes.Add(new DatabaseIndexInfo(group.Key, unique, string.Join(",", columnNames)));
             }
         }

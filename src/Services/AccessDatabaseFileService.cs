@@ -30,7 +30,10 @@ public static class AccessDatabaseFileService
             var progId = "ADOX.Catalog";
             var type = Type.GetTypeFromProgID(progId) ?? throw new InvalidOperationException("ADOX.Catalog is not registered. Install Microsoft Access Database Engine / ADOX, or create an empty MDB/ACCDB manually and open it as the target.");
             catObj = Activator.CreateInstance(type) ?? throw new InvalidOperationException("Cannot create ADOX.Catalog COM object.");
-            type.InvokeMember("Create", BindingFlags.InvokeMethod, null, catObj, new object[] { csb });
+            // Create returns the open ADO connection to the new file; it is closed so the file is
+            // not left locked.
+            var connection = type.InvokeMember("Create", BindingFlags.InvokeMethod, null, catObj, new object[] { csb });
+            connection?.GetType().InvokeMember("Close", BindingFlags.InvokeMethod, null, connection, null);
         }
         catch
         {

@@ -174,25 +174,28 @@ public sealed class AccessSchemaEditService
         var metadata = await _provider.GetTableMetadataAsync(c, sourceTable, ct);
         await CloneTableAsync(c, sourceTable, destinationTable, copyData, ct);
         var pk = metadata.Columns.Where(x => x.IsPrimaryKey).OrderBy(x => x.Ordinal).Select(x => x.Name).ToArray();
+        var errors = new List<string>();
         // The key is named "PK_" plus the destination table, so cloning Orders into Orders2 gives
-        // PK_Orders2. Any failure here is swallowed so the clone still completes without the key.
-        if (pk.Length > 0) { try { await AddPrimaryKeyAsync(c, destinationTable, "PK_" + destinationTable, string.Join(",", pk), ct); } catch { } }
-        // Unnamed indexes are skipped. Each failed index or foreign key is swallowed on its own,
-        // so the rest are still attempted.
+        // PK_Orders2. A failure here is noted and the clone goes on without the key.
+        if (pk.Length > 0) { try { await AddPrimaryKeyAsync(c, destinationTable, "PK_" + destinationTable, string.Join(",", pk), ct); } catch (Exception ex) when (ex is not OperationCanceledException) { errors.Add("primary key: " + ex.Message); } }
+        // Unnamed indexes are skipped. Each failed index or foreign key is noted on its own, so the
+        // rest are still attempted, and the notes are thrown together at the end. Foreign key names
+        // are database-wide in Access, so each gets the destination table appended.
         foreach (var ix in metadata.Indexes.Where(x => !string.IsNullOrWhiteSpace(x.Name)))
         {
-            try { await CreateIndexAsync(c, destinationTable, SafeConstraintName(ix.Name, destinationTable), ix.Columns, ix.IsUnique, ct); } catch { }
+            try { await CreateIndexAsync(c, destinationTable, SafeConstraintName(ix.Name, destinationTable), ix.Columns, ix.IsUnique, ct); } catch (Exception ex) when (ex is not OperationCanceledException) { errors.Add("index " + ix.Name + ": " + ex.Message); }
         }
         foreach (var fk in metadata.ForeignKeys)
         {
-            try { await AddForeignKeyAsync(c, destinationTable, SafeConstraintName(fk.Name, destinationTable), fk.Column, fk.ReferencedTable, fk.ReferencedColumn, ct); } catch { }
+            try { await AddForeignKeyAsync(c, destinationTable, SafeConstraintName(fk.Name + "_" + destinationTable, destinationTable), fk.Column, fk.ReferencedTable, fk.ReferencedColumn, ct); } catch (Exception ex) when (ex is not OperationCanceledException) { errors.Add("foreign key " + fk.Name + ": " + ex.Message); }
         }
+        if (errors.Count > 0) throw new InvalidOperationException($"Table {destinationTable} was created, but these were not recreated: {string.Join("; ", errors)}");
     }
 
     public async Task RenameTableByCloneAsync(DatabaseConnectionInfo c, string oldTable, string newTable, bool dropOld, CancellationToken ct = default)
     {
-        // The clone always copies the data. The old table is dropped only after the clone returns,
-        // and only when dropOld is set.
+        // The clone always copies the data. The old table is dropped only after the clone returns
+        // with every key, index and foreign key recreated, and only when dropOld is set.
         await CloneTablePreservingSchemaAsync(c, oldTable, newTable, true, ct);
         if (dropOld) await DropTableAsync(c, oldTable, ct);
     }
