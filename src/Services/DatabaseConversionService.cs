@@ -50,6 +50,8 @@ public sealed class DatabaseConversionService
                 progress?.Report(new DatabaseConversionProgress(table, "Metadata", tableNo, tables.Count, "Reading source schema"));
                 var metadata = await sourceProvider.GetTableMetadataAsync(source, table, ct);
                 bool exists = targetTableNames.Contains(table);
+                // A target table named in other letter case is written under its own spelling.
+                string targetTable = targetTableNames.TryGetValue(table, out var spelled) ? spelled : table;
 
                 if (!exists && (options.CreateMissingTables || options.DropAndRecreate))
                 {
@@ -71,7 +73,7 @@ public sealed class DatabaseConversionService
                     var data = await sourceProvider.ExecuteQueryAsync(source, $"SELECT * FROM {sourceProvider.QuoteIdentifier(table)};", ct);
                     // The whole source table is loaded into memory before any row is written.
                     sourceCount = data.Rows.Count;
-                    var transfer = await BulkTransferAsync(target, targetProvider, table, data, metadata, options, Math.Max(1, options.BatchSize), progress, tableNo, tables.Count, ct);
+                    var transfer = await BulkTransferAsync(target, targetProvider, targetTable, data, metadata, options, Math.Max(1, options.BatchSize), progress, tableNo, tables.Count, ct);
                     copied = transfer.Inserted;
                     summary.RowsCopied += transfer.Inserted;
                     summary.RowsSkipped += transfer.Skipped;
@@ -81,18 +83,18 @@ public sealed class DatabaseConversionService
                 if (options.CopyIndexes)
                 {
                     progress?.Report(new DatabaseConversionProgress(table, "Indexes", tableNo, tables.Count, "Copying indexes (best effort)"));
-                    await CopyIndexesAsync(target, targetProvider, table, metadata, summary, ct);
+                    await CopyIndexesAsync(target, targetProvider, targetTable, metadata, summary, ct);
                 }
                 if (options.CopyForeignKeys)
                 {
                     progress?.Report(new DatabaseConversionProgress(table, "Relations", tableNo, tables.Count, "Copying foreign keys (best effort)"));
-                    await CopyForeignKeysAsync(target, targetProvider, table, metadata, summary, ct);
+                    await CopyForeignKeysAsync(target, targetProvider, targetTable, metadata, summary, ct);
                 }
 
                 if (options.VerifyRowCounts && options.CopyData)
                 {
                     progress?.Report(new DatabaseConversionProgress(table, "Verify", tableNo, tables.Count, "Verifying destination row count"));
-                    long targetCount = await GetRowCountAsync(targetProvider, target, table, ct);
+                    long targetCount = await GetRowCountAsync(targetProvider, target, targetTable, ct);
                     summary.TablesVerified++;
                     // Operator precedence: this reads as (Append or ClearAndAppend) && counts
                     // differ. In the skip and update modes the counts can legitimately differ, so
@@ -114,8 +116,8 @@ public sealed class DatabaseConversionService
                     // The target is hashed using its own metadata, so its primary key order and
                     // quoting apply. If the target has no key, it falls back to the sorted-lines
                     // path.
-                    var targetMetadata = await targetProvider.GetTableMetadataAsync(target, table, ct);
-                    string targetHash = await GetSampleChecksumAsync(targetProvider, target, table, targetMetadata, sampleRows, ct);
+                    var targetMetadata = await targetProvider.GetTableMetadataAsync(target, targetTable, ct);
+                    string targetHash = await GetSampleChecksumAsync(targetProvider, target, targetTable, targetMetadata, sampleRows, ct);
                     summary.SampleChecksumVerified++;
                     // The hex digests are compared case-insensitively, and only their first 12
                     // characters go into the warning.
@@ -154,9 +156,9 @@ public sealed class DatabaseConversionService
         if (!options.DropAndRecreate && !((options.ClearTargetBeforeCopy || options.ConflictMode == DatabaseConversionConflictMode.ClearAndAppend) && options.CopyData)) return;
         for (int i = tables.Count - 1; i >= 0; i--)
         {
-            if (!existing.Contains(tables[i])) continue;
+            if (!existing.TryGetValue(tables[i], out var name)) continue;
             progress?.Report(new DatabaseConversionProgress(tables[i], options.DropAndRecreate ? "Schema" : "Data", i + 1, tables.Count, options.DropAndRecreate ? "Dropping destination table" : "Clearing destination rows"));
-            await provider.ExecuteAsync(target, (options.DropAndRecreate ? "DROP TABLE " : "DELETE FROM ") + provider.QuoteIdentifier(tables[i]) + ";", ct);
+            await provider.ExecuteAsync(target, (options.DropAndRecreate ? "DROP TABLE " : "DELETE FROM ") + provider.QuoteIdentifier(name) + ";", ct);
             if (options.DropAndRecreate) existing.Remove(tables[i]);
         }
     }

@@ -13,7 +13,9 @@ public sealed class DatabaseConversionValidationService
         IDatabaseProvider sp = _factory.Get(source.Kind), tp = _factory.Get(target.Kind);
         var msgs = new List<string>();
         TableMetadata sm = await sp.GetTableMetadataAsync(source, table, ct);
-        TableMetadata tm = await tp.GetTableMetadataAsync(target, table, ct);
+        // A target table named in other letter case is read under its own spelling.
+        string targetTable = (await tp.GetObjectsAsync(target, ct)).Select(x => x.Name).FirstOrDefault(x => x.Equals(table, StringComparison.OrdinalIgnoreCase)) ?? table;
+        TableMetadata tm = await tp.GetTableMetadataAsync(target, targetTable, ct);
         // Target columns are matched to source columns by name ignoring case, so "Id" and "ID"
         // count as the same column. Duplicate names differing only in case make ToDictionary
         // throw.

@@ -89,7 +89,8 @@ public class ConversionTests
         Assert.Equal(new[] { "id:bigint", "body:text", "gid:uuid" }, types.Rows.Cast<DataRow>().Select(r => (string)r[0]));
     }
 
-    // Preflight and its repair script against a PostgreSQL table named in other letter case.
+    // Preflight, its repair script and the conversion against a PostgreSQL table named in other
+    // letter case.
     [Fact]
     public async Task PreflightUsesTheTargetTableSpelling()
     {
@@ -102,6 +103,11 @@ public class ConversionTests
         Assert.Equal(new[] { "id:OK", "note:MISSING" }, item.Columns.Select(c => c.Column + ":" + c.Status));
         var script = await preflight.BuildMissingColumnRepairScriptAsync(source, target, new[] { "Orders" });
         Assert.Equal("ALTER TABLE \"orders\" ADD COLUMN \"note\" TEXT;", script.Split('\n').Last().Trim());
+        // The repaired table is then cleared and filled under its own spelling.
+        await Factory.Get(target.Kind).ExecuteAsync(target, script);
+        var summary = await new DatabaseConversionAdvancedRunner(Factory).ConvertAsync(source, target, new[] { "Orders" }, new DatabaseConversionOptions { ConflictMode = DatabaseConversionConflictMode.ClearAndAppend, EnableResumeCheckpoint = false });
+        Assert.True(summary.Errors.Count + summary.Warnings.Count == 0, string.Join("; ", summary.Errors.Concat(summary.Warnings)));
+        Assert.Equal("[1]:[a],[2]:[b]", await Rows(target, "orders"));
     }
 
     // The converter's Data Quality check counts different blob values apart.
