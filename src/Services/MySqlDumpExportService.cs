@@ -214,13 +214,15 @@ public sealed class MySqlDumpExportService
         if (value.Equals("true", StringComparison.OrdinalIgnoreCase)) return " DEFAULT 1";
         if (value.Equals("false", StringComparison.OrdinalIgnoreCase)) return " DEFAULT 0";
         if (value.Equals("null", StringComparison.OrdinalIgnoreCase)) return " DEFAULT NULL";
+        // A bit literal such as b'1' passes through as it is.
+        if (System.Text.RegularExpressions.Regex.IsMatch(value, "^b'[01]+'$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) return " DEFAULT " + value;
         // Numeric defaults pass through unquoted, for example "-1.5" gives DEFAULT -1.5.
         // NumberStyles.Any also accepts thousands separators and currency symbols.
         if (decimal.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out _)) return " DEFAULT " + value;
         // PostgreSQL reports a literal with its cast, such as '-1'::integer; the literal is kept.
         value = System.Text.RegularExpressions.Regex.Replace(value, "^('.*')::[^']+$", "$1", System.Text.RegularExpressions.RegexOptions.Singleline);
         if ((value.StartsWith("'") && value.EndsWith("'")) || (value.StartsWith("\"") && value.EndsWith("\"")))
-            value = value[1..^1];
+            value = value[1..^1].Replace(new string(value[0], 2), value[0].ToString()); // 'O''Brien' is O'Brien
         if (mysqlType.Contains("BLOB", StringComparison.OrdinalIgnoreCase) || mysqlType.Contains("TEXT", StringComparison.OrdinalIgnoreCase))
             return string.Empty; // MySQL does not support normal literal defaults for TEXT/BLOB in most versions.
         // A fresh default options object is passed here. Literal does not read its options

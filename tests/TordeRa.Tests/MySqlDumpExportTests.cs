@@ -154,18 +154,19 @@ public class MySqlDumpExportTests
     }
 
     // Function-call defaults (MariaDB's current_timestamp() and uuid(), PostgreSQL's
-    // gen_random_uuid()), PostgreSQL's cast literals ('-1'::integer) and a time with an offset.
+    // gen_random_uuid()), PostgreSQL's cast literals ('-1'::integer), quoted text and bit
+    // defaults, and a time with an offset.
     [Fact]
     public async Task ServerDefaultsAndOffsetsLoadIntoMariaDb()
     {
         var pg = TestDatabases.Postgres(); var maria = TestDatabases.MySql();
-        await Factory.Get(pg.Kind).ExecuteAsync(pg, "CREATE TABLE u(id INT PRIMARY KEY, tag UUID DEFAULT gen_random_uuid(), n INT DEFAULT -1, s VARCHAR(9) DEFAULT 'new', at TIMETZ); INSERT INTO u(id, at) VALUES (1, '10:00+02')");
-        await Factory.Get(maria.Kind).ExecuteAsync(maria, "CREATE TABLE m(id INT PRIMARY KEY, made DATETIME DEFAULT CURRENT_TIMESTAMP, code CHAR(36) DEFAULT uuid())");
+        await Factory.Get(pg.Kind).ExecuteAsync(pg, "CREATE TABLE u(id INT PRIMARY KEY, tag UUID DEFAULT gen_random_uuid(), n INT DEFAULT -1, s VARCHAR(9) DEFAULT 'O''Brien', at TIMETZ); INSERT INTO u(id, at) VALUES (1, '10:00+02')");
+        await Factory.Get(maria.Kind).ExecuteAsync(maria, "CREATE TABLE m(id INT PRIMARY KEY, made DATETIME DEFAULT CURRENT_TIMESTAMP, code CHAR(36) DEFAULT uuid(), flag BIT(1) DEFAULT b'1')");
         var target = TestDatabases.MySql();
         Load(target, await Export(pg, new MySqlDumpOptions { IncludeTimeZoneUtc = true }, "u"));
         Load(target, await Export(maria, new MySqlDumpOptions(), "m"));
-        Assert.Equal(new[] { "m|made|current_timestamp()", "u|n|-1", "u|s|'new'" }, await Rows(target, "SELECT TABLE_NAME, COLUMN_NAME, COLUMN_DEFAULT FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND COLUMN_DEFAULT <> 'NULL' ORDER BY 1, 2"));
-        Assert.Equal(new[] { "-1|new|0001-01-02 08:00:00" }, await Rows(target, "SELECT n, s, CAST(at AS CHAR) FROM u"));
+        Assert.Equal(new[] { "m|flag|1", "m|made|current_timestamp()", "u|n|-1", "u|s|'O''Brien'" }, await Rows(target, "SELECT TABLE_NAME, COLUMN_NAME, COLUMN_DEFAULT FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND COLUMN_DEFAULT <> 'NULL' ORDER BY 1, 2"));
+        Assert.Equal(new[] { "-1|O'Brien|0001-01-02 08:00:00" }, await Rows(target, "SELECT n, s, CAST(at AS CHAR) FROM u"));
     }
 
     [Theory]
