@@ -242,7 +242,7 @@ public class DataJobsTests
     }
 
     const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-    static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
+    internal static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
     // The selected query tab's editor, as the menu handlers find it.
     static RichTextBox Editor(MainForm form) => (RichTextBox)typeof(MainForm).GetMethod("FindEditor", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object?[] { MainWindowTests.Field<TabControl>(form, "tabWorkspace").SelectedTab })!;
     static void Menu(MainForm form, string item) => MainWindowTests.Field<ToolStripMenuItem>(form, item).PerformClick();

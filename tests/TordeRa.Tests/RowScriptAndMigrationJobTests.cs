@@ -29,7 +29,7 @@ public class RowScriptAndMigrationJobTests
     }
 
     static Task Connect(MainForm form, DatabaseConnectionInfo c) => (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { c })!;
-    static void Click(MainForm form, string handler) => typeof(MainForm).GetMethod(handler, Private)!.Invoke(form, new object[] { form, EventArgs.Empty });
+    static void Click(Form form, string handler) => form.GetType().GetMethod(handler, Private)!.Invoke(form, new object[] { form, EventArgs.Empty });
     static TabControl Tabs(MainForm form) => (TabControl)typeof(MainForm).GetField("tabWorkspace", Private)!.GetValue(form)!;
 
     [Fact]
@@ -90,8 +90,6 @@ public class RowScriptAndMigrationJobTests
 
     // Shows a tool window over the main window; message boxes are closed and counted by caption.
     static void RunTool(Func<MainForm, Task> body, List<string> boxes) => MainWindowTests.RunWindow(body, f => { if (f.GetType().Name != "MessageBoxForm") return; boxes.Add(f.Text); f.Close(); });
-    static T Get<T>(Form f, string field) => (T)f.GetType().GetField(field, Private)!.GetValue(f)!;
-    static void Handler(Form f, string name) => f.GetType().GetMethod(name, Private)!.Invoke(f, new object?[] { f, EventArgs.Empty });
 
     // With no table listed (Access cannot open here), the Access schema editor's table buttons
     // report "Select a table." as its other errors are reported.
@@ -107,10 +105,10 @@ public class RowScriptAndMigrationJobTests
             await Task.Delay(500);
             foreach (var handler in new[] { "btnEmptyTable_Click", "btnDropTable_Click", "btnRenameTablePreview_Click", "btnExportTemplate_Click" })
             {
-                Get<Label>(editor, "lblStatus").Text = "";
-                Handler(editor, handler);
+                DataJobsTests.Get<Label>(editor, "lblStatus").Text = "";
+                Click(editor, handler);
                 await Task.Delay(300);
-                Assert.Equal(handler + " ERROR: Select a table.", handler + " " + Get<Label>(editor, "lblStatus").Text);
+                Assert.Equal(handler + " ERROR: Select a table.", handler + " " + DataJobsTests.Get<Label>(editor, "lblStatus").Text);
             }
         }, boxes);
         Assert.Equal(5, boxes.Count(x => x == "Access / MDB Schema Editor"));
@@ -131,9 +129,9 @@ public class RowScriptAndMigrationJobTests
                 center.Show(form);
                 foreach (var step in new[] { "opening", "reload" })
                 {
-                    if (step == "reload") { Get<TextBox>(center, "txtOutput").Text = ""; Handler(center, "btnReload_Click"); }
+                    if (step == "reload") { DataJobsTests.Get<TextBox>(center, "txtOutput").Text = ""; Click(center, "btnReload_Click"); }
                     await Task.Delay(500);
-                    Assert.True(Get<TextBox>(center, "txtOutput").Text.Contains("ERROR: "), type.Name + " " + step);
+                    Assert.True(DataJobsTests.Get<TextBox>(center, "txtOutput").Text.Contains("ERROR: "), type.Name + " " + step);
                 }
             }
         }, boxes);
@@ -157,16 +155,16 @@ public class RowScriptAndMigrationJobTests
                 {
                     using var center = (Form)Activator.CreateInstance(type, Factory, new[] { a, b })!;
                     center.Show(form);
-                    var source = Get<ComboBox>(center, "cboSource"); var tables = Get<CheckedListBox>(center, "lstTables");
+                    var source = DataJobsTests.Get<ComboBox>(center, "cboSource"); var tables = DataJobsTests.Get<CheckedListBox>(center, "lstTables");
                     source.SelectedIndex = 1;
                     await Task.Delay(500);
                     tables.SetItemChecked(1, false);
-                    Get<TextBox>(center, box).Text = name;
-                    Handler(center, save);
+                    DataJobsTests.Get<TextBox>(center, box).Text = name;
+                    Click(center, save);
                     source.SelectedIndex = 0;
                     await Task.Delay(500);
-                    Get<ComboBox>(center, list).SelectedItem = name;
-                    Handler(center, load);
+                    DataJobsTests.Get<ComboBox>(center, list).SelectedItem = name;
+                    Click(center, load);
                     await Task.Delay(500);
                     Assert.Equal(new[] { "p", "r" }, tables.CheckedItems.Cast<object>().Select(x => x.ToString()));
                 }
