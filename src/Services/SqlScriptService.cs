@@ -4,7 +4,7 @@ public static class SqlScriptService{
  /// Rows marked Deleted are skipped because reading their values throws. Every row emits the full
  /// column list, so an empty table yields an empty string.
  /// </summary>
- public static string ToInsertStatements(DataTable table,string quotedTable,Func<string,string> quote,DatabaseKind kind){var sb=new System.Text.StringBuilder();;foreach(DataRow row in table.Rows){if(row.RowState==DataRowState.Deleted)continue;var cols=table.Columns.Cast<DataColumn>().ToArray();sb.Append("INSERT INTO ").Append(quotedTable).Append(" (").Append(string.Join(", ",cols.Select(c=>quote(c.ColumnName)))).Append(") VALUES (");sb.Append(string.Join(", ",cols.Select(c=>Literal(row[c],kind)))).AppendLine(");");}return sb.ToString();}
+ public static string ToInsertStatements(DataTable table,string quotedTable,Func<string,string> quote,DatabaseKind kind){var sb=new System.Text.StringBuilder();foreach(DataRow row in table.Rows){if(row.RowState==DataRowState.Deleted)continue;var cols=table.Columns.Cast<DataColumn>().ToArray();sb.Append("INSERT INTO ").Append(quotedTable).Append(" (").Append(string.Join(", ",cols.Select(c=>quote(c.ColumnName)))).Append(") VALUES (");sb.Append(string.Join(", ",cols.Select(c=>Literal(row[c],kind)))).AppendLine(");");}return sb.ToString();}
  /// <summary>
  /// Strings, chars and Guids get single quotes doubled, e.g. O'Brien becomes 'O''Brien'. Other
  /// values use invariant culture so 1.5 never becomes "1,5". Booleans are 1/0 and bytes 0x…, but
