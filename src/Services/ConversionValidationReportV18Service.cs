@@ -25,18 +25,3 @@ public async Task SaveHtmlAsync(string path,IReadOnlyList<ConversionTableValidat
 /// </summary>
 private static async Task<long>CountAsync(IDatabaseProvider p,DatabaseConnectionInfo c,string table,CancellationToken ct){var dt=await p.ExecuteQueryAsync(c,"SELECT COUNT(*) AS C FROM "+p.QuoteIdentifier(table)+";",ct);return dt.Rows.Count==0?0:Convert.ToInt64(dt.Rows[0][0]);}
 internal static string H(string? s)=>WebUtility.HtmlEncode(s??"");}
-/// <summary>
-/// Picks the candidate seen most often in the line; on a tie, or with none present, the earlier one
-/// in the list wins, so a line with no delimiters yields a comma. A header must have no blank
-/// fields and no names repeated regardless of case.
-/// </summary>
-public static class CsvDialectDetector{public static char DetectDelimiter(string line){var candidates=new[]{',',';','\t','|'};return candidates.OrderByDescending(c=>line.Count(x=>x==c)).First();}public static bool LooksLikeHeader(string line,char delimiter){var parts=line.Split(delimiter);return parts.All(x=>x.Trim().Length>0)&&parts.Distinct(StringComparer.OrdinalIgnoreCase).Count()==parts.Length;}}
-/// <summary>
-/// Written with a byte order mark so the file is read as UTF-8; every field, header included, is
-/// quoted.
-/// </summary>
-public static class CsvExportService{public static void Export(System.Data.DataTable table,string path){using var w=new StreamWriter(path,false,new UTF8Encoding(true));w.WriteLine(string.Join(",",table.Columns.Cast<System.Data.DataColumn>().Select(c=>Csv(c.ColumnName))));foreach(System.Data.DataRow r in table.Rows)if(r.RowState!=System.Data.DataRowState.Deleted)w.WriteLine(string.Join(",",r.ItemArray.Select(v=>Csv(v))));}
-/// <summary>
-/// Null and DBNull both become an empty quoted field; inner quotes are doubled.
-/// </summary>
-internal static string Csv(object? v){var s=v==null||v==DBNull.Value?"":Convert.ToString(v)??"";return "\""+s.Replace("\"","\"\"")+"\"";}}
