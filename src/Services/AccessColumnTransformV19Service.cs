@@ -38,13 +38,12 @@ public sealed class AccessColumnTransformV19Service
         // The type comes from the reported metadata, so lengths or precision that are not part of
         // that string fall back to the NormalizeAccessType defaults.
         var type = NormalizeAccessType(col.DataType);
-        var plan = new List<MdbColumnTransformPlan>
+        return new List<MdbColumnTransformPlan>
         {
             new(table, "ADD_RENAME_TARGET", newColumn, $"ALTER TABLE {qTable} ADD COLUMN {qNew} {type}{(col.IsNullable ? string.Empty : " NOT NULL")};", "Medium", "Creates target column first."),
             new(table, "COPY_DATA", newColumn, $"UPDATE {qTable} SET {qNew} = {qOld};", "Medium", "Copies values from old column."),
             new(table, "DROP_OLD", oldColumn, $"ALTER TABLE {qTable} DROP COLUMN {qOld};", "High", "May remove indexes/FKs/defaults attached to old column. Recreate them after review.")
         };
-        return plan;
     }
 
     /// <summary>
@@ -63,7 +62,7 @@ public sealed class AccessColumnTransformV19Service
             throw new InvalidOperationException($"Temporary column '{shadow}' already exists.");
         var qT = _provider.QuoteIdentifier(table); var qC = _provider.QuoteIdentifier(column); var qS = _provider.QuoteIdentifier(shadow);
         var normalized = NormalizeAccessType(newType);
-        var plan = new List<MdbColumnTransformPlan>
+        return new List<MdbColumnTransformPlan>
         {
             new(table, "ADD_SHADOW", shadow, $"ALTER TABLE {qT} ADD COLUMN {qS} {normalized}{(nullable ? string.Empty : " NOT NULL")};", "Medium", "Original type: " + old.DataType),
             new(table, "COPY_TO_SHADOW", shadow, $"UPDATE {qT} SET {qS} = {qC};", "High", "Conversion can fail if existing values do not fit the new type."),
@@ -72,7 +71,6 @@ public sealed class AccessColumnTransformV19Service
             new(table, "COPY_BACK", column, $"UPDATE {qT} SET {qC} = {qS};", "High", "Copies transformed values back."),
             new(table, "DROP_SHADOW", shadow, $"ALTER TABLE {qT} DROP COLUMN {qS};", "Medium", "Removes temporary column.")
         };
-        return plan;
     }
 
     /// <summary>
