@@ -226,7 +226,7 @@ public sealed class DatabaseConversionService
         return " DEFAULT " + d;
     }
 
-    private static async Task<DatabaseConversionService.RowTransferResult> BulkTransferAsync(DatabaseConnectionInfo target, IDatabaseProvider provider, string table, DataTable data, TableMetadata sourceMetadata, DatabaseConversionOptions options, int progressStep, IProgress<DatabaseConversionProgress>? progress, int tableNo, int totalTables, CancellationToken ct)
+    private static async Task<RowTransferResult> BulkTransferAsync(DatabaseConnectionInfo target, IDatabaseProvider provider, string table, DataTable data, TableMetadata sourceMetadata, DatabaseConversionOptions options, int progressStep, IProgress<DatabaseConversionProgress>? progress, int tableNo, int totalTables, CancellationToken ct)
     {
         // An empty source returns before any connection is opened.
         if (data.Rows.Count == 0)
