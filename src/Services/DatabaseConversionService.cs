@@ -321,7 +321,7 @@ public sealed class DatabaseConversionService
             where.Add(provider.QuoteIdentifier(primaryKeys[i]) + " = " + token);
             // A DBNull key compared with "=" matches no row, so such a row is always treated as
             // new.
-            p.Value = row[primaryKeys[i]] == DBNull.Value ? DBNull.Value : row[primaryKeys[i]];
+            p.Value = row[primaryKeys[i]];
             cmd.Parameters.Add(p);
         }
         cmd.CommandText = $"SELECT COUNT(*) FROM {provider.QuoteIdentifier(table)} WHERE {string.Join(" AND ", where)};";
@@ -360,7 +360,7 @@ public sealed class DatabaseConversionService
             where.Add(provider.QuoteIdentifier(primaryKeys[i]) + " = " + token);
             // Key values are sent without NormalizeTransferValue, so they are not trimmed or
             // normalized and match the source key exactly.
-            p.Value = row[primaryKeys[i]] == DBNull.Value ? DBNull.Value : row[primaryKeys[i]];
+            p.Value = row[primaryKeys[i]];
             cmd.Parameters.Add(p);
         }
         // If every column is part of the key, there is nothing to update. The row still counts as
