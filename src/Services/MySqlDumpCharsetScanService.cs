@@ -22,5 +22,5 @@ public sealed class MySqlDumpCharsetScanService {
     /// digits, '_' and '-', so "CHARSET=utf8mb4;" records "utf8mb4". Duplicates increment the
     /// count.
     /// </summary>
-    private static void AddToken(string line,string marker,Dictionary<string,long>bag){var i=line.IndexOf(marker,StringComparison.OrdinalIgnoreCase);if(i<0)return;i+=marker.Length;while(i<line.Length&&char.IsWhiteSpace(line[i]))i++;var j=i;while(j<line.Length&&(char.IsLetterOrDigit(line[j])||line[j]=='_'||line[j]=="-"[0]))j++;if(j>i){var v=line[i..j];bag[v]=bag.TryGetValue(v,out var c)?c+1:1;}}
+    private static void AddToken(string line,string marker,Dictionary<string,long>bag){var i=line.IndexOf(marker,StringComparison.OrdinalIgnoreCase);if(i<0)return;i+=marker.Length;while(i<line.Length&&char.IsWhiteSpace(line[i]))i++;var j=i;while(j<line.Length&&(char.IsLetterOrDigit(line[j])||line[j]=='_'||line[j]=='-'))j++;if(j>i){var v=line[i..j];bag[v]=bag.TryGetValue(v,out var c)?c+1:1;}}
 }
