@@ -83,7 +83,7 @@ public partial class DatabaseConversionForm : Form
         // Opening a SqliteConnection creates the database file if it is missing, so the new target
         // exists on disk before it is added as a connection. The connection is closed again right
         // away.
-        using (var workbook = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dlg.FileName)) { workbook.Open(); }
+        using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dlg.FileName)) { connection.Open(); }
         AddTargetConnection(new DatabaseConnectionInfo { Name = Path.GetFileName(dlg.FileName), Kind = DatabaseKind.SQLite, FilePath = dlg.FileName, ConnectionString = "Data Source=" + dlg.FileName });
     }
 
