@@ -25,7 +25,7 @@ public partial class MySqlDumpExportForm : Form
     {
         var objects = await _provider.GetObjectsAsync(_connection);
         lstTables.Items.Clear();
-        // Any object whose type contains "table" in any case is listed. Names are sorted ordinally
+        // Any object whose type contains "table" in any case is listed. Names are sorted
         // by the default comparer, and every one starts checked.
         foreach (var table in objects.Where(x => x.Type.Contains("table", StringComparison.OrdinalIgnoreCase)).Select(x => x.Name).OrderBy(x => x))
             lstTables.Items.Add(table, true);
