@@ -10,7 +10,7 @@ public partial class MainForm
     /// to case. So "TABLE" and "base table" both match, and views, columns and connection nodes
     /// give null.
     /// </summary>
-    private DatabaseTreeItem? SelectedTableV10()
+    private DatabaseTreeItem? SelectedTable()
     {
         var item = treeConnections.SelectedNode?.Tag as DatabaseTreeItem;
         return item != null && item.Object.Type.Contains("table", StringComparison.OrdinalIgnoreCase) ? item : null;
@@ -49,13 +49,13 @@ public partial class MainForm
 
     private void menuColumnProfilerV10_Click(object sender, EventArgs e)
     {
-        var item = SelectedTableV10();
+        var item = SelectedTable();
         if (item == null) { MessageBox.Show(this, "Select a table in Connection Explorer first.", "Column Profiler"); return; }
         using var frm = new ColumnProfilerForm(_providerFactory.Get(item.Connection.Kind), item.Connection, item.Object.Name); frm.ShowDialog(this);
     }
     private void menuFkImpactV10_Click(object sender, EventArgs e)
     {
-        var item = SelectedTableV10();
+        var item = SelectedTable();
         if (item == null) { MessageBox.Show(this, "Select a table in Connection Explorer first.", "Foreign Key Impact"); return; }
         using var frm = new ForeignKeyImpactForm(_providerFactory.Get(item.Connection.Kind), item.Connection, item.Object.Name); frm.ShowDialog(this);
     }
@@ -71,7 +71,7 @@ public partial class MainForm
     /// </summary>
     private async void menuCloneTableScriptV10_Click(object sender, EventArgs e)
     {
-        var item = SelectedTableV10();
+        var item = SelectedTable();
         if (item == null) { MessageBox.Show(this, "Select a table first.", "Clone Table Script"); return; }
         try
         {

@@ -11,20 +11,20 @@ namespace TordeRa.Forms;
 public partial class MainForm
 {
     private DatabaseConnectionInfo? ActiveConnectionV11() => GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
-    private RichTextBox? ActiveEditorV11() => FindEditor(tabWorkspace.SelectedTab);
+    private RichTextBox? ActiveEditor() => FindEditor(tabWorkspace.SelectedTab);
 
     private void menuMultiResultV11_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV11();
         if (c == null) { MessageBox.Show(this, "Open/select a connection first.", "Multi-Result Runner"); return; }
-        using var frm = new MultiResultRunnerForm(_providerFactory.Get(c.Kind), c, ActiveEditorV11()?.Text ?? string.Empty);
+        using var frm = new MultiResultRunnerForm(_providerFactory.Get(c.Kind), c, ActiveEditor()?.Text ?? string.Empty);
         frm.ShowDialog(this);
     }
     private void menuTransactionConsoleV11_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV11();
         if (c == null) { MessageBox.Show(this, "Open/select a connection first.", "Transaction Console"); return; }
-        var editor = ActiveEditorV11();
+        var editor = ActiveEditor();
         // Selected text wins when it is not blank. Otherwise the whole editor text is used, and
         // with no editor the text is empty.
         var sql = editor == null || string.IsNullOrWhiteSpace(editor.SelectedText) ? editor?.Text ?? string.Empty : editor.SelectedText;
@@ -41,7 +41,7 @@ public partial class MainForm
     }
     private void menuQueryDiagnosticsV11_Click(object sender, EventArgs e)
     {
-        var editor = ActiveEditorV11();
+        var editor = ActiveEditor();
         if (editor == null) { MessageBox.Show(this, "Open a query tab first.", "Query Diagnostics"); return; }
         // Unlike the transaction console, a selection made only of whitespace still counts as a
         // selection here, because only its length is checked.
@@ -98,18 +98,18 @@ public partial class MainForm
         // Only visible columns are exported, in collection order, and the header and the rows use
         // the same list.
         var cols = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).ToList();
-        w.WriteLine(string.Join(",", cols.Select(c => CsvCellV11(c.HeaderText))));
+        w.WriteLine(string.Join(",", cols.Select(c => CsvCell(c.HeaderText))));
         // SelectedRows comes back in selection order, so sorting by Index restores the order of
         // the grid.
         foreach (DataGridViewRow row in grid.SelectedRows.Cast<DataGridViewRow>().OrderBy(r => r.Index))
-            w.WriteLine(string.Join(",", cols.Select(c => CsvCellV11(row.Cells[c.Index].Value?.ToString() ?? ""))));
+            w.WriteLine(string.Join(",", cols.Select(c => CsvCell(row.Cells[c.Index].Value?.ToString() ?? ""))));
         SetStatus($"Exported {grid.SelectedRows.Count} selected row(s)");
     }
     /// <summary>
     /// Every cell is quoted and inner quotes are doubled, for example a"b becomes "a""b". This
     /// keeps commas and line breaks inside one field.
     /// </summary>
-    private static string CsvCellV11(string s) => '"' + s.Replace("\"", "\"\"") + '"';
+    private static string CsvCell(string s) => '"' + s.Replace("\"", "\"\"") + '"';
     private void menuConnectionSnapshotV11_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV11(); if (c == null) return;
@@ -122,7 +122,7 @@ public partial class MainForm
     }
     private void menuSafeDeleteTemplateV11_Click(object sender, EventArgs e)
     {
-        var item = SelectedTableV10(); if (item == null) { MessageBox.Show(this, "Select a table first.", "Safe DELETE Template"); return; }
+        var item = SelectedTable(); if (item == null) { MessageBox.Show(this, "Select a table first.", "Safe DELETE Template"); return; }
         var provider = _providerFactory.Get(item.Connection.Kind);
         // "1 = 0" makes the template delete nothing until the predicate is replaced.
         var sql = "-- REVIEW WHERE CLAUSE BEFORE RUNNING\r\nDELETE FROM " + provider.QuoteIdentifier(item.Object.Name) + "\r\nWHERE /* primary-key predicate */ 1 = 0;";
@@ -130,7 +130,7 @@ public partial class MainForm
     }
     private void menuSafeUpdateTemplateV11_Click(object sender, EventArgs e)
     {
-        var item = SelectedTableV10(); if (item == null) { MessageBox.Show(this, "Select a table first.", "Safe UPDATE Template"); return; }
+        var item = SelectedTable(); if (item == null) { MessageBox.Show(this, "Select a table first.", "Safe UPDATE Template"); return; }
         var provider = _providerFactory.Get(item.Connection.Kind);
         // The SET part is only a comment, so this text will not run until it is filled in. The
         // WHERE 1 = 0 also keeps it from touching any row.
@@ -145,7 +145,7 @@ public partial class MainForm
     }
     private async void menuImportMappingV11_Click(object sender, EventArgs e)
     {
-        var item = SelectedTableV10(); if (item == null) { MessageBox.Show(this, "Select a target table first.", "Import Mapping"); return; }
+        var item = SelectedTable(); if (item == null) { MessageBox.Show(this, "Select a target table first.", "Import Mapping"); return; }
         try
         {
             var meta = await _providerFactory.Get(item.Connection.Kind).GetTableMetadataAsync(item.Connection, item.Object.Name);

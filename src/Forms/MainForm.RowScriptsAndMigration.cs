@@ -10,7 +10,7 @@ namespace TordeRa.Forms;
 
 public partial class MainForm : Form
 {
-    private async Task<(TableTabState State, DataRow Row)?> CurrentTableRowV12Async()
+    private async Task<(TableTabState State, DataRow Row)?> CurrentTableRowAsync()
     {
         // Requires a table tab whose grid has a current row bound to a DataRowView; any other tab
         // or an empty grid shows a message and returns null.
@@ -26,14 +26,14 @@ public partial class MainForm : Form
     }
     private async void menuCopyPkWhereV12_Click(object s,EventArgs e)
     {
-        var x=await CurrentTableRowV12Async(); if(x==null)return; var (st,row)=x.Value; var p=_providerFactory.Get(st.Connection.Kind);
+        var x=await CurrentTableRowAsync(); if(x==null)return; var (st,row)=x.Value; var p=_providerFactory.Get(st.Connection.Kind);
         // Only the predicate goes to the clipboard, with "WHERE " prefixed, so it can be pasted
         // after any statement.
         var pred=Services.RowSafetyV12Service.BuildPkPredicate(row,st.Metadata,p.QuoteIdentifier); Clipboard.SetText("WHERE "+pred); SetStatus("Primary-key WHERE predicate copied");
     }
     private async void menuCopySafeDeletePkV12_Click(object s,EventArgs e)
     {
-        var x=await CurrentTableRowV12Async(); if(x==null)return; var (st,row)=x.Value; var p=_providerFactory.Get(st.Connection.Kind);
+        var x=await CurrentTableRowAsync(); if(x==null)return; var (st,row)=x.Value; var p=_providerFactory.Get(st.Connection.Kind);
         var pred=Services.RowSafetyV12Service.BuildPkPredicate(row,st.Metadata,p.QuoteIdentifier);
         // The DELETE is opened in a new query tab and copied, never executed here; the leading
         // comment asks for review before running.
@@ -41,7 +41,7 @@ public partial class MainForm : Form
     }
     private async void menuCopySafeUpdatePkV12_Click(object s,EventArgs e)
     {
-        var x=await CurrentTableRowV12Async(); if(x==null)return; var (st,row)=x.Value; var p=_providerFactory.Get(st.Connection.Kind);
+        var x=await CurrentTableRowAsync(); if(x==null)return; var (st,row)=x.Value; var p=_providerFactory.Get(st.Connection.Kind);
         var pred=Services.RowSafetyV12Service.BuildPkPredicate(row,st.Metadata,p.QuoteIdentifier);
         // The first non-key column becomes the SET target with its current value as a literal;
         // with no such column a placeholder comment is left for the user to fill.
@@ -75,7 +75,7 @@ public partial class MainForm : Form
     /// connection is used instead.
     /// </summary>
     private void menuQueryRecoveryV13_Click(object s,EventArgs e){ using var f=new QueryRecoveryV13Form(); if(f.ShowDialog(this)!=DialogResult.OK||f.SelectedItem==null)return; var c=_connections.FirstOrDefault(x=>x.Name.Equals(f.SelectedItem.ConnectionName,StringComparison.OrdinalIgnoreCase))??ActiveConnectionV13(); if(c==null){MessageBox.Show(this,"Open a connection before restoring this query.");return;} CreateQueryTab(c,f.SelectedItem.Sql); SetStatus("Recovered query: "+f.SelectedItem.Title); }
-    private async Task<(TableTabState State,List<DataRow> Rows)?> CurrentSelectedRowsV13Async()
+    private async Task<(TableTabState State,List<DataRow> Rows)?> CurrentSelectedRowsAsync()
     {
         if(tabWorkspace.SelectedTab?.Tag is not TableTabState st || st.Grid==null){ MessageBox.Show(this,"Open a table tab first."); return null; }
         // Null rows are dropped, and Distinct removes duplicates, so each row gets one predicate
@@ -90,12 +90,12 @@ public partial class MainForm : Form
         if(st.Metadata==null)st.Metadata=await _providerFactory.Get(st.Connection.Kind).GetTableMetadataAsync(st.Connection,st.TableName);
         return (st,rows);
     }
-    private async void menuBulkDeleteScriptV13_Click(object s,EventArgs e){ var x=await CurrentSelectedRowsV13Async(); if(x==null)return; var (st,rows)=x.Value; var p=_providerFactory.Get(st.Connection.Kind); var sql=Services.BulkRowScriptV13Service.BuildDelete(p,st.TableName,st.Metadata,rows); CreateQueryTab(st.Connection,sql); Clipboard.SetText(sql); }
+    private async void menuBulkDeleteScriptV13_Click(object s,EventArgs e){ var x=await CurrentSelectedRowsAsync(); if(x==null)return; var (st,rows)=x.Value; var p=_providerFactory.Get(st.Connection.Kind); var sql=Services.BulkRowScriptV13Service.BuildDelete(p,st.TableName,st.Metadata,rows); CreateQueryTab(st.Connection,sql); Clipboard.SetText(sql); }
     /// <summary>
     /// Needs a non-key column for the update template; a table whose columns are all primary key is
     /// refused with a message.
     /// </summary>
-    private async void menuBulkUpdateScriptV13_Click(object s,EventArgs e){ var x=await CurrentSelectedRowsV13Async(); if(x==null)return; var (st,rows)=x.Value; var p=_providerFactory.Get(st.Connection.Kind); var col=st.Metadata.Columns.FirstOrDefault(z=>!z.IsPrimaryKey)?.Name; if(col==null){MessageBox.Show(this,"No editable non-PK column found.");return;} var sql=Services.BulkRowScriptV13Service.BuildUpdateTemplate(p,st.TableName,st.Metadata,rows,col); CreateQueryTab(st.Connection,sql); Clipboard.SetText(sql); }
+    private async void menuBulkUpdateScriptV13_Click(object s,EventArgs e){ var x=await CurrentSelectedRowsAsync(); if(x==null)return; var (st,rows)=x.Value; var p=_providerFactory.Get(st.Connection.Kind); var col=st.Metadata.Columns.FirstOrDefault(z=>!z.IsPrimaryKey)?.Name; if(col==null){MessageBox.Show(this,"No editable non-PK column found.");return;} var sql=Services.BulkRowScriptV13Service.BuildUpdateTemplate(p,st.TableName,st.Metadata,rows,col); CreateQueryTab(st.Connection,sql); Clipboard.SetText(sql); }
     /// <summary>
     /// The snapshot stores the tab caption, connection name (empty when none) and full editor text,
     /// not just the selection.
