@@ -21,11 +21,11 @@ public partial class MainForm
         // The timer is created in OnShown, not in the constructor, so no snapshot is saved before
         // the form and its tabs exist. The interval 120_000 ms equals the 2 minutes named in the
         // status text.
-        _workspaceAutosaveV10 = new System.Windows.Forms.Timer { Interval = 120_000 };
+        _workspaceAutosave = new System.Windows.Forms.Timer { Interval = 120_000 };
         // A false argument marks this as an automatic save, as opposed to the menu and palette
         // paths, which pass true.
-        _workspaceAutosaveV10.Tick += (_, _) => SaveWorkspaceSnapshot(false);
-        _workspaceAutosaveV10.Start();
+        _workspaceAutosave.Tick += (_, _) => SaveWorkspaceSnapshot(false);
+        _workspaceAutosave.Start();
         SetStatus("Ready - workspace autosave every 2 minutes");
     }
     protected override void OnFormClosing(FormClosingEventArgs e)
@@ -35,7 +35,7 @@ public partial class MainForm
         try { SaveWorkspaceSnapshot(false); } catch { }
         // The timer is stopped after the last save so that no Tick fires while the form is being
         // torn down. The null checks cover a close that happens before OnShown ever ran.
-        _workspaceAutosaveV10?.Stop(); _workspaceAutosaveV10?.Dispose();
+        _workspaceAutosave?.Stop(); _workspaceAutosave?.Dispose();
         base.OnFormClosing(e);
     }
     private void menuDashboardV10_Click(object sender, EventArgs e)

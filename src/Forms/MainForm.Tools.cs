@@ -262,7 +262,7 @@ public partial class MainForm : Form
         // The key joins kind, connection name, object type and object name with '|', so the same
         // object name under another connection or type is a separate favorite.
         var key = $"{item.Connection.Kind}|{item.Connection.Name}|{item.Object.Type}|{item.Object.Name}";
-        var favorites = _favoritesV07.Load();
+        var favorites = _favorites.Load();
         // The match ignores case, so the command toggles: an existing entry is removed and a
         // missing one is added, and the list is saved either way.
         var existing = favorites.FirstOrDefault(x => x.Equals(key, StringComparison.OrdinalIgnoreCase));
@@ -276,7 +276,7 @@ public partial class MainForm : Form
             favorites.Add(key);
             SetStatus("Added to favorites");
         }
-        _favoritesV07.Save(favorites);
+        _favorites.Save(favorites);
     }
 
     private void menuScratchpadSave_Click(object? sender, EventArgs e)
@@ -404,7 +404,7 @@ public partial class MainForm : Form
 
     private void menuShowPlanHistoryV08_Click(object? sender, EventArgs e)
     {
-        var history = _queryPlanHistoryV08.Load();
+        var history = _queryPlanHistory.Load();
         var page = new TabPage("Plan History");
         var grid = CreateResultGrid();
         grid.DataSource = history;
@@ -418,7 +418,7 @@ public partial class MainForm : Form
     {
         // History is cleared only when the user answers Yes.
         if (MessageBox.Show(this, "Clear saved query-plan history?", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
-        _queryPlanHistoryV08.Clear();
+        _queryPlanHistory.Clear();
         SetStatus("Query plan history cleared");
     }
 

@@ -22,12 +22,12 @@ public partial class MainForm : Form
     private readonly BackupService _backupService = new();
     private readonly AuditLogService _auditLog = new();
     private readonly WorkspaceSessionService _workspaceService = new();
-    private readonly FavoritesService _favoritesV07 = new();
+    private readonly FavoritesService _favorites = new();
     private CancellationTokenSource? _queryCts;
-    private System.Windows.Forms.Timer? _workspaceAutosaveV10;
+    private System.Windows.Forms.Timer? _workspaceAutosave;
     private DatabaseConnectionInfo? _activeConnection;
     private readonly List<string> _queryHistory = new();
-    private readonly QueryPlanHistoryService _queryPlanHistoryV08 = new();
+    private readonly QueryPlanHistoryService _queryPlanHistory = new();
 
     private System.ComponentModel.IContainer? components = null;
     private MenuStrip menuMain = null!;
