@@ -50,8 +50,7 @@ public partial class MainForm : Form
         state.Grid = grid; state.PageLabel = pageLabel;
         // Metadata is awaited after the tab is already shown, so the page appears before its
         // handlers are wired; clicks during this wait do nothing.
-        var metadata = await _providerFactory.Get(connection.Kind).GetTableMetadataAsync(connection, tableName);
-        state.Metadata = metadata;
+        state.Metadata = await _providerFactory.Get(connection.Kind).GetTableMetadataAsync(connection, tableName);
         // Page never drops below zero, but Next has no upper bound, so a page past the last row
         // loads empty.
         prev.Click += async (_, _) => { if (state.Page > 0) { state.Page--; await LoadTablePageAsync(state); } };
