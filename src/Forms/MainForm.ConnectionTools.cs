@@ -9,7 +9,7 @@ namespace TordeRa.Forms;
 public partial class MainForm
 {
     /// <summary>
-    /// This uses the same tree-first and active-connection fallback as in V11.
+    /// This uses the same tree-first and active-connection fallback as ActiveConnectionV11.
     /// </summary>
     private DatabaseConnectionInfo? ActiveConnectionV12() => GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
     private void menuMetadataExplorerV12_Click(object sender, EventArgs e)
