@@ -91,7 +91,7 @@ namespace TordeRa.Forms
             runSelectionButton.Click += async (_, _) => await RunQueryAsync(connection, editor, resultGrid, infoLabel, true);
             cancelButton.Click += (_, _) => { _queryCts?.Cancel(); SetStatus("Cancelling query..."); };
             clearButton.Click += (_, _) => editor.Clear();
-            explainButton.Click += async (_, _) => { var prefix = connection.Kind == DatabaseKind.Access ? "SELECT * FROM (" + editor.Text.TrimEnd(';') + ") AS q" : SqlTextService.BuildExplain(connection.Kind, editor.Text); editor.Text = prefix; await RunQueryAsync(connection, editor, resultGrid, infoLabel, false); };
+            explainButton.Click += async (_, _) => { var explainSql = connection.Kind == DatabaseKind.Access ? "SELECT * FROM (" + editor.Text.TrimEnd(';') + ") AS q" : SqlTextService.BuildExplain(connection.Kind, editor.Text); editor.Text = explainSql; await RunQueryAsync(connection, editor, resultGrid, infoLabel, false); };
             formatButton.Click += (_, _) => editor.Text = SqlTextService.FormatBasic(editor.Text);
             saveButton.Click += (_, _) => SaveSql(editor.Text);
             openButton.Click += (_, _) => OpenSql(editor);
