@@ -10,7 +10,7 @@ public partial class MainForm
     /// to case. So "TABLE" and "base table" both match, and views, columns and connection nodes
     /// give null.
     /// </summary>
-    private DatabaseTreeItem? SelectedTableV10()
+    private DatabaseTreeItem? SelectedTable()
     {
         var item = treeConnections.SelectedNode?.Tag as DatabaseTreeItem;
         return item != null && item.Object.Type.Contains("table", StringComparison.OrdinalIgnoreCase) ? item : null;
@@ -21,11 +21,11 @@ public partial class MainForm
         // The timer is created in OnShown, not in the constructor, so no snapshot is saved before
         // the form and its tabs exist. The interval 120_000 ms equals the 2 minutes named in the
         // status text.
-        _workspaceAutosaveV10 = new System.Windows.Forms.Timer { Interval = 120_000 };
+        _workspaceAutosave = new System.Windows.Forms.Timer { Interval = 120_000 };
         // A false argument marks this as an automatic save, as opposed to the menu and palette
         // paths, which pass true.
-        _workspaceAutosaveV10.Tick += (_, _) => SaveWorkspaceSnapshot(false);
-        _workspaceAutosaveV10.Start();
+        _workspaceAutosave.Tick += (_, _) => SaveWorkspaceSnapshot(false);
+        _workspaceAutosave.Start();
         SetStatus("Ready - workspace autosave every 2 minutes");
     }
     protected override void OnFormClosing(FormClosingEventArgs e)
@@ -35,7 +35,7 @@ public partial class MainForm
         try { SaveWorkspaceSnapshot(false); } catch { }
         // The timer is stopped after the last save so that no Tick fires while the form is being
         // torn down. The null checks cover a close that happens before OnShown ever ran.
-        _workspaceAutosaveV10?.Stop(); _workspaceAutosaveV10?.Dispose();
+        _workspaceAutosave?.Stop(); _workspaceAutosave?.Dispose();
         base.OnFormClosing(e);
     }
     private void menuDashboardV10_Click(object sender, EventArgs e)
@@ -49,13 +49,13 @@ public partial class MainForm
 
     private void menuColumnProfilerV10_Click(object sender, EventArgs e)
     {
-        var item = SelectedTableV10();
+        var item = SelectedTable();
         if (item == null) { MessageBox.Show(this, "Select a table in Connection Explorer first.", "Column Profiler"); return; }
         using var frm = new ColumnProfilerForm(_providerFactory.Get(item.Connection.Kind), item.Connection, item.Object.Name); frm.ShowDialog(this);
     }
     private void menuFkImpactV10_Click(object sender, EventArgs e)
     {
-        var item = SelectedTableV10();
+        var item = SelectedTable();
         if (item == null) { MessageBox.Show(this, "Select a table in Connection Explorer first.", "Foreign Key Impact"); return; }
         using var frm = new ForeignKeyImpactForm(_providerFactory.Get(item.Connection.Kind), item.Connection, item.Object.Name); frm.ShowDialog(this);
     }
@@ -71,7 +71,7 @@ public partial class MainForm
     /// </summary>
     private async void menuCloneTableScriptV10_Click(object sender, EventArgs e)
     {
-        var item = SelectedTableV10();
+        var item = SelectedTable();
         if (item == null) { MessageBox.Show(this, "Select a table first.", "Clone Table Script"); return; }
         try
         {
