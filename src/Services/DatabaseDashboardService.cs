@@ -1,7 +1,7 @@
-namespace TordeRa.Services;
-
 using TordeRa.Core;
 using TordeRa.Models;
+
+namespace TordeRa.Services;
 
 public static class DatabaseDashboardService
 {
