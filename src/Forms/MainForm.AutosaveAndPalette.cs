@@ -38,7 +38,7 @@ public partial class MainForm
         _workspaceAutosave?.Stop(); _workspaceAutosave?.Dispose();
         base.OnFormClosing(e);
     }
-    private void menuDashboardV10_Click(object sender, EventArgs e)
+    private void menuDashboard_Click(object sender, EventArgs e)
     {
         // The connection under the selected tree node wins, and the active connection is only a
         // fallback. Null is possible when nothing is open.
@@ -47,19 +47,19 @@ public partial class MainForm
         using var frm = new DatabaseDashboardForm(_providerFactory.Get(c.Kind), c); frm.ShowDialog(this);
     }
 
-    private void menuColumnProfilerV10_Click(object sender, EventArgs e)
+    private void menuColumnProfiler_Click(object sender, EventArgs e)
     {
         var item = SelectedTable();
         if (item == null) { MessageBox.Show(this, "Select a table in Connection Explorer first.", "Column Profiler"); return; }
         using var frm = new ColumnProfilerForm(_providerFactory.Get(item.Connection.Kind), item.Connection, item.Object.Name); frm.ShowDialog(this);
     }
-    private void menuFkImpactV10_Click(object sender, EventArgs e)
+    private void menuFkImpact_Click(object sender, EventArgs e)
     {
         var item = SelectedTable();
         if (item == null) { MessageBox.Show(this, "Select a table in Connection Explorer first.", "Foreign Key Impact"); return; }
         using var frm = new ForeignKeyImpactForm(_providerFactory.Get(item.Connection.Kind), item.Connection, item.Object.Name); frm.ShowDialog(this);
     }
-    private void menuBatchExportV10_Click(object sender, EventArgs e)
+    private void menuBatchExport_Click(object sender, EventArgs e)
     {
         var c = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         if (c == null) { MessageBox.Show(this, "Open/select a database connection first.", "Batch Export"); return; }
@@ -69,7 +69,7 @@ public partial class MainForm
     /// This is async void because it is an event handler, so every failure has to be caught inside.
     /// Otherwise an exception would escape to the UI thread.
     /// </summary>
-    private async void menuCloneTableScriptV10_Click(object sender, EventArgs e)
+    private async void menuCloneTableScript_Click(object sender, EventArgs e)
     {
         var item = SelectedTable();
         if (item == null) { MessageBox.Show(this, "Select a table first.", "Clone Table Script"); return; }
@@ -89,24 +89,24 @@ public partial class MainForm
         }
         catch (Exception ex) { MessageBox.Show(this, ex.Message, "Clone Table Script"); }
     }
-    private void menuAutosaveNowV10_Click(object sender, EventArgs e) => SaveWorkspaceSnapshot(true);
-    private void menuCommandPaletteV10_Click(object sender, EventArgs e)
+    private void menuAutosaveNow_Click(object sender, EventArgs e) => SaveWorkspaceSnapshot(true);
+    private void menuCommandPalette_Click(object sender, EventArgs e)
     {
         // Each entry reuses the existing menu handler, so the palette gets the same selection
         // checks and message boxes as the menu.
         var actions = new List<(string Name, string Description, Action Run)> {
             ("New SQL Query","Open a new query tab",()=>menuNewQuery_Click(this,EventArgs.Empty)),
             ("Refresh Connection","Reload selected connection schema",()=>menuRefresh_Click(this,EventArgs.Empty)),
-            ("Database Dashboard","Schema and connection metrics",()=>menuDashboardV10_Click(this,EventArgs.Empty)),
-            ("Column Profiler","Profile the selected table",()=>menuColumnProfilerV10_Click(this,EventArgs.Empty)),
-            ("Foreign Key Impact","Show incoming and outgoing FKs",()=>menuFkImpactV10_Click(this,EventArgs.Empty)),
-            ("Batch Export","Export many tables to CSV/JSON",()=>menuBatchExportV10_Click(this,EventArgs.Empty)),
-            ("Schema Sync Planner","Compare two database schemas",()=>menuSchemaSyncV09_Click(this,EventArgs.Empty)),
-            ("Data Transfer Script Builder","Build cross-database insert scripts",()=>menuDataTransferV09_Click(this,EventArgs.Empty)),
+            ("Database Dashboard","Schema and connection metrics",()=>menuDashboard_Click(this,EventArgs.Empty)),
+            ("Column Profiler","Profile the selected table",()=>menuColumnProfiler_Click(this,EventArgs.Empty)),
+            ("Foreign Key Impact","Show incoming and outgoing FKs",()=>menuFkImpact_Click(this,EventArgs.Empty)),
+            ("Batch Export","Export many tables to CSV/JSON",()=>menuBatchExport_Click(this,EventArgs.Empty)),
+            ("Schema Sync Planner","Compare two database schemas",()=>menuSchemaSync_Click(this,EventArgs.Empty)),
+            ("Data Transfer Script Builder","Build cross-database insert scripts",()=>menuDataTransfer_Click(this,EventArgs.Empty)),
             ("Database Integrity Check","Run safe integrity diagnostics",()=>menuIntegrityCheck_Click(this,EventArgs.Empty)),
-            ("Object Finder","Find objects by name/type",()=>menuObjectFinderV08_Click(this,EventArgs.Empty)),
+            ("Object Finder","Find objects by name/type",()=>menuObjectFinder_Click(this,EventArgs.Empty)),
             ("Save Workspace","Save connections and tabs",()=>SaveWorkspaceSnapshot(true)),
-            ("Close Other Tabs","Keep only the current tab",()=>menuCloseOtherTabsV09_Click(this,EventArgs.Empty))
+            ("Close Other Tabs","Keep only the current tab",()=>menuCloseOtherTabs_Click(this,EventArgs.Empty))
         };
         using var frm = new CommandPaletteForm(actions); frm.ShowDialog(this);
     }

@@ -12,32 +12,32 @@ public partial class MainForm
     /// This uses the same tree-first and active-connection fallback as ActiveConnectionV11.
     /// </summary>
     private DatabaseConnectionInfo? ActiveConnectionV12() => GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
-    private void menuMetadataExplorerV12_Click(object sender, EventArgs e)
+    private void menuMetadataExplorer_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV12(); if (c==null){MessageBox.Show(this,"Open/select a connection first.","Metadata Explorer");return;}
         using var f = new TableMetadataExplorerForm(_providerFactory.Get(c.Kind),c); f.ShowDialog(this);
     }
-    private void menuDataSamplingV12_Click(object sender, EventArgs e)
+    private void menuDataSampling_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV12(); if (c==null){MessageBox.Show(this,"Open/select a connection first.","Data Sampling");return;}
         using var f = new DataSamplingForm(_providerFactory.Get(c.Kind),c); f.ShowDialog(this);
     }
-    private void menuBatchRunnerV12_Click(object sender, EventArgs e)
+    private void menuBatchRunner_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV12(); if (c==null){MessageBox.Show(this,"Open/select a connection first.","SQL Batch Runner");return;}
         var editor = FindEditor(tabWorkspace.SelectedTab); var sql = editor!=null && editor.SelectedText.Length>0 ? editor.SelectedText : editor?.Text ?? string.Empty;
         using var f = new SqlBatchRunnerV12Form(_providerFactory.Get(c.Kind),c,sql); f.ShowDialog(this);
     }
-    private void menuBackupVerifyV12_Click(object sender, EventArgs e)
+    private void menuBackupVerify_Click(object sender, EventArgs e)
     {
         using var f = new BackupVerificationForm(); f.ShowDialog(this);
     }
-    private void menuSchemaDocsV12_Click(object sender, EventArgs e)
+    private void menuSchemaDocs_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV12(); if (c==null){MessageBox.Show(this,"Open/select a connection first.","Schema Documentation");return;}
         using var f = new SchemaDocumentationForm(_providerFactory.Get(c.Kind),c); f.ShowDialog(this);
     }
-    private void menuResultCompareV12_Click(object sender, EventArgs e)
+    private void menuResultCompare_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV12(); if (c==null){MessageBox.Show(this,"Open/select a connection first.","Result Compare");return;}
         // With no editor open, the comparison defaults to "SELECT 1" rather than an empty string.

@@ -281,7 +281,7 @@ public partial class MainForm : Form
         dlg.ShowDialog(this);
     }
 
-    private void menuSchemaCompareV05_Click(object? sender, EventArgs e)
+    private void menuSchemaCompare_Click(object? sender, EventArgs e)
     {
         if (_connections.Count < 2)
         {

@@ -42,7 +42,7 @@ public partial class MainForm : Form
             this.menuCloseAllTabs = new System.Windows.Forms.ToolStripMenuItem("Close All Tabs");
             this.menuTools = new System.Windows.Forms.ToolStripMenuItem("Tools");
             this.menuDataCompare = new System.Windows.Forms.ToolStripMenuItem("Data Compare...");
-            this.menuSchemaCompareV05 = new System.Windows.Forms.ToolStripMenuItem("Schema Compare...");
+            this.menuSchemaCompare = new System.Windows.Forms.ToolStripMenuItem("Schema Compare...");
             this.menuConnectionHealth = new System.Windows.Forms.ToolStripMenuItem("Connection Health");
             this.menuDataQuality = new System.Windows.Forms.ToolStripMenuItem("Data Quality Report");
             this.menuBulkTemplates = new System.Windows.Forms.ToolStripMenuItem("Bulk SQL Templates");
@@ -68,77 +68,77 @@ public partial class MainForm : Form
             this.menuIntegrityCheck = new System.Windows.Forms.ToolStripMenuItem("Database Integrity Check...");
             this.menuMigrationSnapshot = new System.Windows.Forms.ToolStripMenuItem("Generate Migration Snapshot...");
             this.menuGenerateData = new System.Windows.Forms.ToolStripMenuItem("Sample Data Generator...");
-            this.menuSqlTemplatesV07 = new System.Windows.Forms.ToolStripMenuItem("Query Templates...");
+            this.menuSqlTemplates = new System.Windows.Forms.ToolStripMenuItem("Query Templates...");
             this.menuFavoriteObject = new System.Windows.Forms.ToolStripMenuItem("Toggle Favorite Object");
             this.menuScratchpadSave = new System.Windows.Forms.ToolStripMenuItem("Save Query to Scratchpad");
             this.menuQuickCount = new System.Windows.Forms.ToolStripMenuItem("Quick Table Row Count");
             this.menuCopyObjectName = new System.Windows.Forms.ToolStripMenuItem("Copy Selected Object Name");
             this.menuOpenParentFolder = new System.Windows.Forms.ToolStripMenuItem("Open Database Folder");
-            this.menuObjectFinderV08 = new System.Windows.Forms.ToolStripMenuItem("Database Object Finder...");
-            this.menuTableMaintenanceV08 = new System.Windows.Forms.ToolStripMenuItem("Table Maintenance Center...");
-            this.menuErMapV08 = new System.Windows.Forms.ToolStripMenuItem("ER / Relationship Map...");
-            this.menuCopyCreateTableV08 = new System.Windows.Forms.ToolStripMenuItem("Copy CREATE TABLE Script");
-            this.menuCopySelectTopV08 = new System.Windows.Forms.ToolStripMenuItem("Copy SELECT Sample");
-            this.menuShowPlanHistoryV08 = new System.Windows.Forms.ToolStripMenuItem("Show Query Plan History");
-            this.menuClearPlanHistoryV08 = new System.Windows.Forms.ToolStripMenuItem("Clear Query Plan History");
-            this.menuDuplicateTabV08 = new System.Windows.Forms.ToolStripMenuItem("Duplicate SQL Query Tab");
-            this.menuUppercaseSqlV08 = new System.Windows.Forms.ToolStripMenuItem("Uppercase SQL Keywords");
-            this.menuCopyConnectionSummaryV08 = new System.Windows.Forms.ToolStripMenuItem("Copy Connection Summary");
-            this.menuSchemaSyncV09 = new System.Windows.Forms.ToolStripMenuItem("Schema Sync Planner...");
-            this.menuDataTransferV09 = new System.Windows.Forms.ToolStripMenuItem("Data Transfer Script Builder...");
-            this.menuDataCleanupV09 = new System.Windows.Forms.ToolStripMenuItem("Data Cleanup Analyzer");
-            this.menuCommentSqlV09 = new System.Windows.Forms.ToolStripMenuItem("Comment SQL Selection");
-            this.menuUncommentSqlV09 = new System.Windows.Forms.ToolStripMenuItem("Uncomment SQL Selection");
-            this.menuNormalizeSqlV09 = new System.Windows.Forms.ToolStripMenuItem("Normalize SQL Whitespace");
-            this.menuCountStatementsV09 = new System.Windows.Forms.ToolStripMenuItem("Count SQL Statements");
-            this.menuCloseOtherTabsV09 = new System.Windows.Forms.ToolStripMenuItem("Close Other Tabs");
-            this.menuCopyTabSqlV09 = new System.Windows.Forms.ToolStripMenuItem("Copy Current Query SQL");
-            this.menuDashboardV10 = new System.Windows.Forms.ToolStripMenuItem("Database Dashboard...");
-            this.menuColumnProfilerV10 = new System.Windows.Forms.ToolStripMenuItem("Column Profiler...");
-            this.menuFkImpactV10 = new System.Windows.Forms.ToolStripMenuItem("Foreign Key Impact...");
-            this.menuBatchExportV10 = new System.Windows.Forms.ToolStripMenuItem("Batch Export Center...");
-            this.menuCommandPaletteV10 = new System.Windows.Forms.ToolStripMenuItem("Command Palette...");
-            this.menuCloneTableScriptV10 = new System.Windows.Forms.ToolStripMenuItem("Copy Clone Table Script");
-            this.menuAutosaveNowV10 = new System.Windows.Forms.ToolStripMenuItem("Autosave Workspace Now");
-            this.menuMultiResultV11 = new System.Windows.Forms.ToolStripMenuItem("Multi-Result Query Runner...");
-            this.menuTransactionConsoleV11 = new System.Windows.Forms.ToolStripMenuItem("Transaction Console...");
-            this.menuSchemaHistoryV11 = new System.Windows.Forms.ToolStripMenuItem("Schema History...");
-            this.menuQueryDiagnosticsV11 = new System.Windows.Forms.ToolStripMenuItem("Query Diagnostics...");
-            this.menuPendingChangesV11 = new System.Windows.Forms.ToolStripMenuItem("Pending Table Changes");
-            this.menuCopyWhereV11 = new System.Windows.Forms.ToolStripMenuItem("Copy WHERE from Selected Row");
-            this.menuExportSelectedRowsV11 = new System.Windows.Forms.ToolStripMenuItem("Export Selected Rows to CSV...");
-            this.menuConnectionSnapshotV11 = new System.Windows.Forms.ToolStripMenuItem("Connection Snapshot");
-            this.menuSafeDeleteTemplateV11 = new System.Windows.Forms.ToolStripMenuItem("Safe DELETE Template");
-            this.menuSafeUpdateTemplateV11 = new System.Windows.Forms.ToolStripMenuItem("Safe UPDATE Template");
-            this.menuSessionRecoveryV11 = new System.Windows.Forms.ToolStripMenuItem("Session Recovery Status");
-            this.menuImportMappingV11 = new System.Windows.Forms.ToolStripMenuItem("Import Mapping Preview...");
-            this.menuMetadataExplorerV12 = new System.Windows.Forms.ToolStripMenuItem("Table Metadata Explorer...");
-            this.menuDataSamplingV12 = new System.Windows.Forms.ToolStripMenuItem("Data Sampling...");
-            this.menuBatchRunnerV12 = new System.Windows.Forms.ToolStripMenuItem("SQL Batch Runner...");
-            this.menuBackupVerifyV12 = new System.Windows.Forms.ToolStripMenuItem("Backup Verification...");
-            this.menuSchemaDocsV12 = new System.Windows.Forms.ToolStripMenuItem("Generate Schema Documentation...");
-            this.menuResultCompareV12 = new System.Windows.Forms.ToolStripMenuItem("Result-Set Compare...");
+            this.menuObjectFinder = new System.Windows.Forms.ToolStripMenuItem("Database Object Finder...");
+            this.menuTableMaintenance = new System.Windows.Forms.ToolStripMenuItem("Table Maintenance Center...");
+            this.menuErMap = new System.Windows.Forms.ToolStripMenuItem("ER / Relationship Map...");
+            this.menuCopyCreateTable = new System.Windows.Forms.ToolStripMenuItem("Copy CREATE TABLE Script");
+            this.menuCopySelectTop = new System.Windows.Forms.ToolStripMenuItem("Copy SELECT Sample");
+            this.menuShowPlanHistory = new System.Windows.Forms.ToolStripMenuItem("Show Query Plan History");
+            this.menuClearPlanHistory = new System.Windows.Forms.ToolStripMenuItem("Clear Query Plan History");
+            this.menuDuplicateTab = new System.Windows.Forms.ToolStripMenuItem("Duplicate SQL Query Tab");
+            this.menuUppercaseSql = new System.Windows.Forms.ToolStripMenuItem("Uppercase SQL Keywords");
+            this.menuCopyConnectionSummary = new System.Windows.Forms.ToolStripMenuItem("Copy Connection Summary");
+            this.menuSchemaSync = new System.Windows.Forms.ToolStripMenuItem("Schema Sync Planner...");
+            this.menuDataTransfer = new System.Windows.Forms.ToolStripMenuItem("Data Transfer Script Builder...");
+            this.menuDataCleanup = new System.Windows.Forms.ToolStripMenuItem("Data Cleanup Analyzer");
+            this.menuCommentSql = new System.Windows.Forms.ToolStripMenuItem("Comment SQL Selection");
+            this.menuUncommentSql = new System.Windows.Forms.ToolStripMenuItem("Uncomment SQL Selection");
+            this.menuNormalizeSql = new System.Windows.Forms.ToolStripMenuItem("Normalize SQL Whitespace");
+            this.menuCountStatements = new System.Windows.Forms.ToolStripMenuItem("Count SQL Statements");
+            this.menuCloseOtherTabs = new System.Windows.Forms.ToolStripMenuItem("Close Other Tabs");
+            this.menuCopyTabSql = new System.Windows.Forms.ToolStripMenuItem("Copy Current Query SQL");
+            this.menuDashboard = new System.Windows.Forms.ToolStripMenuItem("Database Dashboard...");
+            this.menuColumnProfiler = new System.Windows.Forms.ToolStripMenuItem("Column Profiler...");
+            this.menuFkImpact = new System.Windows.Forms.ToolStripMenuItem("Foreign Key Impact...");
+            this.menuBatchExport = new System.Windows.Forms.ToolStripMenuItem("Batch Export Center...");
+            this.menuCommandPalette = new System.Windows.Forms.ToolStripMenuItem("Command Palette...");
+            this.menuCloneTableScript = new System.Windows.Forms.ToolStripMenuItem("Copy Clone Table Script");
+            this.menuAutosaveNow = new System.Windows.Forms.ToolStripMenuItem("Autosave Workspace Now");
+            this.menuMultiResult = new System.Windows.Forms.ToolStripMenuItem("Multi-Result Query Runner...");
+            this.menuTransactionConsole = new System.Windows.Forms.ToolStripMenuItem("Transaction Console...");
+            this.menuSchemaHistory = new System.Windows.Forms.ToolStripMenuItem("Schema History...");
+            this.menuQueryDiagnostics = new System.Windows.Forms.ToolStripMenuItem("Query Diagnostics...");
+            this.menuPendingChanges = new System.Windows.Forms.ToolStripMenuItem("Pending Table Changes");
+            this.menuCopyWhere = new System.Windows.Forms.ToolStripMenuItem("Copy WHERE from Selected Row");
+            this.menuExportSelectedRows = new System.Windows.Forms.ToolStripMenuItem("Export Selected Rows to CSV...");
+            this.menuConnectionSnapshot = new System.Windows.Forms.ToolStripMenuItem("Connection Snapshot");
+            this.menuSafeDeleteTemplate = new System.Windows.Forms.ToolStripMenuItem("Safe DELETE Template");
+            this.menuSafeUpdateTemplate = new System.Windows.Forms.ToolStripMenuItem("Safe UPDATE Template");
+            this.menuSessionRecovery = new System.Windows.Forms.ToolStripMenuItem("Session Recovery Status");
+            this.menuImportMapping = new System.Windows.Forms.ToolStripMenuItem("Import Mapping Preview...");
+            this.menuMetadataExplorer = new System.Windows.Forms.ToolStripMenuItem("Table Metadata Explorer...");
+            this.menuDataSampling = new System.Windows.Forms.ToolStripMenuItem("Data Sampling...");
+            this.menuBatchRunner = new System.Windows.Forms.ToolStripMenuItem("SQL Batch Runner...");
+            this.menuBackupVerify = new System.Windows.Forms.ToolStripMenuItem("Backup Verification...");
+            this.menuSchemaDocs = new System.Windows.Forms.ToolStripMenuItem("Generate Schema Documentation...");
+            this.menuResultCompare = new System.Windows.Forms.ToolStripMenuItem("Result-Set Compare...");
             this.menuConnectionDiagnosticsV12 = new System.Windows.Forms.ToolStripMenuItem("Connection Diagnostics v1.2");
-            this.menuCopyPkWhereV12 = new System.Windows.Forms.ToolStripMenuItem("Copy PK WHERE from Selected Row");
-            this.menuCopySafeDeletePkV12 = new System.Windows.Forms.ToolStripMenuItem("Safe DELETE by PK");
-            this.menuCopySafeUpdatePkV12 = new System.Windows.Forms.ToolStripMenuItem("Safe UPDATE by PK");
+            this.menuCopyPkWhere = new System.Windows.Forms.ToolStripMenuItem("Copy PK WHERE from Selected Row");
+            this.menuCopySafeDeletePk = new System.Windows.Forms.ToolStripMenuItem("Safe DELETE by PK");
+            this.menuCopySafeUpdatePk = new System.Windows.Forms.ToolStripMenuItem("Safe UPDATE by PK");
             this.menuSqlPreflightV13 = new System.Windows.Forms.ToolStripMenuItem("SQL Preflight Guard v1.3...");
             this.menuDataLineageV13 = new System.Windows.Forms.ToolStripMenuItem("Data Lineage v1.3...");
             this.menuPackageExportV13 = new System.Windows.Forms.ToolStripMenuItem("Database Package Export v1.3...");
-            this.menuSavedFiltersV13 = new System.Windows.Forms.ToolStripMenuItem("Save Filter for Current Table...");
+            this.menuSavedFilters = new System.Windows.Forms.ToolStripMenuItem("Save Filter for Current Table...");
             this.menuConnectionPresetsV13 = new System.Windows.Forms.ToolStripMenuItem("Connection Presets v1.3...");
             this.menuQueryRecoveryV13 = new System.Windows.Forms.ToolStripMenuItem("Query Recovery Center v1.3...");
-            this.menuBulkDeleteScriptV13 = new System.Windows.Forms.ToolStripMenuItem("Bulk DELETE Script from Selected Rows");
-            this.menuBulkUpdateScriptV13 = new System.Windows.Forms.ToolStripMenuItem("Bulk UPDATE Template from Selected Rows");
-            this.menuRecoverySnapshotV13 = new System.Windows.Forms.ToolStripMenuItem("Save Query Recovery Snapshot");
-            this.menuAccessSchemaV14 = new System.Windows.Forms.ToolStripMenuItem("MDB / Access Schema Editor...");
-            this.menuDatabaseConvertV14 = new System.Windows.Forms.ToolStripMenuItem("Convert Database (MDB / SQLite / MySQL / MSSQL / PostgreSQL)...");
-            this.menuDatabaseExportV14 = new System.Windows.Forms.ToolStripMenuItem("Export Database Tables...");
+            this.menuBulkDeleteScript = new System.Windows.Forms.ToolStripMenuItem("Bulk DELETE Script from Selected Rows");
+            this.menuBulkUpdateScript = new System.Windows.Forms.ToolStripMenuItem("Bulk UPDATE Template from Selected Rows");
+            this.menuRecoverySnapshot = new System.Windows.Forms.ToolStripMenuItem("Save Query Recovery Snapshot");
+            this.menuAccessSchema = new System.Windows.Forms.ToolStripMenuItem("MDB / Access Schema Editor...");
+            this.menuDatabaseConvert = new System.Windows.Forms.ToolStripMenuItem("Convert Database (MDB / SQLite / MySQL / MSSQL / PostgreSQL)...");
+            this.menuDatabaseExport = new System.Windows.Forms.ToolStripMenuItem("Export Database Tables...");
             this.menuMdbMigrationV18 = new System.Windows.Forms.ToolStripMenuItem("MDB Migration Center v1.8...");
             this.menuMdbMigrationV19 = new System.Windows.Forms.ToolStripMenuItem("MDB Migration Center v1.9 - Schema Transform / Reconcile...");
             this.menuMdbMigrationV20 = new System.Windows.Forms.ToolStripMenuItem("MDB Migration Center v2.0 - Edit / Export / Two-way Sync...");
             this.menuMdbMigrationV21 = new System.Windows.Forms.ToolStripMenuItem("MDB Migration Center v2.1 - Rules / Tombstone / Rollback...");
-            this.menuMySqlDumpV22 = new System.Windows.Forms.ToolStripMenuItem("Export MySQL-compatible SQL Dump (.sql)...");
+            this.menuMySqlDump = new System.Windows.Forms.ToolStripMenuItem("Export MySQL-compatible SQL Dump (.sql)...");
             this.toolMain = new System.Windows.Forms.ToolStrip();
             this.btnOpenSqlite = new System.Windows.Forms.ToolStripButton("SQLite");
             this.btnOpenAccess = new System.Windows.Forms.ToolStripButton("Access");
@@ -189,27 +189,27 @@ public partial class MainForm : Form
                 new System.Windows.Forms.ToolStripSeparator(),
                 this.menuClearHistory,
                                                         new System.Windows.Forms.ToolStripSeparator(),
-                        this.menuAccessSchemaV14,
-                this.menuDatabaseConvertV14,
-                this.menuDatabaseExportV14,
+                        this.menuAccessSchema,
+                this.menuDatabaseConvert,
+                this.menuDatabaseExport,
                 this.menuMdbMigrationV18,
                 this.menuMdbMigrationV19,
                 this.menuMdbMigrationV20,
                 this.menuMdbMigrationV21,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuMySqlDumpV22});
+                this.menuMySqlDump});
             this.menuView.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
                 this.menuSaveWorkspace,
                 this.menuRestoreWorkspace,
                 new System.Windows.Forms.ToolStripSeparator(),
                 this.menuCloseTab,
                 this.menuCloseAllTabs,
-                this.menuCloseOtherTabsV09,
-                this.menuAutosaveNowV10,
-                this.menuSessionRecoveryV11});
+                this.menuCloseOtherTabs,
+                this.menuAutosaveNow,
+                this.menuSessionRecovery});
             this.menuTools.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
                 this.menuDataCompare,
-                this.menuSchemaCompareV05,
+                this.menuSchemaCompare,
                 new System.Windows.Forms.ToolStripSeparator(),
                 this.menuConnectionHealth,
                 this.menuDataQuality,
@@ -241,7 +241,7 @@ public partial class MainForm : Form
                 this.menuIntegrityCheck,
                 this.menuMigrationSnapshot,
                 this.menuGenerateData,
-                this.menuSqlTemplatesV07,
+                this.menuSqlTemplates,
                 new System.Windows.Forms.ToolStripSeparator(),
                 this.menuFavoriteObject,
                 this.menuScratchpadSave,
@@ -249,73 +249,73 @@ public partial class MainForm : Form
                 this.menuCopyObjectName,
                 this.menuOpenParentFolder,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuObjectFinderV08,
-                this.menuTableMaintenanceV08,
-                this.menuErMapV08,
+                this.menuObjectFinder,
+                this.menuTableMaintenance,
+                this.menuErMap,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuCopyCreateTableV08,
-                this.menuCopySelectTopV08,
-                this.menuCopyConnectionSummaryV08,
+                this.menuCopyCreateTable,
+                this.menuCopySelectTop,
+                this.menuCopyConnectionSummary,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuShowPlanHistoryV08,
-                this.menuClearPlanHistoryV08,
-                this.menuDuplicateTabV08,
-                this.menuUppercaseSqlV08,
+                this.menuShowPlanHistory,
+                this.menuClearPlanHistory,
+                this.menuDuplicateTab,
+                this.menuUppercaseSql,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuSchemaSyncV09,
-                this.menuDataTransferV09,
-                this.menuDataCleanupV09,
+                this.menuSchemaSync,
+                this.menuDataTransfer,
+                this.menuDataCleanup,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuCommentSqlV09,
-                this.menuUncommentSqlV09,
-                this.menuNormalizeSqlV09,
-                this.menuCountStatementsV09,
-                this.menuCopyTabSqlV09,
+                this.menuCommentSql,
+                this.menuUncommentSql,
+                this.menuNormalizeSql,
+                this.menuCountStatements,
+                this.menuCopyTabSql,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuDashboardV10,
-                this.menuColumnProfilerV10,
-                this.menuFkImpactV10,
-                this.menuBatchExportV10,
-                this.menuCloneTableScriptV10,
+                this.menuDashboard,
+                this.menuColumnProfiler,
+                this.menuFkImpact,
+                this.menuBatchExport,
+                this.menuCloneTableScript,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuCommandPaletteV10,
+                this.menuCommandPalette,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuMultiResultV11,
-                this.menuTransactionConsoleV11,
-                this.menuSchemaHistoryV11,
-                this.menuQueryDiagnosticsV11,
+                this.menuMultiResult,
+                this.menuTransactionConsole,
+                this.menuSchemaHistory,
+                this.menuQueryDiagnostics,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuPendingChangesV11,
-                this.menuCopyWhereV11,
-                this.menuExportSelectedRowsV11,
+                this.menuPendingChanges,
+                this.menuCopyWhere,
+                this.menuExportSelectedRows,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuConnectionSnapshotV11,
-                this.menuSafeDeleteTemplateV11,
-                this.menuSafeUpdateTemplateV11,
-                this.menuImportMappingV11,
+                this.menuConnectionSnapshot,
+                this.menuSafeDeleteTemplate,
+                this.menuSafeUpdateTemplate,
+                this.menuImportMapping,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuMetadataExplorerV12,
-                this.menuDataSamplingV12,
-                this.menuBatchRunnerV12,
-                this.menuBackupVerifyV12,
-                this.menuSchemaDocsV12,
-                this.menuResultCompareV12,
+                this.menuMetadataExplorer,
+                this.menuDataSampling,
+                this.menuBatchRunner,
+                this.menuBackupVerify,
+                this.menuSchemaDocs,
+                this.menuResultCompare,
                 new System.Windows.Forms.ToolStripSeparator(),
                 this.menuConnectionDiagnosticsV12,
-                this.menuCopyPkWhereV12,
-                this.menuCopySafeDeletePkV12,
-                this.menuCopySafeUpdatePkV12,
+                this.menuCopyPkWhere,
+                this.menuCopySafeDeletePk,
+                this.menuCopySafeUpdatePk,
                 new System.Windows.Forms.ToolStripSeparator(),
                 this.menuSqlPreflightV13,
                 this.menuDataLineageV13,
                 this.menuPackageExportV13,
-                this.menuSavedFiltersV13,
+                this.menuSavedFilters,
                 this.menuConnectionPresetsV13,
                 this.menuQueryRecoveryV13,
-                this.menuRecoverySnapshotV13,
+                this.menuRecoverySnapshot,
                 new System.Windows.Forms.ToolStripSeparator(),
-                this.menuBulkDeleteScriptV13,
-                this.menuBulkUpdateScriptV13});
+                this.menuBulkDeleteScript,
+                this.menuBulkUpdateScript});
             this.menuMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuDatabase, this.menuTools, this.menuView });
             this.menuOpenSqlite.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O)));
             this.menuNewQuery.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.N)));
@@ -342,7 +342,7 @@ public partial class MainForm : Form
             this.menuCloseTab.Click += new System.EventHandler(this.menuCloseTab_Click);
             this.menuCloseAllTabs.Click += new System.EventHandler(this.menuCloseAllTabs_Click);
             this.menuDataCompare.Click += new System.EventHandler(this.menuDataCompare_Click);
-            this.menuSchemaCompareV05.Click += new System.EventHandler(this.menuSchemaCompareV05_Click);
+            this.menuSchemaCompare.Click += new System.EventHandler(this.menuSchemaCompare_Click);
             this.menuConnectionHealth.Click += new System.EventHandler(this.menuConnectionHealth_Click);
             this.menuDataQuality.Click += new System.EventHandler(this.menuDataQuality_Click);
             this.menuBulkTemplates.Click += new System.EventHandler(this.menuBulkTemplates_Click);
@@ -368,82 +368,82 @@ public partial class MainForm : Form
             this.menuIntegrityCheck.Click += new System.EventHandler(this.menuIntegrityCheck_Click);
             this.menuMigrationSnapshot.Click += new System.EventHandler(this.menuMigrationSnapshot_Click);
             this.menuGenerateData.Click += new System.EventHandler(this.menuGenerateData_Click);
-            this.menuSqlTemplatesV07.Click += new System.EventHandler(this.menuSqlTemplatesV07_Click);
+            this.menuSqlTemplates.Click += new System.EventHandler(this.menuSqlTemplates_Click);
             this.menuFavoriteObject.Click += new System.EventHandler(this.menuFavoriteObject_Click);
             this.menuScratchpadSave.Click += new System.EventHandler(this.menuScratchpadSave_Click);
             this.menuQuickCount.Click += new System.EventHandler(this.menuQuickCount_Click);
             this.menuCopyObjectName.Click += new System.EventHandler(this.menuCopyObjectName_Click);
             this.menuOpenParentFolder.Click += new System.EventHandler(this.menuOpenParentFolder_Click);
-            this.menuObjectFinderV08.Click += new System.EventHandler(this.menuObjectFinderV08_Click);
-            this.menuTableMaintenanceV08.Click += new System.EventHandler(this.menuTableMaintenanceV08_Click);
-            this.menuErMapV08.Click += new System.EventHandler(this.menuErMapV08_Click);
-            this.menuCopyCreateTableV08.Click += new System.EventHandler(this.menuCopyCreateTableV08_Click);
-            this.menuCopySelectTopV08.Click += new System.EventHandler(this.menuCopySelectTopV08_Click);
-            this.menuShowPlanHistoryV08.Click += new System.EventHandler(this.menuShowPlanHistoryV08_Click);
-            this.menuClearPlanHistoryV08.Click += new System.EventHandler(this.menuClearPlanHistoryV08_Click);
-            this.menuDuplicateTabV08.Click += new System.EventHandler(this.menuDuplicateTabV08_Click);
-            this.menuUppercaseSqlV08.Click += new System.EventHandler(this.menuUppercaseSqlV08_Click);
-            this.menuCopyConnectionSummaryV08.Click += new System.EventHandler(this.menuCopyConnectionSummaryV08_Click);
-            this.menuSchemaSyncV09.Click += new System.EventHandler(this.menuSchemaSyncV09_Click);
-            this.menuDataTransferV09.Click += new System.EventHandler(this.menuDataTransferV09_Click);
-            this.menuDataCleanupV09.Click += new System.EventHandler(this.menuDataCleanupV09_Click);
-            this.menuCommentSqlV09.Click += new System.EventHandler(this.menuCommentSqlV09_Click);
-            this.menuUncommentSqlV09.Click += new System.EventHandler(this.menuUncommentSqlV09_Click);
-            this.menuNormalizeSqlV09.Click += new System.EventHandler(this.menuNormalizeSqlV09_Click);
-            this.menuCountStatementsV09.Click += new System.EventHandler(this.menuCountStatementsV09_Click);
-            this.menuCloseOtherTabsV09.Click += new System.EventHandler(this.menuCloseOtherTabsV09_Click);
-            this.menuCopyTabSqlV09.Click += new System.EventHandler(this.menuCopyTabSqlV09_Click);
-            this.menuDashboardV10.Click += new System.EventHandler(this.menuDashboardV10_Click);
-            this.menuColumnProfilerV10.Click += new System.EventHandler(this.menuColumnProfilerV10_Click);
-            this.menuFkImpactV10.Click += new System.EventHandler(this.menuFkImpactV10_Click);
-            this.menuBatchExportV10.Click += new System.EventHandler(this.menuBatchExportV10_Click);
-            this.menuCommandPaletteV10.Click += new System.EventHandler(this.menuCommandPaletteV10_Click);
-            this.menuCloneTableScriptV10.Click += new System.EventHandler(this.menuCloneTableScriptV10_Click);
-            this.menuAutosaveNowV10.Click += new System.EventHandler(this.menuAutosaveNowV10_Click);
-            this.menuMultiResultV11.Click += new System.EventHandler(this.menuMultiResultV11_Click);
-            this.menuTransactionConsoleV11.Click += new System.EventHandler(this.menuTransactionConsoleV11_Click);
-            this.menuSchemaHistoryV11.Click += new System.EventHandler(this.menuSchemaHistoryV11_Click);
-            this.menuQueryDiagnosticsV11.Click += new System.EventHandler(this.menuQueryDiagnosticsV11_Click);
-            this.menuPendingChangesV11.Click += new System.EventHandler(this.menuPendingChangesV11_Click);
-            this.menuCopyWhereV11.Click += new System.EventHandler(this.menuCopyWhereV11_Click);
-            this.menuExportSelectedRowsV11.Click += new System.EventHandler(this.menuExportSelectedRowsV11_Click);
-            this.menuConnectionSnapshotV11.Click += new System.EventHandler(this.menuConnectionSnapshotV11_Click);
-            this.menuSafeDeleteTemplateV11.Click += new System.EventHandler(this.menuSafeDeleteTemplateV11_Click);
-            this.menuSafeUpdateTemplateV11.Click += new System.EventHandler(this.menuSafeUpdateTemplateV11_Click);
-            this.menuSessionRecoveryV11.Click += new System.EventHandler(this.menuSessionRecoveryV11_Click);
-            this.menuImportMappingV11.Click += new System.EventHandler(this.menuImportMappingV11_Click);
-            this.menuMetadataExplorerV12.Click += new System.EventHandler(this.menuMetadataExplorerV12_Click);
-            this.menuDataSamplingV12.Click += new System.EventHandler(this.menuDataSamplingV12_Click);
-            this.menuBatchRunnerV12.Click += new System.EventHandler(this.menuBatchRunnerV12_Click);
-            this.menuBackupVerifyV12.Click += new System.EventHandler(this.menuBackupVerifyV12_Click);
-            this.menuSchemaDocsV12.Click += new System.EventHandler(this.menuSchemaDocsV12_Click);
-            this.menuResultCompareV12.Click += new System.EventHandler(this.menuResultCompareV12_Click);
+            this.menuObjectFinder.Click += new System.EventHandler(this.menuObjectFinder_Click);
+            this.menuTableMaintenance.Click += new System.EventHandler(this.menuTableMaintenance_Click);
+            this.menuErMap.Click += new System.EventHandler(this.menuErMap_Click);
+            this.menuCopyCreateTable.Click += new System.EventHandler(this.menuCopyCreateTable_Click);
+            this.menuCopySelectTop.Click += new System.EventHandler(this.menuCopySelectTop_Click);
+            this.menuShowPlanHistory.Click += new System.EventHandler(this.menuShowPlanHistory_Click);
+            this.menuClearPlanHistory.Click += new System.EventHandler(this.menuClearPlanHistory_Click);
+            this.menuDuplicateTab.Click += new System.EventHandler(this.menuDuplicateTab_Click);
+            this.menuUppercaseSql.Click += new System.EventHandler(this.menuUppercaseSql_Click);
+            this.menuCopyConnectionSummary.Click += new System.EventHandler(this.menuCopyConnectionSummary_Click);
+            this.menuSchemaSync.Click += new System.EventHandler(this.menuSchemaSync_Click);
+            this.menuDataTransfer.Click += new System.EventHandler(this.menuDataTransfer_Click);
+            this.menuDataCleanup.Click += new System.EventHandler(this.menuDataCleanup_Click);
+            this.menuCommentSql.Click += new System.EventHandler(this.menuCommentSql_Click);
+            this.menuUncommentSql.Click += new System.EventHandler(this.menuUncommentSql_Click);
+            this.menuNormalizeSql.Click += new System.EventHandler(this.menuNormalizeSql_Click);
+            this.menuCountStatements.Click += new System.EventHandler(this.menuCountStatements_Click);
+            this.menuCloseOtherTabs.Click += new System.EventHandler(this.menuCloseOtherTabs_Click);
+            this.menuCopyTabSql.Click += new System.EventHandler(this.menuCopyTabSql_Click);
+            this.menuDashboard.Click += new System.EventHandler(this.menuDashboard_Click);
+            this.menuColumnProfiler.Click += new System.EventHandler(this.menuColumnProfiler_Click);
+            this.menuFkImpact.Click += new System.EventHandler(this.menuFkImpact_Click);
+            this.menuBatchExport.Click += new System.EventHandler(this.menuBatchExport_Click);
+            this.menuCommandPalette.Click += new System.EventHandler(this.menuCommandPalette_Click);
+            this.menuCloneTableScript.Click += new System.EventHandler(this.menuCloneTableScript_Click);
+            this.menuAutosaveNow.Click += new System.EventHandler(this.menuAutosaveNow_Click);
+            this.menuMultiResult.Click += new System.EventHandler(this.menuMultiResult_Click);
+            this.menuTransactionConsole.Click += new System.EventHandler(this.menuTransactionConsole_Click);
+            this.menuSchemaHistory.Click += new System.EventHandler(this.menuSchemaHistory_Click);
+            this.menuQueryDiagnostics.Click += new System.EventHandler(this.menuQueryDiagnostics_Click);
+            this.menuPendingChanges.Click += new System.EventHandler(this.menuPendingChanges_Click);
+            this.menuCopyWhere.Click += new System.EventHandler(this.menuCopyWhere_Click);
+            this.menuExportSelectedRows.Click += new System.EventHandler(this.menuExportSelectedRows_Click);
+            this.menuConnectionSnapshot.Click += new System.EventHandler(this.menuConnectionSnapshot_Click);
+            this.menuSafeDeleteTemplate.Click += new System.EventHandler(this.menuSafeDeleteTemplate_Click);
+            this.menuSafeUpdateTemplate.Click += new System.EventHandler(this.menuSafeUpdateTemplate_Click);
+            this.menuSessionRecovery.Click += new System.EventHandler(this.menuSessionRecovery_Click);
+            this.menuImportMapping.Click += new System.EventHandler(this.menuImportMapping_Click);
+            this.menuMetadataExplorer.Click += new System.EventHandler(this.menuMetadataExplorer_Click);
+            this.menuDataSampling.Click += new System.EventHandler(this.menuDataSampling_Click);
+            this.menuBatchRunner.Click += new System.EventHandler(this.menuBatchRunner_Click);
+            this.menuBackupVerify.Click += new System.EventHandler(this.menuBackupVerify_Click);
+            this.menuSchemaDocs.Click += new System.EventHandler(this.menuSchemaDocs_Click);
+            this.menuResultCompare.Click += new System.EventHandler(this.menuResultCompare_Click);
             this.menuConnectionDiagnosticsV12.Click += new System.EventHandler(this.menuConnectionDiagnosticsV12_Click);
-            this.menuCopyPkWhereV12.Click += new System.EventHandler(this.menuCopyPkWhereV12_Click);
-            this.menuCopySafeDeletePkV12.Click += new System.EventHandler(this.menuCopySafeDeletePkV12_Click);
-            this.menuCopySafeUpdatePkV12.Click += new System.EventHandler(this.menuCopySafeUpdatePkV12_Click);
+            this.menuCopyPkWhere.Click += new System.EventHandler(this.menuCopyPkWhere_Click);
+            this.menuCopySafeDeletePk.Click += new System.EventHandler(this.menuCopySafeDeletePk_Click);
+            this.menuCopySafeUpdatePk.Click += new System.EventHandler(this.menuCopySafeUpdatePk_Click);
             this.menuSqlPreflightV13.Click += new System.EventHandler(this.menuSqlPreflightV13_Click);
             this.menuDataLineageV13.Click += new System.EventHandler(this.menuDataLineageV13_Click);
             this.menuPackageExportV13.Click += new System.EventHandler(this.menuPackageExportV13_Click);
-            this.menuSavedFiltersV13.Click += new System.EventHandler(this.menuSavedFiltersV13_Click);
+            this.menuSavedFilters.Click += new System.EventHandler(this.menuSavedFilters_Click);
             this.menuConnectionPresetsV13.Click += new System.EventHandler(this.menuConnectionPresetsV13_Click);
             this.menuQueryRecoveryV13.Click += new System.EventHandler(this.menuQueryRecoveryV13_Click);
-            this.menuBulkDeleteScriptV13.Click += new System.EventHandler(this.menuBulkDeleteScriptV13_Click);
-            this.menuBulkUpdateScriptV13.Click += new System.EventHandler(this.menuBulkUpdateScriptV13_Click);
-            this.menuRecoverySnapshotV13.Click += new System.EventHandler(this.menuRecoverySnapshotV13_Click);
-            this.menuAccessSchemaV14.Click += new System.EventHandler(this.menuAccessSchemaV14_Click);
-            this.menuDatabaseConvertV14.Click += new System.EventHandler(this.menuDatabaseConvertV14_Click);
-            this.menuDatabaseExportV14.Click += new System.EventHandler(this.menuDatabaseExportV14_Click);
+            this.menuBulkDeleteScript.Click += new System.EventHandler(this.menuBulkDeleteScript_Click);
+            this.menuBulkUpdateScript.Click += new System.EventHandler(this.menuBulkUpdateScript_Click);
+            this.menuRecoverySnapshot.Click += new System.EventHandler(this.menuRecoverySnapshot_Click);
+            this.menuAccessSchema.Click += new System.EventHandler(this.menuAccessSchema_Click);
+            this.menuDatabaseConvert.Click += new System.EventHandler(this.menuDatabaseConvert_Click);
+            this.menuDatabaseExport.Click += new System.EventHandler(this.menuDatabaseExport_Click);
             this.menuMdbMigrationV18.Click += new System.EventHandler(this.menuMdbMigrationV18_Click);
             this.menuMdbMigrationV19.Click += new System.EventHandler(this.menuMdbMigrationV19_Click);
             this.menuMdbMigrationV20.Click += new System.EventHandler(this.menuMdbMigrationV20_Click);
             this.menuMdbMigrationV21.Click += new System.EventHandler(this.menuMdbMigrationV21_Click);
-            this.menuMySqlDumpV22.Click += new System.EventHandler(this.menuMySqlDumpV22_Click);
+            this.menuMySqlDump.Click += new System.EventHandler(this.menuMySqlDump_Click);
             this.menuSqlPreflightV13.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.G)));
-            this.menuRecoverySnapshotV13.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.S)));
-            this.menuBatchRunnerV12.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.B)));
-            this.menuMultiResultV11.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.M)));
-            this.menuCommandPaletteV10.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.P)));
+            this.menuRecoverySnapshot.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.S)));
+            this.menuBatchRunner.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.B)));
+            this.menuMultiResult.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.M)));
+            this.menuCommandPalette.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.P)));
             this.cboRowLimit.Items.AddRange(new object[] { "100", "250", "500", "1000", "5000", "10000" });
             this.cboRowLimit.SelectedIndexChanged += new System.EventHandler(this.cboRowLimit_SelectedIndexChanged);
             this.txtTreeSearch.TextChanged += new System.EventHandler(this.txtTreeSearch_TextChanged);

@@ -13,14 +13,14 @@ public partial class MainForm
     private DatabaseConnectionInfo? ActiveConnectionV11() => GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
     private RichTextBox? ActiveEditor() => FindEditor(tabWorkspace.SelectedTab);
 
-    private void menuMultiResultV11_Click(object sender, EventArgs e)
+    private void menuMultiResult_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV11();
         if (c == null) { MessageBox.Show(this, "Open/select a connection first.", "Multi-Result Runner"); return; }
         using var frm = new MultiResultRunnerForm(_providerFactory.Get(c.Kind), c, ActiveEditor()?.Text ?? string.Empty);
         frm.ShowDialog(this);
     }
-    private void menuTransactionConsoleV11_Click(object sender, EventArgs e)
+    private void menuTransactionConsole_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV11();
         if (c == null) { MessageBox.Show(this, "Open/select a connection first.", "Transaction Console"); return; }
@@ -32,14 +32,14 @@ public partial class MainForm
         // A query tab is opened only when the dialog returns OK and produced some SQL.
         if (frm.ShowDialog(this) == DialogResult.OK && frm.GeneratedSql.Length > 0) CreateQueryTab(c, frm.GeneratedSql);
     }
-    private void menuSchemaHistoryV11_Click(object sender, EventArgs e)
+    private void menuSchemaHistory_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV11();
         if (c == null) { MessageBox.Show(this, "Open/select a connection first.", "Schema History"); return; }
         using var frm = new SchemaHistoryForm(_providerFactory.Get(c.Kind), c);
         frm.ShowDialog(this);
     }
-    private void menuQueryDiagnosticsV11_Click(object sender, EventArgs e)
+    private void menuQueryDiagnostics_Click(object sender, EventArgs e)
     {
         var editor = ActiveEditor();
         if (editor == null) { MessageBox.Show(this, "Open a query tab first.", "Query Diagnostics"); return; }
@@ -48,7 +48,7 @@ public partial class MainForm
         using var frm = new QueryDiagnosticsForm(editor.SelectedText.Length > 0 ? editor.SelectedText : editor.Text);
         frm.ShowDialog(this);
     }
-    private void menuPendingChangesV11_Click(object sender, EventArgs e)
+    private void menuPendingChanges_Click(object sender, EventArgs e)
     {
         var grid = FindGrid(tabWorkspace.SelectedTab);
         // Only grids bound directly to a DataTable are counted, and any other DataSource is
@@ -61,7 +61,7 @@ public partial class MainForm
         // information.
         MessageBox.Show(this, $"Added: {added}\nModified: {mod}\nDeleted: {del}\n\nTotal pending: {added + mod + del}", "Pending Changes", MessageBoxButtons.OK, added + mod + del > 0 ? MessageBoxIcon.Warning : MessageBoxIcon.Information);
     }
-    private void menuCopyWhereV11_Click(object sender, EventArgs e)
+    private void menuCopyWhere_Click(object sender, EventArgs e)
     {
         var grid = FindGrid(tabWorkspace.SelectedTab);
         if (grid?.CurrentRow == null) { MessageBox.Show(this, "Select a row first.", "Copy WHERE"); return; }
@@ -87,7 +87,7 @@ public partial class MainForm
         Clipboard.SetText(where);
         SetStatus("WHERE clause copied from selected row");
     }
-    private void menuExportSelectedRowsV11_Click(object sender, EventArgs e)
+    private void menuExportSelectedRows_Click(object sender, EventArgs e)
     {
         var grid = FindGrid(tabWorkspace.SelectedTab);
         if (grid == null || grid.SelectedRows.Count == 0) { MessageBox.Show(this, "Select one or more full rows first.", "Export Selected Rows"); return; }
@@ -110,7 +110,7 @@ public partial class MainForm
     /// keeps commas and line breaks inside one field.
     /// </summary>
     private static string CsvCell(string s) => '"' + s.Replace("\"", "\"\"") + '"';
-    private void menuConnectionSnapshotV11_Click(object sender, EventArgs e)
+    private void menuConnectionSnapshot_Click(object sender, EventArgs e)
     {
         var c = ActiveConnectionV11(); if (c == null) return;
         var provider = _providerFactory.Get(c.Kind);
@@ -120,7 +120,7 @@ public partial class MainForm
         Clipboard.SetText(snapshot);
         MessageBox.Show(this, snapshot, "Connection Snapshot");
     }
-    private void menuSafeDeleteTemplateV11_Click(object sender, EventArgs e)
+    private void menuSafeDeleteTemplate_Click(object sender, EventArgs e)
     {
         var item = SelectedTable(); if (item == null) { MessageBox.Show(this, "Select a table first.", "Safe DELETE Template"); return; }
         var provider = _providerFactory.Get(item.Connection.Kind);
@@ -128,7 +128,7 @@ public partial class MainForm
         var sql = "-- REVIEW WHERE CLAUSE BEFORE RUNNING\r\nDELETE FROM " + provider.QuoteIdentifier(item.Object.Name) + "\r\nWHERE /* primary-key predicate */ 1 = 0;";
         CreateQueryTab(item.Connection, sql);
     }
-    private void menuSafeUpdateTemplateV11_Click(object sender, EventArgs e)
+    private void menuSafeUpdateTemplate_Click(object sender, EventArgs e)
     {
         var item = SelectedTable(); if (item == null) { MessageBox.Show(this, "Select a table first.", "Safe UPDATE Template"); return; }
         var provider = _providerFactory.Get(item.Connection.Kind);
@@ -137,13 +137,13 @@ public partial class MainForm
         var sql = "-- REVIEW SET + WHERE BEFORE RUNNING\r\nUPDATE " + provider.QuoteIdentifier(item.Object.Name) + "\r\nSET /* column = value */\r\nWHERE /* primary-key predicate */ 1 = 0;";
         CreateQueryTab(item.Connection, sql);
     }
-    private void menuSessionRecoveryV11_Click(object sender, EventArgs e)
+    private void menuSessionRecovery_Click(object sender, EventArgs e)
     {
         var path = WorkspaceSessionService.GetSessionPath();
         var exists = File.Exists(path);
         MessageBox.Show(this, exists ? $"Workspace recovery snapshot exists.\n\n{path}\nLast write: {File.GetLastWriteTime(path):g}" : "No workspace recovery snapshot exists yet.", "Session Recovery");
     }
-    private async void menuImportMappingV11_Click(object sender, EventArgs e)
+    private async void menuImportMapping_Click(object sender, EventArgs e)
     {
         var item = SelectedTable(); if (item == null) { MessageBox.Show(this, "Select a target table first.", "Import Mapping"); return; }
         try

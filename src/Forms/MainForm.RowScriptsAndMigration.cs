@@ -24,14 +24,14 @@ public partial class MainForm : Form
         if (st.Metadata == null) st.Metadata = await _providerFactory.Get(st.Connection.Kind).GetTableMetadataAsync(st.Connection,st.TableName);
         return (st,drv.Row);
     }
-    private async void menuCopyPkWhereV12_Click(object s,EventArgs e)
+    private async void menuCopyPkWhere_Click(object s,EventArgs e)
     {
         var x=await CurrentTableRowAsync(); if(x==null)return; var (st,row)=x.Value; var p=_providerFactory.Get(st.Connection.Kind);
         // Only the predicate goes to the clipboard, with "WHERE " prefixed, so it can be pasted
         // after any statement.
         var pred=Services.RowSafetyV12Service.BuildPkPredicate(row,st.Metadata,p.QuoteIdentifier); Clipboard.SetText("WHERE "+pred); SetStatus("Primary-key WHERE predicate copied");
     }
-    private async void menuCopySafeDeletePkV12_Click(object s,EventArgs e)
+    private async void menuCopySafeDeletePk_Click(object s,EventArgs e)
     {
         var x=await CurrentTableRowAsync(); if(x==null)return; var (st,row)=x.Value; var p=_providerFactory.Get(st.Connection.Kind);
         var pred=Services.RowSafetyV12Service.BuildPkPredicate(row,st.Metadata,p.QuoteIdentifier);
@@ -39,7 +39,7 @@ public partial class MainForm : Form
         // comment asks for review before running.
         var sql=$"-- REVIEW BEFORE RUNNING\r\nDELETE FROM {p.QuoteIdentifier(st.TableName)}\r\nWHERE {pred};"; CreateQueryTab(st.Connection,sql); Clipboard.SetText(sql);
     }
-    private async void menuCopySafeUpdatePkV12_Click(object s,EventArgs e)
+    private async void menuCopySafeUpdatePk_Click(object s,EventArgs e)
     {
         var x=await CurrentTableRowAsync(); if(x==null)return; var (st,row)=x.Value; var p=_providerFactory.Get(st.Connection.Kind);
         var pred=Services.RowSafetyV12Service.BuildPkPredicate(row,st.Metadata,p.QuoteIdentifier);
@@ -64,7 +64,7 @@ public partial class MainForm : Form
     /// The saved filter expression is inserted verbatim after WHERE, and only table and identifier
     /// parts are quoted; the SELECT is opened in a tab, not run.
     /// </summary>
-    private void menuSavedFiltersV13_Click(object s,EventArgs e){ if(tabWorkspace.SelectedTab?.Tag is not TableTabState st){MessageBox.Show(this,"Open a table tab first.");return;} var c=st.Connection; using var f=new SavedFilterV13Form(c.Name,st.TableName); if(f.ShowDialog(this)!=DialogResult.OK||f.SelectedFilter==null)return; var p=_providerFactory.Get(c.Kind); var sql=$"SELECT * FROM {p.QuoteIdentifier(st.TableName)} WHERE {f.SelectedFilter.Expression};"; CreateQueryTab(c,sql); SetStatus("Opened saved filter: "+f.SelectedFilter.Name); }
+    private void menuSavedFilters_Click(object s,EventArgs e){ if(tabWorkspace.SelectedTab?.Tag is not TableTabState st){MessageBox.Show(this,"Open a table tab first.");return;} var c=st.Connection; using var f=new SavedFilterV13Form(c.Name,st.TableName); if(f.ShowDialog(this)!=DialogResult.OK||f.SelectedFilter==null)return; var p=_providerFactory.Get(c.Kind); var sql=$"SELECT * FROM {p.QuoteIdentifier(st.TableName)} WHERE {f.SelectedFilter.Expression};"; CreateQueryTab(c,sql); SetStatus("Opened saved filter: "+f.SelectedFilter.Name); }
     /// <summary>
     /// Loading a preset only reports its name and provider; no connection is opened or added to the
     /// open list.
@@ -90,19 +90,19 @@ public partial class MainForm : Form
         if(st.Metadata==null)st.Metadata=await _providerFactory.Get(st.Connection.Kind).GetTableMetadataAsync(st.Connection,st.TableName);
         return (st,rows);
     }
-    private async void menuBulkDeleteScriptV13_Click(object s,EventArgs e){ var x=await CurrentSelectedRowsAsync(); if(x==null)return; var (st,rows)=x.Value; var p=_providerFactory.Get(st.Connection.Kind); var sql=Services.BulkRowScriptV13Service.BuildDelete(p,st.TableName,st.Metadata,rows); CreateQueryTab(st.Connection,sql); Clipboard.SetText(sql); }
+    private async void menuBulkDeleteScript_Click(object s,EventArgs e){ var x=await CurrentSelectedRowsAsync(); if(x==null)return; var (st,rows)=x.Value; var p=_providerFactory.Get(st.Connection.Kind); var sql=Services.BulkRowScriptV13Service.BuildDelete(p,st.TableName,st.Metadata,rows); CreateQueryTab(st.Connection,sql); Clipboard.SetText(sql); }
     /// <summary>
     /// Needs a non-key column for the update template; a table whose columns are all primary key is
     /// refused with a message.
     /// </summary>
-    private async void menuBulkUpdateScriptV13_Click(object s,EventArgs e){ var x=await CurrentSelectedRowsAsync(); if(x==null)return; var (st,rows)=x.Value; var p=_providerFactory.Get(st.Connection.Kind); var col=st.Metadata.Columns.FirstOrDefault(z=>!z.IsPrimaryKey)?.Name; if(col==null){MessageBox.Show(this,"No editable non-PK column found.");return;} var sql=Services.BulkRowScriptV13Service.BuildUpdateTemplate(p,st.TableName,st.Metadata,rows,col); CreateQueryTab(st.Connection,sql); Clipboard.SetText(sql); }
+    private async void menuBulkUpdateScript_Click(object s,EventArgs e){ var x=await CurrentSelectedRowsAsync(); if(x==null)return; var (st,rows)=x.Value; var p=_providerFactory.Get(st.Connection.Kind); var col=st.Metadata.Columns.FirstOrDefault(z=>!z.IsPrimaryKey)?.Name; if(col==null){MessageBox.Show(this,"No editable non-PK column found.");return;} var sql=Services.BulkRowScriptV13Service.BuildUpdateTemplate(p,st.TableName,st.Metadata,rows,col); CreateQueryTab(st.Connection,sql); Clipboard.SetText(sql); }
     /// <summary>
     /// The snapshot stores the tab caption, connection name (empty when none) and full editor text,
     /// not just the selection.
     /// </summary>
-    private void menuRecoverySnapshotV13_Click(object s,EventArgs e){ var ed=FindEditor(tabWorkspace.SelectedTab); if(ed==null||string.IsNullOrWhiteSpace(ed.Text)){MessageBox.Show(this,"Open a query tab with SQL first.");return;} var c=GetTabConnection(tabWorkspace.SelectedTab!); Services.QueryRecoveryV13Service.Save(tabWorkspace.SelectedTab?.Text ?? "Query",c?.Name??"",ed.Text); SetStatus("Query recovery snapshot saved"); }
+    private void menuRecoverySnapshot_Click(object s,EventArgs e){ var ed=FindEditor(tabWorkspace.SelectedTab); if(ed==null||string.IsNullOrWhiteSpace(ed.Text)){MessageBox.Show(this,"Open a query tab with SQL first.");return;} var c=GetTabConnection(tabWorkspace.SelectedTab!); Services.QueryRecoveryV13Service.Save(tabWorkspace.SelectedTab?.Text ?? "Query",c?.Name??"",ed.Text); SetStatus("Query recovery snapshot saved"); }
 
-    private void menuAccessSchemaV14_Click(object? sender, EventArgs e)
+    private void menuAccessSchema_Click(object? sender, EventArgs e)
     {
         var connection = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         // Only Access connections are accepted, since this editor targets .mdb/.accdb files.
@@ -116,7 +116,7 @@ public partial class MainForm : Form
         form.ShowDialog(this);
     }
 
-    private void menuDatabaseConvertV14_Click(object? sender, EventArgs e)
+    private void menuDatabaseConvert_Click(object? sender, EventArgs e)
     {
         // Conversion needs at least one open connection to act as source; the form gets the whole
         // list and the factory.
@@ -130,7 +130,7 @@ public partial class MainForm : Form
         form.ShowDialog(this);
     }
 
-    private void menuDatabaseExportV14_Click(object? sender, EventArgs e)
+    private void menuDatabaseExport_Click(object? sender, EventArgs e)
     {
         var connection = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         if (connection == null)
@@ -193,7 +193,7 @@ public partial class MainForm : Form
         form.ShowDialog(this);
     }
 
-    private void menuMySqlDumpV22_Click(object sender, EventArgs e)
+    private void menuMySqlDump_Click(object sender, EventArgs e)
     {
         var connection = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         if (connection == null)

@@ -230,7 +230,7 @@ public partial class MainForm : Form
         SetStatus($"Generated {generated.Rows.Count} sample rows (preview only)");
     }
 
-    private void menuSqlTemplatesV07_Click(object? sender, EventArgs e)
+    private void menuSqlTemplates_Click(object? sender, EventArgs e)
     {
         var page = tabWorkspace.SelectedTab;
         var editor = FindEditor(page);
@@ -334,7 +334,7 @@ public partial class MainForm : Form
         Process.Start(new ProcessStartInfo("explorer.exe", "/select,\"" + connection.FilePath + "\"") { UseShellExecute = true });
     }
 
-    private void menuObjectFinderV08_Click(object? sender, EventArgs e)
+    private void menuObjectFinder_Click(object? sender, EventArgs e)
     {
         var connection = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         if (connection is null) return;
@@ -342,7 +342,7 @@ public partial class MainForm : Form
         form.ShowDialog(this);
     }
 
-    private void menuTableMaintenanceV08_Click(object? sender, EventArgs e)
+    private void menuTableMaintenance_Click(object? sender, EventArgs e)
     {
         var connection = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         if (connection is null) return;
@@ -350,7 +350,7 @@ public partial class MainForm : Form
         form.ShowDialog(this);
     }
 
-    private async void menuErMapV08_Click(object? sender, EventArgs e)
+    private async void menuErMap_Click(object? sender, EventArgs e)
     {
         var connection = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         if (connection is null) return;
@@ -368,7 +368,7 @@ public partial class MainForm : Form
         }
     }
 
-    private async void menuCopyCreateTableV08_Click(object? sender, EventArgs e)
+    private async void menuCopyCreateTable_Click(object? sender, EventArgs e)
     {
         // The CREATE TABLE script is rebuilt from the provider's column metadata (name, type,
         // nullability, primary key), not read from the database's own definition.
@@ -387,7 +387,7 @@ public partial class MainForm : Form
         }
     }
 
-    private async void menuCopySelectTopV08_Click(object? sender, EventArgs e)
+    private async void menuCopySelectTop_Click(object? sender, EventArgs e)
     {
         if (treeConnections.SelectedNode?.Tag is not DatabaseTreeItem item || !item.Object.Type.Equals("Table", StringComparison.OrdinalIgnoreCase)) return;
         var provider = _providerFactory.Get(item.Connection.Kind);
@@ -402,7 +402,7 @@ public partial class MainForm : Form
         await Task.CompletedTask;
     }
 
-    private void menuShowPlanHistoryV08_Click(object? sender, EventArgs e)
+    private void menuShowPlanHistory_Click(object? sender, EventArgs e)
     {
         var history = _queryPlanHistory.Load();
         var page = new TabPage("Plan History");
@@ -414,7 +414,7 @@ public partial class MainForm : Form
         SetStatus($"Query plan history: {history.Count}");
     }
 
-    private void menuClearPlanHistoryV08_Click(object? sender, EventArgs e)
+    private void menuClearPlanHistory_Click(object? sender, EventArgs e)
     {
         // History is cleared only when the user answers Yes.
         if (MessageBox.Show(this, "Clear saved query-plan history?", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
@@ -422,7 +422,7 @@ public partial class MainForm : Form
         SetStatus("Query plan history cleared");
     }
 
-    private void menuDuplicateTabV08_Click(object? sender, EventArgs e)
+    private void menuDuplicateTab_Click(object? sender, EventArgs e)
     {
         var editor = FindEditor(tabWorkspace.SelectedTab);
         if (editor is null) { MessageBox.Show(this, "Select a SQL query tab first.", "Duplicate Query Tab"); return; }
@@ -432,7 +432,7 @@ public partial class MainForm : Form
         SetStatus("Query tab duplicated");
     }
 
-    private void menuUppercaseSqlV08_Click(object? sender, EventArgs e)
+    private void menuUppercaseSql_Click(object? sender, EventArgs e)
     {
         var editor = FindEditor(tabWorkspace.SelectedTab);
         if (editor is null) return;
@@ -450,7 +450,7 @@ public partial class MainForm : Form
         SetStatus("SQL keywords uppercased");
     }
 
-    private void menuCopyConnectionSummaryV08_Click(object? sender, EventArgs e)
+    private void menuCopyConnectionSummary_Click(object? sender, EventArgs e)
     {
         var connection = GetConnectionFromNode(treeConnections.SelectedNode) ?? _activeConnection;
         if (connection is null) return;
@@ -460,7 +460,7 @@ public partial class MainForm : Form
         SetStatus("Connection summary copied");
     }
 
-    private void menuSchemaSyncV09_Click(object? sender, EventArgs e)
+    private void menuSchemaSync_Click(object? sender, EventArgs e)
     {
         // Sync needs a source and a target, so fewer than two open connections stops here.
         if (_connections.Count < 2)
@@ -472,7 +472,7 @@ public partial class MainForm : Form
         form.ShowDialog(this);
     }
 
-    private void menuDataTransferV09_Click(object? sender, EventArgs e)
+    private void menuDataTransfer_Click(object? sender, EventArgs e)
     {
         // Transfer, like sync, needs distinct source and target connections.
         if (_connections.Count < 2)
@@ -484,7 +484,7 @@ public partial class MainForm : Form
         form.ShowDialog(this);
     }
 
-    private void menuDataCleanupV09_Click(object? sender, EventArgs e)
+    private void menuDataCleanup_Click(object? sender, EventArgs e)
     {
         // Cleanup works on the grid's bound DataTable, so grids bound to anything else are
         // rejected.
@@ -498,7 +498,7 @@ public partial class MainForm : Form
         form.ShowDialog(this);
     }
 
-    private void menuCommentSqlV09_Click(object? sender, EventArgs e)
+    private void menuCommentSql_Click(object? sender, EventArgs e)
     {
         var editor = FindEditor(tabWorkspace.SelectedTab);
         if (editor is null) return;
@@ -511,7 +511,7 @@ public partial class MainForm : Form
         SetStatus("SQL commented");
     }
 
-    private void menuUncommentSqlV09_Click(object? sender, EventArgs e)
+    private void menuUncommentSql_Click(object? sender, EventArgs e)
     {
         var editor = FindEditor(tabWorkspace.SelectedTab);
         if (editor is null) return;
@@ -524,7 +524,7 @@ public partial class MainForm : Form
         SetStatus("SQL uncommented");
     }
 
-    private void menuNormalizeSqlV09_Click(object? sender, EventArgs e)
+    private void menuNormalizeSql_Click(object? sender, EventArgs e)
     {
         var editor = FindEditor(tabWorkspace.SelectedTab);
         if (editor is null) return;
@@ -533,7 +533,7 @@ public partial class MainForm : Form
         SetStatus("SQL whitespace normalized");
     }
 
-    private void menuCountStatementsV09_Click(object? sender, EventArgs e)
+    private void menuCountStatements_Click(object? sender, EventArgs e)
     {
         var editor = FindEditor(tabWorkspace.SelectedTab);
         if (editor is null) return;

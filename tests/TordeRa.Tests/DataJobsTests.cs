@@ -62,7 +62,7 @@ public class DataJobsTests
                 finally { f?.Close(); }
             };
             timer.Start();
-            typeof(MainForm).GetMethod("menuDataTransferV09_Click", Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
+            typeof(MainForm).GetMethod("menuDataTransfer_Click", Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
         });
         Assert.Equal(2, rows);
         Assert.Contains("INSERT INTO \"customers\" (\"id\", \"name\") VALUES (2, 'O''Neil');", sql);
@@ -135,7 +135,7 @@ public class DataJobsTests
             Menu(form, "menuNewQuery");
             var editor = Editor(form);
             editor.Text = "select * from t where s = 'on hold' and \"order\" = 1 -- or not\n/* from */ order by `on`";
-            Menu(form, "menuUppercaseSqlV08");
+            Menu(form, "menuUppercaseSql");
             text = editor.Text;
         });
         Assert.Equal("SELECT * FROM t WHERE s = 'on hold' AND \"order\" = 1 -- or not\n/* from */ ORDER BY `on`", text);
@@ -157,7 +157,7 @@ public class DataJobsTests
                 if (step++ == 0) Get<Button>(f, "btnRun").PerformClick(); else { status = Get<Label>(f, "lblStatus").Text; timer.Stop(); f.Close(); }
             };
             timer.Start();
-            Menu(form, "menuBatchRunnerV12");
+            Menu(form, "menuBatchRunner");
         });
         Assert.Equal("4 succeeded, 1 failed", status);
     }
@@ -236,7 +236,7 @@ public class DataJobsTests
                 else if (first != null && tabs.TabCount == 2 && tabs.TabPages[0] != first) { disposed = first.IsDisposed; timer.Stop(); f.Close(); }
             };
             timer.Start();
-            Menu(form, "menuMultiResultV11");
+            Menu(form, "menuMultiResult");
         });
         Assert.True(disposed, "the first run's result tab was not disposed");
     }

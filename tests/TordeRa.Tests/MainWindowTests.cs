@@ -135,11 +135,11 @@ public class MainWindowTests
             await (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { a })!;
             await (Task)typeof(MainForm).GetMethod("AddConnectionAsync", Private)!.Invoke(form, new object[] { b })!;
             await (Task)typeof(MainForm).GetMethod("OpenTableTab", Private)!.Invoke(form, new object[] { a, "products" })!;
-            Menu("menuSavedFiltersV13_Click");
+            Menu("menuSavedFilters_Click");
             Assert.Same(a, TabConnection());
-            Menu("menuDuplicateTabV08_Click");
+            Menu("menuDuplicateTab_Click");
             Assert.Same(a, TabConnection());
-            Menu("menuRecoverySnapshotV13_Click");
+            Menu("menuRecoverySnapshot_Click");
             Assert.Equal(a.Name, TordeRa.Services.QueryRecoveryV13Service.Load()[0].ConnectionName);
 
             void RightClick(DatabaseConnectionInfo c, string item)

@@ -232,7 +232,7 @@ public class ExportWindowTests
         MainWindowTests.RunWindow(form =>
         {
             typeof(MainForm).GetField("_activeConnection", MainWindowTests.Private)!.SetValue(form, missing);
-            foreach (var menu in new[] { "menuBatchExportV10_Click", "menuDatabaseExportV14_Click", "menuMySqlDumpV22_Click" })
+            foreach (var menu in new[] { "menuBatchExport_Click", "menuDatabaseExport_Click", "menuMySqlDump_Click" })
                 typeof(MainForm).GetMethod(menu, MainWindowTests.Private)!.Invoke(form, new object?[] { form, EventArgs.Empty });
             return Task.CompletedTask;
         }, f =>

@@ -44,7 +44,7 @@ public class RowScriptAndMigrationJobTests
             var grid = Tabs(form).SelectedTab!.Controls[0].Controls.OfType<DataGridView>().Single();
             grid.CurrentCell = grid.Rows[0].Cells[1];
             grid.Rows[2].Cells[1].Selected = true;
-            Click(form, "menuBulkDeleteScriptV13_Click");
+            Click(form, "menuBulkDeleteScript_Click");
             for (int i = 0; i < 50 && Tabs(form).SelectedTab!.Tag is not DatabaseConnectionInfo; i++) await Task.Delay(100);
             var script = ((RichTextBox)typeof(MainForm).GetMethod("FindEditor", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object[] { Tabs(form).SelectedTab! })!).Text;
             Assert.Equal(new[] { "DELETE FROM \"t\" WHERE \"id\" = 1;", "DELETE FROM \"t\" WHERE \"id\" = 3;" }, script.Split('\n').Select(x => x.Trim()).Where(x => x.StartsWith("DELETE")).OrderBy(x => x));
@@ -73,7 +73,7 @@ public class RowScriptAndMigrationJobTests
         var c = TestDatabases.Sqlite();
         Factory.Get(c.Kind).ExecuteAsync(c, "CREATE TABLE t(id INTEGER PRIMARY KEY)").GetAwaiter().GetResult();
         var shown = new List<string>(); var clicked = false;
-        MainWindowTests.RunWindow(async form => { await Connect(form, c); Click(form, "menuDatabaseConvertV14_Click"); }, f =>
+        MainWindowTests.RunWindow(async form => { await Connect(form, c); Click(form, "menuDatabaseConvert_Click"); }, f =>
         {
             if (f is DatabaseConversionForm conv)
             {

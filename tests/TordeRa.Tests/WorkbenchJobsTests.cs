@@ -29,9 +29,9 @@ public class WorkbenchJobsTests
             await (Task)Call(form, "AddConnectionAsync", c)!;
             await (Task)Call(form, "OpenTableTab", c, "people")!;
             var grid = (DataGridView)typeof(MainForm).GetMethod("FindGrid", Any)!.Invoke(null, new object?[] { Field<TabControl>(form, "tabWorkspace").SelectedTab })!;
-            foreach (var i in new[] { 0, 1, 2 }) { grid.CurrentCell = grid.Rows[i].Cells[0]; Call(form, "menuCopyWhereV11_Click", form, EventArgs.Empty); where.Add(Clipboard.GetText()); }
+            foreach (var i in new[] { 0, 1, 2 }) { grid.CurrentCell = grid.Rows[i].Cells[0]; Call(form, "menuCopyWhere_Click", form, EventArgs.Empty); where.Add(Clipboard.GetText()); }
             grid.ClearSelection(); grid.Rows[0].Selected = true; grid.Rows[2].Selected = true;
-            Call(form, "menuExportSelectedRowsV11_Click", form, EventArgs.Empty);
+            Call(form, "menuExportSelectedRows_Click", form, EventArgs.Empty);
         }, csv);
         foreach (var w in where) Assert.Single((p.ExecuteQueryAsync(c, "SELECT * FROM people " + w).GetAwaiter().GetResult()).Rows.Cast<DataRow>());
         Assert.Equal(new[] { "\"id\"", "\"1\"", "\"3\"" }, File.ReadAllLines(csv).Select(l => l.Split(',')[0]));
